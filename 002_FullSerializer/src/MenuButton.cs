@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MenuButton : MonoBehaviour
+{
+	public void ReturnToMenu()
+	{
+		// Goes back to the game chooser with a fade of zero length.
+		SceneLoader.LoadScene("ChooseGame", doFade:true, fadeTime:0);
+	}
+}

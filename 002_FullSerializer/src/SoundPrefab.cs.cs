@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SoundPrefab : MonoBehaviour {
+    void Start() {
+
+    }
+
+    void Update() {
+
+    }
+}
