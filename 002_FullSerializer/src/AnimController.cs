@@ -84,7 +84,7 @@ public class AnimController : MonoBehaviour {
 		}
 	}
 	
-	public void SetPlaying(bool val){
+	public void SetPlaying(bool val = true){
 		if(!this.gameObject.activeSelf){
 			this.gameObject.SetActive(true);
 		}

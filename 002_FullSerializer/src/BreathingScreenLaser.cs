@@ -25,7 +25,7 @@ public class BreathingScreenLaser : MonoBehaviour
     // particle governing exploding per HRV score
     public ParticlePlayground.PlaygroundParticlesC particles;
     // particle governing explosion animation per power
-    public ParticleMaskingPercentage particleMasker;
+    public PPEmitMasker particleMasker;
 
     protected float targetFrac;
     protected GlobalConsts.DelegateVoid updateDelegate;

@@ -159,7 +159,7 @@ public class CachedDataLogging : MonoBehaviour
     /// The callback receives 1 when there is no instance or no open session, 0 on success and -1 on
     /// a request error.
     /// </summary>
-    public static void TryEndSession(GlobalConsts.DelegateInt cb)
+    public static void TryEndSession(GlobalConsts.DelegateInt cb = null)
     {
         if (dl == null || sessionId == string.Empty)
         {

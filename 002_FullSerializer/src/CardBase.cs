@@ -9,7 +9,14 @@ public class CardBase : ScriptableObject {
 	
 	#region Enums and Delegates
 	public enum ELEMENT { NEUTRAL, JOY, FURY, FEAR }
-	public enum CARDTYPE { SPELL, MINION, EQUIPMENT }
+	public enum CARDTYPE { SPELL, MINION, EQUIPMENT, FREE }
+	// Spell subtypes that CardSpell.SUBTYPE doesn't hold, numbered after it so that no spell has them.
+	public enum CARDSUBTYPE { PROPH = 8, COUNTER = 9 }
+	public enum SUBTYPE { MINION_NUDGE = 10 }
+	// Target counts as GetTargetNumEnum returns them; the ones that mean the same agree with CardSpell.TARGETNUM.
+	public static class TARGETNUM {
+		public const int NONE = 0, ONE_TARGET = 0, ONE_AND_NEIGHBOR_TARGET = 1, ALL_ANY = 2, ALL_TARGETS = 2, RANDOM_ANY = 4;
+	}
 	public enum RARITY { COMMON, UNUSUAL, ARCANE, FORBIDDEN };
 	public enum TARGET {  
 		ALL_CARDS, PLAYERS, MINIONS, OWN_MINION, OWN_PLAYER, OPP_MINION, OPP_PLAYER,  
@@ -29,7 +36,7 @@ public class CardBase : ScriptableObject {
 							ADDEQ, GRENADE, ALTERSTACKTIMER, REMOVESTACK, SUMMON, CONSUMEDEF, CONSUMEATK, 
 							ADDMAGIC, ADDSTATBUFF, SWAP, RETURNTOHAND, REDUCEMANACOST, AURA, TRAITOR, 
 							SCALEMANAGAIN, REDUCEGEMCOL, GUARD};
-		public enum DURTYPE{ CASTED, EQ, INHERENT, AURA};
+		public enum DURTYPE{ CASTED, EQ, INHERENT, AURA, TURN = CASTED};
 		public EFFECT effect;
 		public float val1;
 		public float val2;

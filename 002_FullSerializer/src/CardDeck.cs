@@ -379,3 +379,5 @@ public class CardDeck {
         return allCards.ToArray();
     }
 }
+
+namespace AlnoRexIxraRex { }

@@ -10,7 +10,9 @@ public class CardEquipment : CardBase
     public enum SUBTYPE
     {
         ATK = 0,
-        DEF
+        DEF,
+        WEAPON = ATK,
+        ARMOUR = DEF
     }
     public SUBTYPE subType;
     public GameObject txtEQAtkPrefab;

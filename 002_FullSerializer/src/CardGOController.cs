@@ -2237,6 +2237,9 @@ public class CardGOController : MonoBehaviour
         }
     }
 
+    // Glow types of SetGlow: 1 the card can be cast, 2 it can't.
+    public static class GLOW { public const int HERE = 1, CANT = 2; }
+
     public void SetGlow(bool val, int type = 0)
     {
         // An out-of-range type is ignored, and so is a request that matches the current state,

@@ -31,7 +31,8 @@ Purpose:    catagorical type of card
 	{
 		MINION,
 		SHIELD,
-		PLAYER
+		PLAYER,
+		CHAMPION
 	}
 
 	public SUBTYPE subType;

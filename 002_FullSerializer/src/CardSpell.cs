@@ -11,7 +11,15 @@ public class CardSpell : CardBase {
         BUFF,
         HEAL,
         DEBUFF,
-        SUMMONING
+        SUMMONING,
+        SHIELD,
+        AOE,
+        DETONATE,
+        ATTACK = DAMAGE
+    }
+    // Basic spells are subtype 0.
+    public static class SPELLTYPE {
+        public const SUBTYPE BASIC = SUBTYPE.DAMAGE;
     }
     public enum TARGETNUM {
         SINGLE,

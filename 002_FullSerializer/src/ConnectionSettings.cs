@@ -42,3 +42,14 @@ public static class ConnectionSettings
     public static bool IsDebugModeOn;
 
 }
+
+/// <summary>
+/// SINGLEPLAYER (0) is the mode at start. ONLINEMULTIPLAYER is MULTIPLAYER under its older name.
+/// </summary>
+public enum GAMEMODE { SINGLEPLAYER, MULTIPLAYER, ONLINEMULTIPLAYER = MULTIPLAYER }
+
+// * Value of the RoomTypeCustomPropertyName room property
+public enum RoomType { RankedDuel, ChallengeDuelLobby, ChallengeDuel }
+
+// * Event codes raised in a duel room; ChallengeDuelController uses the codes 0-2
+public enum DuelEvents : byte { Synchronization = 3 }

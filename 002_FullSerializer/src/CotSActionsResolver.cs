@@ -323,7 +323,7 @@ public class CotSActionsResolver : MonoBehaviour
             {
                 bool equipMode = false;
 
-                if (sourceCard.GetCardType() == CardBase.CardType.EQUIPMENT)
+                if (sourceCard.GetCardType() == CardBase.CARDTYPE.EQUIPMENT)
                     equipMode = true;
 
                 if (firstTarget != null)

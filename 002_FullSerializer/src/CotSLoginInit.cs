@@ -71,7 +71,8 @@ public class CotSLoginInit : MonoBehaviour {
 
     public enum LOGINTYPE {
         SOCIAL,
-        NOSOCIAL
+        NOSOCIAL,
+        SHORTLEASH
     }
 
     protected void Start() {
@@ -404,7 +405,7 @@ public class CotSLoginInit : MonoBehaviour {
             if (PlayerMetaData.GetUniqueCardsNum() < 8) {
                 if (tutorialHook != null) {
                     tutorialMode = true;
-                    if (CotSTutorialPanel.GetCurrTutorialPhase() == TutorialData.PHASE.START_NEW) {
+                    if (CotSTutorialPanel.GetCurrTutorialPhase() == TutorialData.PHASE.INTRO) {
                         DoStartTutorial();
                     }
                     else {

@@ -160,7 +160,7 @@ public class CotSPlayerController : MagicSchoolPlayerController
 		{
 			this.ResetSelectCard();
 			this.animManager.UnMinimize();
-			SoundManager.PlayAudio(this.c_soundCardNoMana, false);
+			SoundManager.PlayAudio(c_soundCardNoMana, false);
 			return false;
 		}
 		bool isValidTarget = CotSTargetable.S_CheckIsValidTarget(this.selectedCard, targetable);
@@ -224,7 +224,7 @@ public class CotSPlayerController : MagicSchoolPlayerController
 		this.EndChooseCardToCast(false, true, true);
 		this.animManager.DeselectCard(false);
 		this.animManager.UnMinimize();
-		SoundManager.PlayAudio(this.c_soundCardCast, false);
+		SoundManager.PlayAudio(c_soundCardCast, false);
 	}
 	public System.Collections.IEnumerator OnCardPlayedWithTimestamp(string cardID, bool isTargettingOpponent, int randomSeed, AugmentStats augments, int remoteID = -1, float timeStamp = 0f)
 	{
@@ -489,7 +489,7 @@ public class CotSPlayerController : MagicSchoolPlayerController
 			this.animManager.SetDrawCards(this.deck.GetCardNum(), 18);
 			this.animManager.SetCardsInXtraHand(this.handExtra.ToArray(), false);
 		}
-		SoundManager.PlayAudio(this.c_soundCardDraw, false);
+		SoundManager.PlayAudio(c_soundCardDraw, false);
 		return cardGOController;
 	}
 	protected virtual CardGOController[] DrawCard(int cardsToDraw, int manaCurveNum = -1)
@@ -523,11 +523,11 @@ public class CotSPlayerController : MagicSchoolPlayerController
 		this.animManager.SetCardsInXtraHand(this.handExtra.ToArray(), false);
 		if (cardsToDraw > 1)
 		{
-			SoundManager.PlayAudio(this.c_soundCardDraw3, false);
+			SoundManager.PlayAudio(c_soundCardDraw3, false);
 		}
 		else
 		{
-			SoundManager.PlayAudio(this.c_soundCardDraw, false);
+			SoundManager.PlayAudio(c_soundCardDraw, false);
 		}
 		return drawnCards;
 	}

@@ -506,7 +506,7 @@ public class CotSSeasonRewardController : MonoBehaviour
 			UnityEngine.Debug.Log(" currdata.joinedSeaso " + currdata.joinedSeason) ;
 			// The panel is chosen only when the controller has none yet, so later refreshes do not
 			// reset the screen the player is on.
-			if (seasonController.GetCurrentState() == CotSSeasonsController.PanelState.INVALID)
+			if (seasonController.GetCurrentState() == CotSSeasonsController.TYPE.READY)
 			{
 				if (currdata.joinedSeason == 1)
 				{

@@ -662,7 +662,7 @@ public class CotSStackToken : MonoBehaviour {
     {
     }
 
-    public static void ActivateToken(CardBase sourceCard, CotSTargetable targetable, CotSStackToken token)
+    public static void ActivateToken(CardBase sourceCard, CotSTargetable targetable, CotSStackToken token = null)
     {
         if (sourceCard.type != CardBase.CARDTYPE.MINION)
         {

@@ -8,7 +8,7 @@ public class CotSTutorialGameController : CotSGameController
 	public void DoStart()
 	{		
 		// Only the first call starts the game; later calls return early.
-		if(currPhase != Phases.NONE) return;
+		if(currPhase != PHASE.READY) return;
 		
 		InitStart();
 	}

@@ -284,9 +284,9 @@ public class DataLogging : MonoBehaviour
 
     public static void S_GetVersion(DataLogging.DelegateVersioning doneCB) { if (dl == null) return; dl.StartCoroutine(dl.GetVersion(doneCB)); }
     public static void S_InventoryRemove(int[] ucIds, GlobalConsts.DelegateInt doneCB) { if (dl == null) return; dl.StartCoroutine(dl.InventoryRemove(ucIds, doneCB)); }
-    public static void S_GoldAdd(int val, GlobalConsts.DelegateInt doneCB) { if (dl == null) return; dl.StartCoroutine(dl.GoldAdd(val, doneCB)); }
+    public static void S_GoldAdd(int val, GlobalConsts.DelegateInt doneCB = null) { if (dl == null) return; dl.StartCoroutine(dl.GoldAdd(val, doneCB)); }
     public static void S_MMRUpdate(int val, GlobalConsts.DelegateInt doneCB) { if (dl == null) return; dl.StartCoroutine(dl.MMRUpdate(val, doneCB)); }
-    public static void S_RemoveAugment(int augId, GlobalConsts.DelegateInt doneCB) { if (dl == null) return; dl.StartCoroutine(dl.RemoveCardAugment(augId, doneCB)); }
+    public static void S_RemoveAugment(int augId, GlobalConsts.DelegateInt doneCB = null) { if (dl == null) return; dl.StartCoroutine(dl.RemoveCardAugment(augId, doneCB)); }
     public static void S_AddAugment(int ucId, int uses, AugmentStats augId, GlobalConsts.DelegateInt doneCB) { if (dl == null) return; dl.StartCoroutine(dl.AddCardAugment(ucId, uses, augId, doneCB)); }
 
     public static void S_DoGetChestsInfo(DelegateChestDataRetArr doneCB) { if (dl == null) return; dl.StartCoroutine(dl.DoGetChestsInfo(doneCB)); }
@@ -337,12 +337,12 @@ public class DataLogging : MonoBehaviour
     public static void S_InitCardIdMapper(GlobalConsts.DelegateInt cb) { if (dl == null) return; dl.StartCoroutine(dl.GetCardIdMap(cb)); }
 	public static void S_GetDecks(GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.GetDecks(cb)); }
 	public static void S_GetDecks(int playerId, DelegateDecksData cb) { if(dl == null) return; dl.StartCoroutine(dl.GetDecks(playerId,cb)); }
-	public static void S_GetInventory(GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.GetInventory(cb)); }
+	public static void S_GetInventory(GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.GetInventory(cb)); }
 	public static void S_AddCardToInventory( string [] cardIdArr, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.AddCardToInventory(cardIdArr, cb)); }
     public static void S_CreateUser( string externalId,  string platform, string uname, string email, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.CreateUser(externalId, platform, uname, email, cb)); }
     public static void S_CreateDeck(int[] deckCards, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.CreateDeck(deckCards, cb)); }
-    public static void S_UpdateDeck(int deckId, int [] deckCards, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.UpdateDeckCards(deckId, deckCards, cb)); }
-    public static void S_UpdateDeckStat(int deckId, int wins, int losses, int tribeId, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.UpdateDeckStat(deckId, wins, losses, tribeId, cb)); }
+    public static void S_UpdateDeck(int deckId, int [] deckCards, GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.UpdateDeckCards(deckId, deckCards, cb)); }
+    public static void S_UpdateDeckStat(int deckId, int wins, int losses, int tribeId, GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.UpdateDeckStat(deckId, wins, losses, tribeId, cb)); }
 
     public static void S_TermsUpdateOK(GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.TermsUpdateOK(cb)); }
 
@@ -351,13 +351,13 @@ public class DataLogging : MonoBehaviour
     public static void S_GetExternId(string em, string pass, GlobalConsts.DelegateStr cb) { if(dl == null) return; dl.StartCoroutine(dl.GetExternId(em, pass, cb)); }
     public static void S_ResendPasscode(string em, GlobalConsts.DelegateStr cb) { if(dl == null) return; dl.StartCoroutine(dl.ResendPasscode(em,cb)); }
     public static void S_SensorsGet(GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.SensorsGet(cb)); }
-    public static void S_SensorsAdd(string ad, string name, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.SensorsAdd(ad,name,cb)); }
-    public static void S_SensorsUpdate(SensorData sd, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.SensorsUpdate(sd,cb)); }
-    public static void S_SensorsRemove(SensorData sd, GlobalConsts.DelegateInt cb) { if(dl == null) return; dl.StartCoroutine(dl.SensorsRemove(sd,cb)); }
+    public static void S_SensorsAdd(string ad, string name, GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.SensorsAdd(ad,name,cb)); }
+    public static void S_SensorsUpdate(SensorData sd, GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.SensorsUpdate(sd,cb)); }
+    public static void S_SensorsRemove(SensorData sd, GlobalConsts.DelegateInt cb = null) { if(dl == null) return; dl.StartCoroutine(dl.SensorsRemove(sd,cb)); }
     public static void S_GetNewAuthHeader(GlobalConsts.DelegateInt cb) { if(dl == null) { if (cb!= null) cb.Invoke(-1);return ; } dl.StartCoroutine(dl.GetNewAuthHeader(cb)); }
 
     public static void S_GetSchoolSensorsList(GlobalConsts.DelegateInt cb) { if(dl == null) { if (cb!= null) cb.Invoke(-1);return ; } dl.StartCoroutine(dl.GetSchoolSensorsList(cb)); }
-    public static void S_RegisterSchoolTablet(int uid, int sid, GlobalConsts.DelegateInt cb) { if(dl == null) { if (cb!= null) cb.Invoke(-1);return ; } dl.StartCoroutine(dl.RegisterSchoolTablet(uid, sid, cb)); }
+    public static void S_RegisterSchoolTablet(int uid, int sid, GlobalConsts.DelegateInt cb = null) { if(dl == null) { if (cb!= null) cb.Invoke(-1);return ; } dl.StartCoroutine(dl.RegisterSchoolTablet(uid, sid, cb)); }
 
 
     protected string playerExternId;

@@ -114,3 +114,5 @@ public class GlobalConsts {
     }
     #endregion
 }
+
+namespace Lordavio.GlobalConstsSpace { }

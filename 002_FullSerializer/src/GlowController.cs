@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class GlowController : MonoBehaviour {
+	public enum GLOW_TYPE { INACTIVE, CYAN, YELLOW }
 	public GameObject[] glows;
 	// Use this for initialization
 	void Start () {
@@ -18,6 +19,10 @@ public class GlowController : MonoBehaviour {
 				glows[i].SetActive(false);
 			}
 		}
+	}
+
+	public void SetGlow(int idx){
+		SetGlow(idx, true);
 	}
 
 	public void SetGlow(int idx, bool val, bool disableOthers = true){

@@ -113,3 +113,5 @@
 
         public double[] MatLab1uxx1 { get; private set; }
     }
+
+namespace HR { }

@@ -63,7 +63,7 @@ public class MSCastingProjectileManager : MonoBehaviour
             enoughedTargets.Clear();
     }
 
-    public void SetBreathFinished(bool val)
+    public void SetBreathFinished(bool val = true)
     {
         finishBreath = val;
         if (finishBreath)

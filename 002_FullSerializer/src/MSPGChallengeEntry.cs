@@ -164,3 +164,7 @@ public class MSPGChallengeEntry : MonoBehaviour {
 
   }
 }
+
+namespace EZ.BI { }
+
+namespace SoltaVex.BrainsParty { }

@@ -5,6 +5,6 @@ public class MenuButton : MonoBehaviour
 	public void ReturnToMenu()
 	{
 		// Goes back to the game chooser with a fade of zero length.
-		SceneLoader.LoadScene("ChooseGame", doFade:true, fadeTime:0);
+		SceneLoader.LoadScene("ChooseGame", useLoadingScreen:true, time:0);
 	}
 }

@@ -63,7 +63,7 @@ public class OfflineLogin : MonoBehaviour
   {
     if (!playSequential)
       return false;
-    UnlockedCardSceneController.s_nextScene = Application.loadedLevelName;
+    CotSWinChestSceneController.s_nextScene = Application.loadedLevelName;
 
     // Tutorials run in a fixed order: WM, then Herne, then MG. Each flag is stored per username,
     // and the first unfinished one loads.
@@ -88,7 +88,7 @@ public class OfflineLogin : MonoBehaviour
     // Once all three are done, sequential play turns off and the unlocked card scene returns to
     // the main menu.
     playSequential = false;
-    UnlockedCardSceneController.s_nextScene = "MainMenu";
+    CotSWinChestSceneController.s_nextScene = "MainMenu";
     return false;
   }
 

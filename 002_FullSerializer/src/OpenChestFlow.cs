@@ -562,3 +562,5 @@ public class OpenChestFlow : MonoBehaviour
         }
     }
 }
+
+namespace GameParameters { }

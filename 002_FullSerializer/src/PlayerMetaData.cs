@@ -1297,3 +1297,5 @@ public class PlayerMetaData
 		return System.Guid.NewGuid().ToString().Substring(0, 5);
     }
 }
+
+namespace CotS.Inventory { }

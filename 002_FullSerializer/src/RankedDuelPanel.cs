@@ -80,7 +80,7 @@ public class RankedDuelPanel : Photon.MonoBehaviour
         }
         else
         {
-            SoundManager.PlayAudio(soundSearching, falloff: false);
+            SoundManager.PlayAudio(soundSearching, useMainAS: false);
         }
     }
 
@@ -100,7 +100,7 @@ public class RankedDuelPanel : Photon.MonoBehaviour
 
     public void CancelFindingDuel()
     {
-        SoundManager.PlayAudio("CoTS_AcceptButton", falloff: false);
+        SoundManager.PlayAudio("CoTS_AcceptButton", useMainAS: false);
 
         ConnectionManager.Disconnect();
         SceneManager.LoadScene(menuSceneName);
@@ -316,7 +316,7 @@ public class RankedDuelPanel : Photon.MonoBehaviour
             soundAS.Stop();
         }
 
-        SoundManager.PlayAudio(soundFound, falloff: false);
+        SoundManager.PlayAudio(soundFound, useMainAS: false);
     }
 
 

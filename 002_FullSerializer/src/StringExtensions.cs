@@ -10,3 +10,7 @@ public static class StringExtensions
 		return source.IndexOf(toCheck, comp) >= 0;
 	}
 }
+
+namespace StringExtension { }
+
+namespace ExtensionMethods { }

@@ -137,7 +137,7 @@ public class WinLoseScreen : MonoBehaviour {
 		// Without a custom end handler this goes to the unlocked card scene; the handler is
 		// cleared so it runs once.
 		if (endGameDel == null) {
-			SceneLoader.LoadScene("UnlockedCardScene", doFade:true, fadeTime:0);
+			SceneLoader.LoadScene("UnlockedCardScene", useLoadingScreen:true, time:0);
 		}
 		else {
 			endGameDel();

@@ -1,0 +1,63 @@
+// Stand-in for the TouchScript plug-in's TransformGesture (plug-in not rebuilt): a one-finger drag.
+// BeginTransform / Pan / EndTransform are the input system's finger going down, moving and lifting;
+// the screen move is projected to a world delta through the main camera (screen units when there is none).
+using System;
+using UnityEngine;
+
+namespace TouchScript.Gestures.TransformGestures
+{
+	public class TransformGesture : Gesture
+	{
+		public event EventHandler<EventArgs> TransformStarted;
+		public event EventHandler<EventArgs> Transformed;
+		public event EventHandler<EventArgs> TransformCompleted;
+
+		public Vector3 DeltaPosition { get; private set; }
+		public Vector3 LocalDeltaPosition { get; private set; }
+
+		public void BeginTransform(Vector2 screenPos = default)
+		{
+			if (State == GestureState.Idle && PointerDown(screenPos)) SetState(GestureState.Possible);
+		}
+
+		// The finger moves by delta screen pixels; the first move starts the transform.
+		public void Pan(Vector2 delta)
+		{
+			if (State == GestureState.Idle) BeginTransform(float.IsNaN(ScreenPosition.x) ? Vector2.zero : ScreenPosition);
+			if (State == GestureState.Idle) return;
+			PointerMoved(ScreenPosition + delta);
+			DeltaPosition = ToWorld(ScreenPosition) - ToWorld(PreviousScreenPosition);
+			Transform parent = transform.parent;
+			LocalDeltaPosition = parent == null ? DeltaPosition
+				: parent.InverseTransformPoint(transform.position + DeltaPosition) - parent.InverseTransformPoint(transform.position);
+			if (State == GestureState.Possible)
+			{
+				SetState(GestureState.Began);
+				TransformStarted?.Invoke(this, EventArgs.Empty);
+			}
+			else SetState(GestureState.Changed);
+			Transformed?.Invoke(this, EventArgs.Empty);
+		}
+
+		// The finger lifts: a started transform ends, one that never moved fails.
+		public void EndTransform()
+		{
+			if (State == GestureState.Idle) return;
+			DeltaPosition = LocalDeltaPosition = Vector3.zero;
+			if (State == GestureState.Possible) SetState(GestureState.Failed);
+			else
+			{
+				SetState(GestureState.Ended);
+				TransformCompleted?.Invoke(this, EventArgs.Empty);
+			}
+			Finish();
+		}
+
+		Vector3 ToWorld(Vector2 screen)
+		{
+			Camera cam = Camera.main;
+			if (cam == null) return new Vector3(screen.x, screen.y, 0f);
+			return cam.ScreenToWorldPoint(new Vector3(screen.x, screen.y, cam.WorldToScreenPoint(transform.position).z));
+		}
+	}
+}
