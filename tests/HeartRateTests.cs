@@ -43,15 +43,14 @@ namespace Tests {
             HRAlgorithm alg = HRAlgorithm.GetInstance();
             alg.StartLive();
             float[] expected = rr.Select(v => (float)alg.RunAlgorithmLive(v)).ToArray();
-            var breathing = new GameObject("Reference").AddComponent<HeartRateBreathingCalculator>();
-            foreach (int v in rr) breathing.AddHeartRateInterval((uint)v);
             Assert.Equal(rr.Select(v => (double)v), intervals);
             Assert.Equal(expected, packets.Select(p => p.score));
             Assert.Equal(rr.Select(v => (float)v), packets.Select(p => p.rr));
             Assert.Equal((int)Math.Round(60000.0 / rr.Last()), HRVReader.GetPulseRate());
             Assert.Equal(expected.Last(), wrapper.HRV);
             Assert.Equal((uint)rr.Last(), HeartRateBreathingCalculator.GetLastReading());
-            Assert.Equal(breathing.RealGetCurrFrac(), HeartRateBreathingCalculator.GetCurrFrac());
+            // Last 790 between the mean of the two shortest (760, 770) and of the two longest (970, 960).
+            Assert.Equal(1f - (790f - 765f) / (965f - 765f), HeartRateBreathingCalculator.GetCurrFrac());
         }
 
         [Fact]

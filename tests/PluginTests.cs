@@ -29,39 +29,29 @@ namespace Tests {
         }
 
         [Fact]
-        public void TestAlgorithmsOfflineRunsLR32OnHRData() {
+        public void TestAlgorithmsOfflineScoresHRDataWithLR32ThroughTheFFT() {
             Player.Reset();
             var metrics = new GameObject("metrics").AddComponent<MetricsInput>();
             Player.Frame(); // Start makes the algorithms and the data
 
             metrics.TestAlgorithmsOffline();
 
-            var lr32 = (LR32Algorithm)Private(metrics, "testRunLR32");
-            var results = (List<double>)Private(lr32, "metricResults");
-            Assert.Equal(new HRData().MatLab1uxx1.Length, results.Count);
-            Assert.All(results.Take(32), r => Assert.Equal(0.0, r));
-            // Its frequency axis is all zeros (1 / 32 in integer maths), so the line fit over the FFT has no slope: NaN.
-            Assert.All(results.Skip(32), r => Assert.True(double.IsNaN(r)));
+            var results = (List<double>)Private(Private(metrics, "testRunLR32"), "metricResults");
+            double[] rr = new HRData().MatLab1uxx1;
+            Assert.Equal(rr.Length, results.Count);
+            Assert.All(results.Take(32), r => Assert.Equal(0.0, r)); // fewer than 33 intervals: no score
+            Assert.Equal(ExpectedLR32(rr.Skip(1).Take(32).ToArray()), results[32], 5);
+            Assert.Equal(ExpectedLR32(rr.Skip(rr.Length - 32).ToArray()), results[rr.Length - 1], 5);
         }
 
-        [Fact]
-        public void LR32ScoreIsTheInterceptOfALineFittedToTheWindowsSpectrum() {
-            double[] rr = new HRData().MatLab1uxx1.Take(33).ToArray();
-            var lr32 = new LR32Algorithm { sampleRate = 32 }; // frequency axis 1..16
-            lr32.StartLive();
-
-            double score = 0;
-            foreach (double v in rr) score = lr32.RunAlgorithmLive(v);
-
-            // Amplitudes 2|X[k]|, k = 1..16, of the newest 32 intervals by a plain DFT; least squares on k.
-            double[] x = rr.Skip(1).ToArray();
+        // |intercept| / 60 (held to 0..1) of the least-squares line through the amplitudes 2|X[k]|, k = 1..16,
+        // of the window's plain DFT (the intercept is the same whatever the frequency step).
+        static double ExpectedLR32(double[] x) {
             double[] amp = Enumerable.Range(1, 16).Select(k => 2 * Math.Sqrt(
                 Math.Pow(x.Select((v, n) => v * Math.Cos(2 * Math.PI * k * n / 32)).Sum(), 2) +
                 Math.Pow(x.Select((v, n) => v * Math.Sin(2 * Math.PI * k * n / 32)).Sum(), 2))).ToArray();
-            double slope = Enumerable.Range(1, 16).Select((k, i) => (k - 8.5) * (amp[i] - amp.Average())).Sum()
-                / Enumerable.Range(1, 16).Select(k => (k - 8.5) * (k - 8.5)).Sum();
-            double intercept = amp.Average() - slope * 8.5;
-            Assert.Equal(Math.Min(Math.Abs(intercept), 60) / 60, score, 5);
+            double slope = amp.Select((a, i) => (i - 7.5) * (a - amp.Average())).Sum() / Enumerable.Range(0, 16).Sum(i => (i - 7.5) * (i - 7.5));
+            return Math.Min(Math.Abs(amp.Average() - slope * 8.5), 60) / 60;
         }
 
         static object Private(object o, string field) =>

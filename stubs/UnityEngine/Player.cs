@@ -128,6 +128,36 @@ namespace UnityEngine
 					if (!co.m_done && co.EndOfFrameWait == endOfFrame && co.Ready()) co.Step();
 		}
 
+		// For the host: fills each scene reference of a component that a scene would hold and that is
+		// still null with a blank placeholder (a child object, a component on one, or an empty asset).
+		// Placeholder components of the game's own types are filled the same way, depth levels down.
+		public static void FillPlaceholders(Component c, int depth = 2)
+		{
+			foreach (var f in Object.SerializedFields(c.GetType()))
+			{
+				Type t = f.FieldType;
+				if (!typeof(Object).IsAssignableFrom(t) || t.IsAbstract || Object.Alive((Object)f.GetValue(c))) continue;
+				if (t == typeof(GameObject)) f.SetValue(c, Child(c, f.Name));
+				else if (typeof(Component).IsAssignableFrom(t))
+				{
+					if (t == typeof(Transform) || t == typeof(RectTransform)) { f.SetValue(c, Child(c, f.Name).transform); continue; }
+					if (depth <= 0 && t.Assembly != typeof(Player).Assembly) continue;
+					Component p = Child(c, f.Name).AddComponent(t);
+					f.SetValue(c, p);
+					if (depth > 0) FillPlaceholders(p, depth - 1);
+				}
+				else if (t.GetConstructor(Type.EmptyTypes) != null)
+					f.SetValue(c, ((Object)Activator.CreateInstance(t)).WithName(f.Name));
+			}
+		}
+		static GameObject Child(Component c, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParentRaw(c.transform);
+			return go;
+		}
+		static Object WithName(this Object o, string n) { o.name = n; return o; }
+
 		public static void RunFrames(int n) { for (int i = 0; i < n && !QuitRequested; i++) Frame(); }
 
 		// Runs frames until done() holds or maxSeconds of scaled game time have passed.
