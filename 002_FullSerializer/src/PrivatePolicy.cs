@@ -105,7 +105,7 @@ public class PrivatePolicy : MonoBehaviour {
 		showing = false;
 	}
 
-	public void ShowMenu(GlobalConsts.DelegateInt onDone = null, bool doSetBackend = true)
+	public void ShowMenu(GlobalConsts.DelegateInt onDone = null, bool doSetBackend = false)
 	{
 		if (showing) return;
 		gameObject.SetActive (true);

@@ -65,6 +65,9 @@ namespace ServerStandIn
 		public readonly List<Augment> Augments = new List<Augment>();
 		public readonly List<Deck> Decks = new List<Deck>();
 		public readonly List<Sensor> Sensors = new List<Sensor>();
+		// The school's own sensors (the "school MT list"), apart from the sensors players save on their accounts;
+		// connecting to one marks the device as a school tablet. None unless added here.
+		public readonly List<Sensor> SchoolSensors = new List<Sensor>();
 		public readonly List<Tablet> Tablets = new List<Tablet>();
 		public readonly List<Season> Seasons = new List<Season>();
 		public readonly List<SeasonUser> SeasonUsers = new List<SeasonUser>();
@@ -244,11 +247,12 @@ namespace ServerStandIn
 					return SensorJson(s);
 				},
 				["DELETE /api/users/sensors/remove"] = r => { Sensors.Remove(FindSensor(r.QI("sensor_id"))); return new { status = "ok" }; },
-				["GET /api/sensors/registered/all"] = r => Sensors.Select(s => new { id = s.Id, uidd = s.Uidd ?? "", mac_address = s.MacAddress ?? "" }),
+				["GET /api/sensors/registered/all"] = r => SchoolSensors.Select(s => new { id = s.Id, uidd = s.Uidd ?? "", mac_address = s.MacAddress ?? "" }),
 				["POST /api/tablets/register"] = r =>
 				{
 					User u = FormUser(r);
-					Sensor s = FindSensor(r.FI("sensor_id"));
+					Sensor s = SchoolSensors.Find(x => x.Id == r.FI("sensor_id"));
+					if (s == null) throw new HttpError(404, "School sensor " + r.F("sensor_id") + " not found");
 					Tablet t = new Tablet { Id = Next<Tablet>(), UserId = u.Id, SensorId = s.Id, DeviceModel = r.F("deviceModel"), DeviceName = r.F("deviceName"),
 						DeviceType = r.F("deviceType"), DeviceUniqueIdentifier = r.F("deviceUniqueIdentifier") };
 					Tablets.Add(t);

@@ -1,0 +1,178 @@
+// The duel scene against the AI (GlobalConsts.vsAIScene, "CotS_MainGame"): puts in place the objects the
+// scene holds, wired as the scene wires them, with blank placeholders for its art. Prefabs that the scene's
+// scripts instantiate are templates kept under an inactive holder, so that, as prefab assets, they neither
+// wake nor are found until they are instantiated.
+using TouchScript.Gestures;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class DuelScene
+{
+	public static void Build()
+	{
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+
+		// Prefabs: a card in hand, the two stack tokens and the casting animation.
+		GameObject explosion = Child(prefabs, "CardExplosion");
+		GameObject cardPrefab = Child(prefabs, "CardGO");
+		CardGOController cardTemplate = cardPrefab.AddComponent<CardGOController>();
+		cardTemplate.cardMeshes = Child(cardPrefab, "CardMeshes");
+		cardTemplate.explosionPrefab = explosion;
+		cardPrefab.AddComponent<TapGesture>();
+		GameObject tokenPrefab = TokenPrefab(prefabs, "StackToken");
+		GameObject creatureTokenPrefab = TokenPrefab(prefabs, "CreatureToken");
+		GameObject castAnimPrefab = Child(prefabs, "CardCastAnim");
+		castAnimPrefab.AddComponent<CotSCastCardAnim>();
+		castAnimPrefab.AddComponent<Animator>();
+		castAnimPrefab.AddComponent<AnimEventController>();
+		castAnimPrefab.AddComponent<AnimClipEnd>();
+
+		// Scene objects, inactive while their references are set, as a loaded scene wakes them.
+		GameObject root = new GameObject("CotS_MainGame");
+		root.SetActive(false);
+
+		root.AddComponent<ObjectPooling>();
+
+		GameObject winLoseGO = Child(root, "WinLoseScreen");
+		WinLoseScreen winLose = winLoseGO.AddComponent<WinLoseScreen>();
+		winLose.winGO = new[] { Child(winLoseGO, "Win") };
+		winLose.loseGO = new[] { Child(winLoseGO, "Lose") };
+		winLose.drawGO = new[] { Child(winLoseGO, "Draw") };
+		foreach (GameObject go in new[] { winLose.winGO[0], winLose.loseGO[0], winLose.drawGO[0] }) go.SetActive(false);
+		winLose.addText = Child(winLoseGO, "Text").AddComponent<Text>();
+		winLose.addText2 = Child(winLoseGO, "Text2").AddComponent<Text>();
+		winLoseGO.SetActive(false);
+
+		GameObject controllerGO = Child(root, "GameController");
+		CotSGameController controller = controllerGO.AddComponent<CotSGameController>();
+		controller.gameEndGO = winLose;
+		controllerGO.AddComponent<CountdownSynchronization>();
+
+		Child(root, "GameState").AddComponent<CotSGameState>();
+
+		GameObject stackGO = Child(root, "Stack");
+		CotSStack stack = stackGO.AddComponent<CotSStack>();
+		stack.p1StackParent = Child(stackGO, "P1Stack").transform;
+		stack.p2StackParent = Child(stackGO, "P2Stack").transform;
+		stack.tempMidPoint1 = Child(stackGO, "MidPoint1").transform;
+		stack.tempMidPoint2 = Child(stackGO, "MidPoint2").transform;
+		stack.cotsTokenPrefab = tokenPrefab;
+		stack.cotsCreatureTokenPrefab = creatureTokenPrefab;
+
+		CotSActionsResolverStacking resolver = Child(root, "ActionsResolver").AddComponent<CotSActionsResolverStacking>();
+		resolver.resolveOnAdd = true;
+		resolver.queueStackManager = stack;
+
+		GameObject animGO = Child(root, "GameAnimManager");
+		CotSGameAnimManager anims = animGO.AddComponent<CotSGameAnimManager>();
+		anims.animParent = Child(animGO, "AnimParent").transform;
+		anims.cardCastAnimPrefab = castAnimPrefab;
+
+		CotSPlayerController player = PlayerObjects(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
+		player.gameObject.tag = "Player";
+		CotSPlayerController ai = PlayerObjects(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
+
+		MSBoardManager board = Child(root, "Board").AddComponent<MSBoardManager>();
+		board.playerData.mspc = player;
+		board.playerData.playerCard = player.playerCardGO;
+		board.opponentData.mspc = ai;
+		board.opponentData.playerCard = ai.playerCardGO;
+
+		TargettingCursor cursor = Child(root, "TargettingCursor").AddComponent<TargettingCursor>();
+		Player.FillPlaceholders(cursor, 0);
+
+		root.SetActive(true);
+	}
+
+	// A player as the scene holds it: the controller with its HRV, mana, play and network parts, its avatar
+	// card (targetable), its hand animator, and the stack its minions and spells queue on (targetable).
+	static CotSPlayerController PlayerObjects(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack)
+	{
+		GameObject go = Child(root, name);
+		go.AddComponent<PhotonView>().viewID = main ? 1 : 2;
+		HRVWrapper hrv = go.AddComponent<HRVWrapper>();
+		CotSManaAccumulator mana = main ? go.AddComponent<CotSManaAccumulator>() : go.AddComponent<CotSManaAccumulatorAI>();
+		mana.hrvWrapper = hrv;
+		CotSPlayerController pc = main ? go.AddComponent<CotSPlayerController>() : go.AddComponent<CotSPlayerAI>();
+		go.AddComponent<PlayCardWrapper>();
+		pc.isMainPlayer = main;
+		pc.hrvWrapper = hrv;
+		pc.manaAccumulator = mana;
+		pc.cardGOPrefab = cardPrefab;
+		pc.cardStartPosition = Child(go, "CardStart").transform;
+
+		CardPlayer card = ScriptableObject.CreateInstance<CardPlayer>();
+		card.name = card.cardId = card.dispName = name;
+		card.targetType = CardBase.TARGET.ALL_CARDS;
+		pc.playerCard = card;
+
+		GameObject avatarGO = Child(go, "Avatar");
+		PlayerCardGO avatar = avatarGO.AddComponent<PlayerCardGO>();
+		avatar.owner = pc;
+		pc.playerCardGO = avatar;
+		CotSTargetable avatarTarget = avatarGO.AddComponent<CotSTargetable>();
+		avatarTarget.targetType = CotSTargetable.TARGETABLETYPE.AVATAR;
+		avatarTarget.cgo = avatar;
+		avatarTarget.owner = pc;
+
+		MSPlayerAnimManager hand = Child(go, "Hand").AddComponent<MSPlayerAnimManager>();
+		hand.mspc = pc;
+		pc.animManager = hand;
+
+		CotSTargetable stackTarget = stackGO.AddComponent<CotSTargetable>();
+		stackTarget.targetType = CotSTargetable.TARGETABLETYPE.STACK;
+		stackTarget.stack = stack;
+		stackTarget.owner = pc;
+		return pc;
+	}
+
+	// A stack token: its controller, the targetable a queued card is aimed through, the follower that moves
+	// it along the stack, its attack animation and the pivots it turns toward its target.
+	static GameObject TokenPrefab(GameObject prefabs, string name)
+	{
+		GameObject go = Child(prefabs, name);
+		CotSStackToken token = go.AddComponent<CotSStackToken>();
+		token.targetable = go.AddComponent<CotSTargetable>();
+		token.targetFollower = go.AddComponent<TargetFollower>();
+		go.AddComponent<Animator>();
+		token.anims = go.AddComponent<AnimEventController>();
+		go.AddComponent<AnimClipEnd>();
+		token.mainPivot = Child(go, "MainPivot").transform;
+		token.counterPivot = Child(token.mainPivot.gameObject, "CounterPivot").transform;
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+}
+
+// Stands in for an animation clip of the scene's prefabs (the card casting, a token's attack), which the
+// engine stand-in does not play: once the Animator's start trigger is set, the clip runs for its length and
+// its last frame's event calls AnimEventController.AnimEndCB, as the clip's animation event does.
+public class AnimClipEnd : MonoBehaviour
+{
+	public float length = 0.5f;
+	protected float left = -1f;
+
+	void Update()
+	{
+		Animator anim = GetComponent<Animator>();
+		if (anim.GetBool("Start"))
+		{
+			anim.ResetTrigger("Start");
+			left = length;
+		}
+		if (left < 0f) return;
+		left -= Time.deltaTime;
+		if (left <= 0f)
+		{
+			left = -1f;
+			SendMessage("AnimEndCB");
+		}
+	}
+}
