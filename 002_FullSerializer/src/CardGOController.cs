@@ -254,6 +254,7 @@ public class CardGOController : MonoBehaviour
         if( onCotsEndAnim != null )
         {
             onCotsEndAnim();
+            onCotsEndAnim = null;
         }
     }
 

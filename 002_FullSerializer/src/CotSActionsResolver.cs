@@ -327,9 +327,9 @@ public class CotSActionsResolver : MonoBehaviour
                     equipMode = true;
 
                 if (firstTarget != null)
-                    castingAc = CotSGameAnimManager.S_CastCard(sourceCard, firstTarget, equipMode);
+                    castingAc = CotSGameAnimManager.S_CastCard(sourceCard, firstTarget, !equipMode);
                 else
-                    castingAc = CotSGameAnimManager.S_CastCard(sourceCard, firstTargetPos, equipMode);
+                    castingAc = CotSGameAnimManager.S_CastCard(sourceCard, firstTargetPos, !equipMode);
             }
             mainCast = castingAc;
         }

@@ -1,0 +1,255 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ServerStandIn;
+using TouchScript.Gestures;
+using UnityEngine;
+using Xunit;
+
+namespace Tests {
+    // Issue 10: the card duel against the AI in the duel scene that host/DuelScene builds, and the rules it rests
+    // on; issue 3: a minion attack and a damage spell through CotSActionsResolver with CotSAction, and an
+    // ONDAMAGED trigger through EffectTriggers.
+    public class DuelTests : IDisposable {
+        CotSPlayerController main, ai;
+        HRVReader reader;
+
+        public void Dispose() {
+            GlobalConsts.gamePause = false;
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+        }
+
+        // The HRV reader of the first scene (the game's test play: its fake score), then the duel scene loaded.
+        void LoadDuel(float hrv, Action beforeDuel = null) {
+            ConnectionSettings.GameMode = GAMEMODE.SINGLEPLAYER;
+            reader = new GameObject("HRVReader").AddComponent<HRVReader>();
+            beforeDuel?.Invoke();
+            Player.Frame();
+            reader.fakeHRVMode = true;
+            reader.fakeHRV = hrv;
+            UnityEngine.Random.InitState(10);
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += Build;
+            try {
+                UnityEngine.SceneManagement.SceneManager.LoadScene(GlobalConsts.vsAIScene);
+                Player.Frame();
+            } finally {
+                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Build;
+            }
+            main = (CotSPlayerController)MagicSchoolPlayerController.GetPlayer(0);
+            ai = (CotSPlayerController)MagicSchoolPlayerController.GetPlayer(1);
+            Assert.True(Player.RunUntil(() => main.CanChooseCast() && ai.CanChooseCast(), 10f));
+            Player.Frame(); // both gather mana, the AI's from its jittered copy of the HRV
+        }
+
+        static void Build(UnityEngine.SceneManagement.Scene s, UnityEngine.SceneManagement.LoadSceneMode m) => DuelScene.Build();
+
+        // A duel with its timers held (the game's pause): cards resolve only when the test lets them.
+        void LoadPausedDuel(float hrv) {
+            Player.Reset();
+            PlayerMetaData.ResetPMD();
+            LoadDuel(hrv);
+            GlobalConsts.gamePause = true;
+            main.manaAccumulator.SetMana(10);
+            ai.manaAccumulator.SetMana(10);
+        }
+
+        // A card put in hand and played through what the touch handlers call: selected and confirmed (as a tap on
+        // it does while the game runs), then released on a target.
+        static bool Play(CotSPlayerController p, CardBase card, CotSTargetable target) {
+            CardGOController cgo = p.AddCardToHand(card);
+            p.SelectCard(cgo);
+            p.ConfirmSelect();
+            return p.TargetReleaseOnTargetable(target);
+        }
+
+        static CotSTargetable Avatar(CotSPlayerController p) => CotSTargetable.GetTargetable(p.playerCardGO);
+        static CotSTargetable Stack(CotSPlayerController p) => CotSTargetable.GetStackTargetable(p);
+
+        // A queued card's timer runs out: its token activates as CotSStackToken does, its action resolves, then
+        // (settle) the animations end and the cards they touched are cleaned up.
+        static void Activate(CardBase card, CotSTargetable target, bool settle = true) {
+            CotSStackToken.ActivateToken(card, target, CotSStack.GetToken(card));
+            Player.RunFrames(settle ? 90 : 5);
+        }
+
+        [Fact]
+        public void DuelAgainstTheAIIsPlayedToItsEndAndTheResultReachesTheServer() {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            using Running server = GameServer.Start(port, Path.Combine(AppContext.BaseDirectory, "Resources", "CardData"));
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+            Player.Reset();
+            PlayerMetaData.ResetPMD();
+            // The first scene's server client, logged in with a deck built from the default cards.
+            LoadDuel(0.7f, () => {
+                var client = new GameObject("DataLogging");
+                UnityEngine.Object.DontDestroyOnLoad(client);
+                client.AddComponent<DataLogging>();
+                int auth = -2;
+                Player.Frame();
+                DataLogging.S_GetNewAuthHeader(r => auth = r);
+                Assert.True(Player.RunUntil(() => auth == 0, 10f));
+                client.AddComponent<NewBackendDevTest>();
+                Assert.True(Player.RunUntil(() => PlayerMetaData.HasInit() && PlayerMetaData.GetActiveDeckObj().Length == 8, 10f));
+            });
+            User user = server.Data.FindUser("dev_test4");
+            int mmr = PlayerMetaData.GetPlayerMMR();
+            Assert.Equal(3, main.GetCardsInHand().Length);
+            Assert.Equal(3, ai.GetCardsInHand().Length);
+
+            // The player casts whatever the mana and the HRV allow: minions on its stack, the rest at a valid target.
+            int casts = 0;
+            bool aiQueued = false;
+            Assert.True(Player.RunUntil(() => {
+                aiQueued |= CotSStack.GetStackTokens(false).Length > 0;
+                if (Player.FrameCount % 30 == 0)
+                    foreach (CardGOController cgo in main.GetCardsInHand()) {
+                        CardBase card = cgo.GetCard();
+                        if (!CardBase.CheckCanCast(card, main.GetCurrMana(), main.GetHrvScore(true))) continue;
+                        CotSTargetable target = card.type == CardBase.CARDTYPE.MINION ? Stack(main)
+                            : CotSTargetable.S_GetValidTargets(card, true).Where(t => CotSTargetable.S_CheckIsValidTarget(card, t))
+                                .OrderBy(t => t.owner == main).First();
+                        cgo.GetComponent<TapGesture>().Tap();
+                        if (main.TargetReleaseOnTargetable(target)) casts++;
+                        break;
+                    }
+                return CotSGameController.GetCurrPhase() == CotSGameController.PHASE.END;
+            }, 600f));
+            Assert.True(casts > 0 && aiQueued);
+            Assert.True(main.health <= 0 || ai.health <= 0);
+            bool won = ai.health <= 0 && main.health > 0;
+
+            // The result screen, the rating change and the reward claim, both answered by the server.
+            WinLoseScreen screen = UnityEngine.Object.FindObjectOfType<WinLoseScreen>();
+            Assert.True(screen.winGO[0].activeSelf == won && screen.loseGO[0].activeSelf == !won);
+            Assert.Equal(mmr + (won ? 10 : -10), PlayerMetaData.GetPlayerMMR());
+            Assert.True(Player.RunUntil(() => !CotSWinChestSceneController.s_sendingResult && user.Mmr == PlayerMetaData.GetPlayerMMR(), 5f));
+            Assert.Equal(won ? ServerData.MedalsPerWin : 0, user.Medals);
+        }
+
+        [Fact]
+        public void CardThatTheHrvDoesNotUnlockCannotBeCast() {
+            CardBase blue = CardDeck.GetCard("nm_blackshuck"), red = CardDeck.GetCard("rm_dreadapostle"),
+                purple = CardDeck.GetCard("nm_dragon"), white = CardDeck.GetCard("nm_frostling");
+            Assert.True(CardBase.CheckCanCast(white, 10f, 0f));
+            Assert.False(CardBase.CheckCanCast(blue, 10f, 0.19f));
+            Assert.True(CardBase.CheckCanCast(blue, 10f, 0.2f));
+            Assert.False(CardBase.CheckCanCast(red, 10f, 0.29f));
+            Assert.True(CardBase.CheckCanCast(red, 10f, 0.3f));
+            Assert.False(CardBase.CheckCanCast(purple, 10f, 0.59f));
+            Assert.True(CardBase.CheckCanCast(purple, 10f, 0.6f));
+            Assert.False(CardBase.CheckCanCast(white, white.cost - 0.1f, 1f));
+
+            // In the duel the HRV comes from HRVReader through HRVWrapper to the mana accumulator.
+            LoadPausedDuel(0.1f);
+            Assert.False(Play(main, blue, Stack(main)));
+            Assert.Contains(blue.GetCardGO(), main.GetCardsInHand());
+            Assert.Equal(10f, main.GetCurrMana());
+
+            reader.fakeHRV = 0.25f;
+            Player.Frame();
+            main.SelectCard(blue.GetCardGO());
+            Assert.True(main.TargetReleaseOnTargetable(Stack(main)));
+            Assert.Equal(10f - blue.cost, main.GetCurrMana());
+            Player.RunFrames(30);
+            Assert.NotNull(CotSStack.GetToken(blue));
+        }
+
+        [Fact]
+        public void MercyCapsASpellsDamageSoThatTheMinionSurvives() {
+            LoadPausedDuel(0.7f);
+            CardMinion frostling = (CardMinion)CardDeck.GetCard("nm_frostling");
+            Assert.True(Play(main, frostling, Stack(main)));
+            CardBase peacemaker = CardDeck.GetCard("js_peacemaker");
+            Assert.True(Play(main, peacemaker, Avatar(ai)));
+            Player.RunFrames(30);
+            Activate(peacemaker, Avatar(ai));
+            Assert.True(ai.HasStatus(CardBase.EffectsData.EFFECT.MERCY));
+
+            // The AI's 4 damage on the front of the player's stack, the 3-defence frostling, is capped to 2.
+            CardBase fireball = CardDeck.GetCard("ns_fireball");
+            Assert.True(Play(ai, fireball, Avatar(main)));
+            Player.RunFrames(30);
+            Activate(fireball, Stack(main));
+            Assert.Equal(1, frostling.GetStat(CardBase.STAT.DEFTOTAL));
+            Assert.NotNull(CotSStack.GetToken(frostling));
+        }
+
+        [Fact]
+        public void MinionAttackAndDamageSpellResolveTheirHitsAndTriggersUntilTheMinionDies() {
+            LoadPausedDuel(0.7f);
+            // The player's 3/3 Black Shuck (ONDEATH: terrify the enemy), given an ONDAMAGED trigger too.
+            CardMinion shuck = (CardMinion)CardDeck.GetCard("nm_blackshuck");
+            shuck.effectTriggers = shuck.effectTriggers.Append(new EffectTriggers {
+                trigger = EffectTriggers.TRIGGERS.ONDAMAGED, target = CardBase.TARGET.OPP_PLAYER, targetNum = CardSpell.TARGETNUM.SINGLE,
+                effects = new[] { new CardBase.EffectsData { effect = CardBase.EffectsData.EFFECT.ADDMAGIC, val1 = -2 } }
+            }).ToArray();
+            Assert.True(Play(main, shuck, Stack(main)));
+            CardMinion imp = (CardMinion)CardDeck.GetCard("nm_flameimp");
+            Assert.True(Play(ai, imp, Stack(ai)));
+            Player.RunFrames(30);
+            Assert.Equal(3, shuck.GetStat(CardBase.STAT.DEFTOTAL));
+
+            // The AI's 2/2 imp attacks the front of the player's stack: 2 damage, the ONDAMAGED trigger drains 2
+            // of the AI's mana, and the shuck's counterattack of 3 kills the imp.
+            float aiMana = ai.GetCurrMana();
+            Activate(imp, null);
+            Assert.Equal(1, shuck.GetStat(CardBase.STAT.DEFTOTAL));
+            Assert.Equal(aiMana - 2, ai.GetCurrMana());
+            Assert.Null(CotSStack.GetToken(imp));
+            Assert.Null(imp.GetCardGO());
+
+            // The AI's Smother deals the last point: at zero defence the shuck leaves the stack and the discard
+            // takes it, and its ONDEATH trigger terrifies the AI.
+            CardBase smother = CardDeck.GetCard("ns_smother");
+            Assert.True(Play(ai, smother, Avatar(main)));
+            Player.RunFrames(30);
+            aiMana = ai.GetCurrMana();
+            Activate(smother, Stack(main), false);
+            Assert.Equal(0, shuck.GetStat(CardBase.STAT.DEFTOTAL));
+            Assert.False(CotSStack.GetToken(shuck).IsActive());
+            Assert.Equal(aiMana - 2, ai.GetCurrMana());
+            Assert.True(ai.HasStatus(CardBase.EffectsData.EFFECT.TERRIFY));
+            Player.RunFrames(90);
+            Assert.Null(CotSStack.GetToken(shuck));
+            Assert.Null(shuck.GetCardGO());
+            Assert.False(Play(ai, CardDeck.GetCard("ns_smother"), Avatar(main)));
+        }
+
+        [Fact]
+        public void ArmourAbsorbsAHit() {
+            LoadPausedDuel(0.7f);
+            Assert.True(Play(main, CardDeck.GetCard("na_rockhelm"), Avatar(main)));
+            Player.RunFrames(90);
+            Assert.True(main.playerCard.HasEQInSlot(1));
+            Assert.Equal(23, main.health);
+
+            // 4 damage on the player: the 3-point helm takes 3 and breaks, 1 comes off the player's 20.
+            CardBase fireball = CardDeck.GetCard("ns_fireball");
+            Assert.True(Play(ai, fireball, Avatar(main)));
+            Player.RunFrames(30);
+            Activate(fireball, Stack(main));
+            Assert.Equal(19, main.health);
+            Assert.Equal(20, main.GetMaxHealth());
+            Assert.False(main.playerCard.HasEQInSlot(1));
+        }
+
+        [Fact]
+        public void DeckRefillsItsEmptyDrawPileFromTheDiscards() {
+            CardDeck deck = CardDeck.GenerateDeck(new[] { "ns_fireball", "nm_frostling" }, false);
+            CardBase[] drawn = Enumerable.Range(0, deck.GetCardNum()).Select(i => deck.DrawCard()).ToArray();
+            Assert.Equal(0, deck.GetCardNum());
+            Assert.Null(deck.DrawCard());
+
+            deck.PutIntoDiscard(drawn[0]);
+            deck.PutIntoDiscard(drawn[1]);
+            CardBase redrawn = deck.DrawCard();
+            Assert.Contains(redrawn, drawn.Take(2));
+            Assert.Equal(1, deck.GetCardNum());
+        }
+    }
+}
