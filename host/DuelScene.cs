@@ -8,7 +8,11 @@ using UnityEngine.UI;
 
 public static class DuelScene
 {
-	public static void Build()
+	public static void Build() => Build(false);
+
+	// directStart: the scene as set up to be started on its own, with no account loaded: the main player's
+	// inspector debugging deck holds the game's default deck (the card assets), which comes before any other deck.
+	public static void Build(bool directStart)
 	{
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
@@ -71,6 +75,8 @@ public static class DuelScene
 
 		CotSPlayerController player = PlayerObjects(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
 		player.gameObject.tag = "Player";
+		if (directStart)
+			player.debuggingDeck = System.Array.ConvertAll(PlayerMetaData.GetDefaultDeck(), id => Resources.Load<CardBase>("CardData/Base/" + id));
 		CotSPlayerController ai = PlayerObjects(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
 
 		MSBoardManager board = Child(root, "Board").AddComponent<MSBoardManager>();

@@ -15,6 +15,7 @@ static class Program
 	const int BeatsPerLine = 25;
 
 	static StartScene s_start;
+	static bool s_duel;
 	static string s_unbuilt;
 	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed;
 	static int s_beats, s_batch, s_cached, s_sent;
@@ -25,7 +26,7 @@ static class Program
 		["StartScene"] = () => s_start = StartScene.Build(),
 		// The loading screen holds a SceneLoader that carries on to the scene parked for it.
 		["LoadingScreen"] = () => new GameObject("SceneLoader").AddComponent<SceneLoader>(),
-		["CotS_MainGame"] = DuelScene.Build,
+		["CotS_MainGame"] = () => DuelScene.Build(s_start == null),
 	};
 
 	static int Main(string[] args)
@@ -35,6 +36,7 @@ static class Program
 			+ ", PlayerPrefs in " + Application.persistentDataPath);
 		Player.Reset(first);
 		SceneManager.sceneLoaded += (scene, mode) => Load(scene.name);
+		if (first == "CotS_MainGame") DuelPlay.KeptObjects();
 		Load(first);
 
 		float end = Time.time + MaxSeconds;
@@ -42,6 +44,7 @@ static class Program
 		{
 			Player.Frame();
 			if (s_start != null) { Taps(); Watch(); }
+			if (s_duel) DuelPlay.Frame();
 		}
 
 		string why = s_unbuilt != null ? "the game loaded " + s_unbuilt + ", a scene host/ doesn't build"
@@ -53,6 +56,7 @@ static class Program
 	static void Load(string scene)
 	{
 		Console.WriteLine("[host] scene loaded: " + scene);
+		s_duel = scene == "CotS_MainGame";
 		if (!s_scenes.TryGetValue(scene, out Action build)) { s_unbuilt = scene; return; }
 		build();
 		if (scene != "StartScene") return;
