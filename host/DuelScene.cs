@@ -73,11 +73,11 @@ public static class DuelScene
 		anims.animParent = Child(animGO, "AnimParent").transform;
 		anims.cardCastAnimPrefab = castAnimPrefab;
 
-		CotSPlayerController player = PlayerObjects(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
+		CotSPlayerController player = PlayerObjects<CotSPlayerController>(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
 		player.gameObject.tag = "Player";
 		if (directStart)
 			player.debuggingDeck = System.Array.ConvertAll(PlayerMetaData.GetDefaultDeck(), id => Resources.Load<CardBase>("CardData/Base/" + id));
-		CotSPlayerController ai = PlayerObjects(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
+		CotSPlayerController ai = PlayerObjects<CotSPlayerAI>(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
 
 		MSBoardManager board = Child(root, "Board").AddComponent<MSBoardManager>();
 		board.playerData.mspc = player;
@@ -93,14 +93,14 @@ public static class DuelScene
 
 	// A player as the scene holds it: the controller with its HRV, mana, play and network parts, its avatar
 	// card (targetable), its hand animator, and the stack its minions and spells queue on (targetable).
-	static CotSPlayerController PlayerObjects(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack)
+	public static T PlayerObjects<T>(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack) where T : CotSPlayerController
 	{
 		GameObject go = Child(root, name);
 		go.AddComponent<PhotonView>().viewID = main ? 1 : 2;
 		HRVWrapper hrv = go.AddComponent<HRVWrapper>();
 		CotSManaAccumulator mana = main ? go.AddComponent<CotSManaAccumulator>() : go.AddComponent<CotSManaAccumulatorAI>();
 		mana.hrvWrapper = hrv;
-		CotSPlayerController pc = main ? go.AddComponent<CotSPlayerController>() : go.AddComponent<CotSPlayerAI>();
+		T pc = go.AddComponent<T>();
 		go.AddComponent<PlayCardWrapper>();
 		pc.isMainPlayer = main;
 		pc.hrvWrapper = hrv;
@@ -135,7 +135,7 @@ public static class DuelScene
 
 	// A stack token: its controller, the targetable a queued card is aimed through, the follower that moves
 	// it along the stack, its attack animation and the pivots it turns toward its target.
-	static GameObject TokenPrefab(GameObject prefabs, string name)
+	public static GameObject TokenPrefab(GameObject prefabs, string name)
 	{
 		GameObject go = Child(prefabs, name);
 		CotSStackToken token = go.AddComponent<CotSStackToken>();

@@ -193,6 +193,7 @@ public class CotSLeaderboardPanel : MonoBehaviour {
 
 		leaderboardDataList.Clear ();
 		leaderboardDataList.AddRange(data);
+		playerIdx = -1;
 		// sort the leaderboardlist first
 		leaderboardDataList.Sort (delegate(Leaderboard.LeaderBoardData x, Leaderboard.LeaderBoardData y) {
 			if(x.rank > y.rank){

@@ -234,6 +234,7 @@ public class CotSSeasonsController : LevelSelectPanel
 		if (s_gettingPastWinners <= 0)
 		{
 			s_gettingPastWinners = 3;
+			s_pastWinners = new DataLogging.GetSpecificLeaderboardData[3];
 			int season_id = currSeason - 1;
 			int page = 1;
 			int tribe_code = 0;

@@ -97,7 +97,7 @@ public class CotSSeasonsRivals : MonoBehaviour
                     case 3: post = "rd"; break;
                     default: post = "th"; break;
                 }
-                rivalPos.text = rivalDat.rank + "<size=80%nd>" + post;
+                rivalPos.text = rivalDat.rank + "<size=80%>" + post;
             }
         }
         if (rivalName != null) rivalName.text = rivalDat.name;

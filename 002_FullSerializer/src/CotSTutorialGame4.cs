@@ -173,8 +173,7 @@ public class CotSTutorialGame4 : CotSTutorialController
 				tapTimer = tapTimerMax;
 			}
 
-			// Analytics uses id 2 here while the reward completes mission 3.
-			TrialManagerAnalyticsInterface.TutorialMissionPhase(2, currSegment, currPhase);
+			TrialManagerAnalyticsInterface.TutorialMissionPhase(3, currSegment, currPhase);
 		}
 	}
 
@@ -257,7 +256,7 @@ public class CotSTutorialGame4 : CotSTutorialController
 				tapTimer = tapTimerMax;
 			}
 
-			TrialManagerAnalyticsInterface.TutorialMissionPhase(2, currSegment, currPhase);
+			TrialManagerAnalyticsInterface.TutorialMissionPhase(3, currSegment, currPhase);
 		}
 	}
 

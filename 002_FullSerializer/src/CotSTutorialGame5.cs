@@ -206,7 +206,7 @@ public class CotSTutorialGame5 : CotSTutorialController
 				tapTimer = tapTimerMax;
 			}		
 			
-			TrialManagerAnalyticsInterface.TutorialMissionPhase(2, currSegment, currPhase);
+			TrialManagerAnalyticsInterface.TutorialMissionPhase(4, currSegment, currPhase);
 		}
 	}
 	
@@ -338,7 +338,7 @@ public class CotSTutorialGame5 : CotSTutorialController
 				tapTimer = tapTimerMax;
 			}	
 			
-			TrialManagerAnalyticsInterface.TutorialMissionPhase(2, currSegment, currPhase);
+			TrialManagerAnalyticsInterface.TutorialMissionPhase(4, currSegment, currPhase);
 		}
 	}
 	
@@ -410,7 +410,7 @@ public class CotSTutorialGame5 : CotSTutorialController
 				tapTimer = tapTimerMax;
 			}	
 			
-			TrialManagerAnalyticsInterface.TutorialMissionPhase(2, currSegment, currPhase);
+			TrialManagerAnalyticsInterface.TutorialMissionPhase(4, currSegment, currPhase);
 		}
 	}
 	
