@@ -160,19 +160,25 @@ public static class DuelScene
 // Stands in for an animation clip of the scene's prefabs (the card casting, a token's attack), which the
 // engine stand-in does not play: once the Animator's start trigger is set, the clip runs for its length and
 // its last frame's event calls AnimEventController.AnimEndCB, as the clip's animation event does.
+// With onFall, the clip is a closing one, entered when the bool named by trigger (e.g. "Play") falls from true.
 public class AnimClipEnd : MonoBehaviour
 {
 	public float length = 0.5f;
+	public string trigger = "Start";
+	public bool onFall;
 	protected float left = -1f;
+	bool was;
 
 	void Update()
 	{
 		Animator anim = GetComponent<Animator>();
-		if (anim.GetBool("Start"))
+		bool set = anim.GetBool(trigger);
+		if (onFall ? was && !set : set)
 		{
-			anim.ResetTrigger("Start");
+			if (!onFall) anim.ResetTrigger(trigger);
 			left = length;
 		}
+		was = set;
 		if (left < 0f) return;
 		left -= Time.deltaTime;
 		if (left <= 0f)

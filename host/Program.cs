@@ -12,12 +12,12 @@ using UnityEngine.SceneManagement;
 static class Program
 {
 	const float MaxSeconds = 900f;   // game time cap
-	const int BeatsPerLine = 25;
+	const int BeatsPerLine = 5;
 
 	static StartScene s_start;
 	static bool s_duel;
 	static string s_unbuilt;
-	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed;
+	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed, s_found, s_connected;
 	static int s_beats, s_batch, s_cached, s_sent;
 	static string s_session = "";
 
@@ -46,6 +46,13 @@ static class Program
 			if (s_start != null) { Taps(); Watch(); }
 			if (s_duel) DuelPlay.Frame();
 		}
+		// The objects kept across loads (the sensor reader, the uploader) go on in the unbuilt scene until the
+		// beats of the session have reached the server.
+		for (float upload = Time.time + 12f; s_unbuilt != null && s_start != null && s_sent == 0 && !Player.QuitRequested && Time.time < upload; )
+		{
+			Player.Frame();
+			Watch();
+		}
 
 		string why = s_unbuilt != null ? "the game loaded " + s_unbuilt + ", a scene host/ doesn't build"
 			: Player.QuitRequested ? "the game quit" : "time cap of " + MaxSeconds + " s reached";
@@ -71,7 +78,7 @@ static class Program
 			+ ", pulse " + HRVReader.GetPulseRate() + ", session " + (CachedDataLogging.sessionId == "" ? "none" : CachedDataLogging.sessionId));
 	}
 
-	// Host lines for what the game logs nowhere outside a debug build: the splash, the session, the beat batches.
+	// Host lines for what the game logs nowhere outside a debug build: the splash, the sensor, the session, the beat batches.
 	static void Watch()
 	{
 		if (!s_logoShown && s_start.Splash && s_start.Splash.ElvaNoGO && s_start.Splash.ElvaNoGO.activeSelf)
@@ -83,6 +90,16 @@ static class Program
 		{
 			s_revealed = true;
 			Console.WriteLine("[host] splash done: the login screen is revealed");
+		}
+		if (!s_found && s_start.ConnectAnim && s_start.ConnectAnim.GetDeviceNum() > 0)
+		{
+			s_found = true;
+			Console.WriteLine("[host] sensor found: " + s_start.ConnectAnim.GetDeviceNum() + " device(s) listed on the connection screen");
+		}
+		if (!s_connected && HRVReader.GetState() == HRVReader.MenuState.CONNECTED && s_start.Reader.m_heartrate != null)
+		{
+			s_connected = true;
+			Console.WriteLine("[host] sensor connected: " + s_start.Reader.m_heartrate.Name + " (" + s_start.Reader.m_heartrate.Adress + ")");
 		}
 		if (CachedDataLogging.sessionId != s_session)
 		{

@@ -69,6 +69,12 @@ public class StartScene
 		s.ConnectAnim.devicePrefab = crystal;
 		s.ConnectAnim.crystalPrefab = crystal;
 		Filled(s.ConnectAnim);
+		// The screen's main animation: its closing clip ("Play" set false once login and sensor are done) ends with
+		// the event that moves the screen on (OnMainAnimEndCB); AnimClipEnd (host/DuelScene.cs) plays that clip.
+		s.ConnectAnim.mainAnim.gameObject.AddComponent<Animator>();
+		AnimClipEnd close = s.ConnectAnim.mainAnim.gameObject.AddComponent<AnimClipEnd>();
+		close.trigger = "Play";
+		close.onFall = true;
 		Filled(s.Reader);
 
 		// The login: CotSLoginInit with its social sign-in, privacy policy, prompt, close panel and tutorial hook.
