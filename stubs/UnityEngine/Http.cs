@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's WWW, WWWForm and UnityWebRequest (engine not rebuilt): real HTTP requests
 // through one shared HttpClient, run on a worker thread; isDone turns true when the answer is in.
-// Setting: GAME_SERVER_URL (e.g. http://127.0.0.1:5080) replaces the scheme, host and port of every request
+// Setting: GAME_SERVER_URL (default http://127.0.0.1:5080) replaces the scheme, host and port of every request
 // URL (path and query kept), so that no run calls the hosts written in the code.
 using System;
 using System.Collections.Generic;
@@ -104,12 +104,12 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// The written URL, or with GAME_SERVER_URL set, its path and query on that server.
+		// The written URL's path and query on the server of GAME_SERVER_URL.
 		static Uri Target(string url)
 		{
 			var uri = new Uri(url);
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-			if (string.IsNullOrEmpty(server)) return uri;
+			if (string.IsNullOrEmpty(server)) server = "http://127.0.0.1:5080";
 			return new Uri(new Uri(server).GetLeftPart(UriPartial.Authority) + uri.PathAndQuery);
 		}
 
