@@ -33,7 +33,5 @@ namespace FullSerializer {
 
         // The raw value (long, double, bool, string, ...), for numeric conversion.
         internal object Value { get { return _value; } }
-
-        public override string ToString() { return fsJsonPrinter.CompressedJson(this); }
     }
 }

@@ -10,7 +10,6 @@ namespace GooglePlayGames
 	{
 		public string userName => "";
 		public string id => "";
-		public bool authenticated => false;
 		public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
 		public void Authenticate(Action<bool, string> callback) => callback?.Invoke(false, "Not signed in to Google Play Games");
 	}

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 
-public enum LobbyType { Default, SqlLobby }
+public enum LobbyType { SqlLobby = 1 }
 
 // FillRoom: the oldest open room that matches is joined first.
 public enum MatchmakingMode { FillRoom }
 
-public enum ReceiverGroup { Others, All }
+public enum ReceiverGroup { All = 1 }
 
 public class TypedLobby
 {

@@ -1,8 +1,8 @@
 // Stand-in for the Photon match server (the server is not rebuilt): the rooms of this process,
 // match-making, and the routing of events, RPCs and view data between the clients in a room.
 // The local game is one client (PhotonNetwork); the "server side" API below lets the start and the
-// tests act as other devices: connect a player, create or join a room, raise events, send RPCs and
-// view data, leave, and read what that player received.
+// tests act as other devices: connect a player, create or join a room, raise events, send view data,
+// leave, and read what that player received.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,18 +11,12 @@ using System.Text.RegularExpressions;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-public enum ServerMessageKind { Event, Rpc, ViewData }
-
 // A message the server delivered to another device's player.
 public sealed class ServerMessage
 {
-	public ServerMessageKind Kind { get; internal set; }
 	public int SenderId { get; internal set; }
 	public byte EventCode { get; internal set; }
 	public object Content { get; internal set; }
-	public int ViewId { get; internal set; }
-	public string Method { get; internal set; }
-	public object[] Data { get; internal set; }
 }
 
 public static class PhotonServer
@@ -85,14 +79,10 @@ public static class PhotonServer
 		foreach (var p in to.ToList())
 		{
 			if (p.IsLocal) PhotonNetwork.Enqueue(() => PhotonNetwork.OnEventCall?.Invoke(eventCode, content, sender.ID));
-			else s_inbox[p].Add(new ServerMessage { Kind = ServerMessageKind.Event, SenderId = sender.ID, EventCode = eventCode, Content = content });
+			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID, EventCode = eventCode, Content = content });
 		}
 		return true;
 	}
-
-	// Another device calls an RPC on the view with this id in every other client of its room.
-	public static void RPC(PhotonPlayer sender, int viewID, string methodName, params object[] parameters) =>
-		SendRpc(sender, viewID, methodName, parameters, toSender: false);
 
 	// Another device sends the values its view with this id wrote in OnPhotonSerializeView.
 	public static void SendViewData(PhotonPlayer sender, int viewID, params object[] data)
@@ -100,8 +90,8 @@ public static class PhotonServer
 		if (sender.m_room == null) return;
 		foreach (var p in sender.m_room.m_players.Where(p => p != sender).ToList())
 		{
-			if (p.IsLocal) PhotonNetwork.Enqueue(() => FindView(viewID)?.Deserialize(data, sender));
-			else s_inbox[p].Add(new ServerMessage { Kind = ServerMessageKind.ViewData, SenderId = sender.ID, ViewId = viewID, Data = data });
+			if (p.IsLocal) PhotonNetwork.Enqueue(() => FindView(viewID)?.Deserialize(data));
+			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID });
 		}
 	}
 
@@ -115,9 +105,9 @@ public static class PhotonServer
 				{
 					PhotonView view = FindView(viewID);
 					if (view == null) Debug.LogWarning("Received RPC \"" + methodName + "\" for view " + viewID + ", which does not exist here");
-					else view.ExecuteRpc(methodName, parameters, sender);
+					else view.ExecuteRpc(methodName, parameters);
 				});
-			else s_inbox[p].Add(new ServerMessage { Kind = ServerMessageKind.Rpc, SenderId = sender.ID, ViewId = viewID, Method = methodName, Data = parameters });
+			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID });
 		}
 	}
 

@@ -24,17 +24,7 @@ public enum PhotonTargets { All, Others, AllViaServer }
 // Off: nothing sent; UnreliableOnChange: sent when the written values differ from the last sent.
 public enum ViewSynchronization { Off, UnreliableOnChange }
 
-public struct PhotonMessageInfo
-{
-	public readonly PhotonPlayer sender;
-	public readonly PhotonView photonView;
-
-	internal PhotonMessageInfo(PhotonPlayer sender, PhotonView view)
-	{
-		this.sender = sender;
-		photonView = view;
-	}
-}
+public struct PhotonMessageInfo { }
 
 public class PhotonStream
 {
@@ -48,7 +38,6 @@ public class PhotonStream
 	}
 
 	public bool isWriting { get; }
-	public bool isReading => !isWriting;
 
 	public void SendNext(object obj)
 	{
@@ -83,13 +72,13 @@ public class PhotonView : UnityEngine.MonoBehaviour
 			Debug.LogWarning("RPC \"" + methodName + "\" not sent: RPCs can only be sent in rooms");
 			return;
 		}
-		if (target == PhotonTargets.All) ExecuteRpc(methodName, parameters, PhotonNetwork.player);
+		if (target == PhotonTargets.All) ExecuteRpc(methodName, parameters);
 		PhotonServer.SendRpc(PhotonNetwork.player, viewID, methodName, parameters, toSender: target == PhotonTargets.AllViaServer);
 	}
 
 	// Calls the first [PunRPC] method of that name whose parameters fit, on every script of the object
 	// (trailing parameters may be optional or a PhotonMessageInfo).
-	internal void ExecuteRpc(string methodName, object[] args, PhotonPlayer sender)
+	internal void ExecuteRpc(string methodName, object[] args)
 	{
 		args = args ?? new object[0];
 		bool found = false;
@@ -103,7 +92,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 			found = true;
 			var ps = method.GetParameters();
 			object[] call = ps.Select((p, i) => i < args.Length ? args[i]
-				: p.ParameterType == typeof(PhotonMessageInfo) ? new PhotonMessageInfo(sender, this) : p.DefaultValue).ToArray();
+				: p.ParameterType == typeof(PhotonMessageInfo) ? new PhotonMessageInfo() : p.DefaultValue).ToArray();
 			try { method.Invoke(mb, call); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		}
@@ -118,7 +107,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	{
 		if (synchronization == ViewSynchronization.Off || ObservedComponents == null || ObservedComponents.Count == 0) return;
 		var stream = new PhotonStream(true, null);
-		var info = new PhotonMessageInfo(PhotonNetwork.player, this);
+		var info = new PhotonMessageInfo();
 		foreach (var c in ObservedComponents) if (c != null) Player.SendTo(c, "OnPhotonSerializeView", stream, info);
 		object[] data = stream.ToArray();
 		if (data.Length == 0 || (m_lastSent != null && data.SequenceEqual(m_lastSent))) return;
@@ -127,10 +116,10 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	}
 
 	// Another client's state for this view is read by the observed components.
-	internal void Deserialize(object[] data, PhotonPlayer sender)
+	internal void Deserialize(object[] data)
 	{
 		var stream = new PhotonStream(false, data);
-		var info = new PhotonMessageInfo(sender, this);
+		var info = new PhotonMessageInfo();
 		foreach (var c in ObservedComponents) if (c != null) Player.SendTo(c, "OnPhotonSerializeView", stream, info);
 	}
 }

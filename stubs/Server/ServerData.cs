@@ -33,13 +33,13 @@ namespace ServerStandIn
 	public class SeasonUser { public int Id, SeasonId, UserId, Wins, Losses, RivalId = -1, FinalMedals, FinalRank; }
 	public class TribeScore { public int SeasonId, TribeId, Score; }
 	public class SeasonReward { public int Id, SeasonId, UserId, ChestId, UserMedals, UserRank, Claimed; }
-	public class Session { public int Id, UserId, SeasonId; public DateTime Started; public DateTime? Ended; }
+	public class Session { public int Id, UserId, SeasonId; public DateTime? Ended; }
 	public class Beat
 	{
-		public int SessionId; public double Rr, TimeInGame, Metric; public long Timestamp;
-		public string Event, Data, BuildNumber, Device, Raw;
+		public int SessionId; public double Rr, Metric; public long Timestamp;
+		public string BuildNumber;
 	}
-	public class TrialEvent { public int SessionId; public long Timestamp; public double TimeInGame; public string Event, Raw; }
+	public class TrialEvent { public int SessionId; public string Event; }
 	public class Chest { public int Id, Price, GoldMin, GoldMax, CardsMin, CardsMax, MedalsMin, MedalsMax; public string Name; }
 	public class Rank { public int Id, MedalsMin, MedalsMax; public string Name; }
 	public class PasswordUser { public string Name, Setting, Hash; }
@@ -262,7 +262,7 @@ namespace ServerStandIn
 				["POST /api/session/start"] = r =>
 				{
 					User u = FormUser(r);
-					Session s = new Session { Id = Next<Session>(), UserId = u.Id, SeasonId = Current.Id, Started = DateTime.UtcNow };
+					Session s = new Session { Id = Next<Session>(), UserId = u.Id, SeasonId = Current.Id };
 					Sessions.Add(s);
 					return new { id = s.Id, season_id = s.SeasonId };
 				},
@@ -276,14 +276,14 @@ namespace ServerStandIn
 				["POST /api/session/gamedata"] = r =>
 				{
 					foreach (JsonElement e in Batch(r))
-						Beats.Add(new Beat { SessionId = GetInt(e, "session_id"), Rr = Num(e, "rr"), Timestamp = (long)Num(e, "timestamp"), TimeInGame = Num(e, "time_in_game"),
-							Event = Str(e, "event"), Data = Str(e, "data"), Metric = Num(e, "metric"), BuildNumber = Str(e, "build_number"), Device = Str(e, "device"), Raw = e.GetRawText() });
+						Beats.Add(new Beat { SessionId = GetInt(e, "session_id"), Rr = Num(e, "rr"), Timestamp = (long)Num(e, "timestamp"),
+							Metric = Num(e, "metric"), BuildNumber = Str(e, "build_number") });
 					return new { status = "ok" };
 				},
 				["POST /api/session/events"] = r =>
 				{
 					foreach (JsonElement e in Batch(r))
-						Events.Add(new TrialEvent { SessionId = GetInt(e, "session_id"), Timestamp = (long)Num(e, "timestamp"), TimeInGame = Num(e, "time_in_game"), Event = Str(e, "event"), Raw = e.GetRawText() });
+						Events.Add(new TrialEvent { SessionId = GetInt(e, "session_id"), Event = Str(e, "event") });
 					return new { status = "ok" };
 				},
 

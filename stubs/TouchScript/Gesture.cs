@@ -11,8 +11,7 @@ namespace TouchScript.Pointers
 	public class Pointer
 	{
 		public int Id { get; }
-		public Vector2 Position { get; internal set; }
-		internal Pointer(int id, Vector2 position) { Id = id; Position = position; }
+		internal Pointer(int id) { Id = id; }
 	}
 }
 
@@ -21,11 +20,9 @@ namespace TouchScript.Gestures
 	public class GestureStateChangeEventArgs : EventArgs
 	{
 		public Gesture.GestureState State { get; }
-		public Gesture.GestureState PreviousState { get; }
-		public GestureStateChangeEventArgs(Gesture.GestureState state, Gesture.GestureState previousState)
+		public GestureStateChangeEventArgs(Gesture.GestureState state)
 		{
 			State = state;
-			PreviousState = previousState;
 		}
 	}
 
@@ -40,9 +37,7 @@ namespace TouchScript.Gestures
 		public event EventHandler<GestureStateChangeEventArgs> StateChanged;
 
 		public GestureState State { get; private set; }
-		public GestureState PreviousState { get; private set; }
 		public IList<Pointer> ActivePointers => m_pointers.AsReadOnly();
-		public int NumPointers => m_pointers.Count;
 		// No input yet: an invalid (NaN) position, as the plug-in reports.
 		public Vector2 ScreenPosition { get; private set; } = new Vector2(float.NaN, float.NaN);
 		public Vector2 PreviousScreenPosition { get; private set; } = new Vector2(float.NaN, float.NaN);
@@ -51,7 +46,7 @@ namespace TouchScript.Gestures
 		protected bool PointerDown(Vector2 screenPos)
 		{
 			if (!isActiveAndEnabled) return false;
-			m_pointers.Add(new Pointer(++s_nextPointerId, screenPos));
+			m_pointers.Add(new Pointer(++s_nextPointerId));
 			PreviousScreenPosition = ScreenPosition = screenPos;
 			return true;
 		}
@@ -60,14 +55,12 @@ namespace TouchScript.Gestures
 		{
 			PreviousScreenPosition = ScreenPosition;
 			ScreenPosition = screenPos;
-			foreach (var p in m_pointers) p.Position = screenPos;
 		}
 
 		protected void SetState(GestureState state)
 		{
-			PreviousState = State;
 			State = state;
-			StateChanged?.Invoke(this, new GestureStateChangeEventArgs(state, PreviousState));
+			StateChanged?.Invoke(this, new GestureStateChangeEventArgs(state));
 		}
 
 		// A discrete gesture: possible, recognised (its own event), ended, then idle again with its pointers gone.

@@ -1,5 +1,5 @@
 // Stand-in for the TouchScript plug-in's TransformGesture (plug-in not rebuilt): a one-finger drag.
-// BeginTransform / Pan / EndTransform are the input system's finger going down, moving and lifting;
+// BeginTransform / Pan are the input system's finger going down and moving;
 // the screen move is projected to a world delta through the main camera (screen units when there is none).
 using System;
 using UnityEngine;
@@ -10,7 +10,6 @@ namespace TouchScript.Gestures.TransformGestures
 	{
 		public event EventHandler<EventArgs> TransformStarted;
 		public event EventHandler<EventArgs> Transformed;
-		public event EventHandler<EventArgs> TransformCompleted;
 
 		public Vector3 DeltaPosition { get; private set; }
 		public Vector3 LocalDeltaPosition { get; private set; }
@@ -37,20 +36,6 @@ namespace TouchScript.Gestures.TransformGestures
 			}
 			else SetState(GestureState.Changed);
 			Transformed?.Invoke(this, EventArgs.Empty);
-		}
-
-		// The finger lifts: a started transform ends, one that never moved fails.
-		public void EndTransform()
-		{
-			if (State == GestureState.Idle) return;
-			DeltaPosition = LocalDeltaPosition = Vector3.zero;
-			if (State == GestureState.Possible) SetState(GestureState.Failed);
-			else
-			{
-				SetState(GestureState.Ended);
-				TransformCompleted?.Invoke(this, EventArgs.Empty);
-			}
-			Finish();
 		}
 
 		Vector3 ToWorld(Vector2 screen)

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's animation types (engine not rebuilt): Animator and Animation keep the
-// parameters, states and speed set on them and animate nothing; AnimationCurve evaluates its keys.
+// Stand-in for the Unity engine's Animator (engine not rebuilt): keeps the parameters, the state asked for
+// and the speed set on it, and animates nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,21 +21,9 @@ namespace UnityEngine
 		public bool GetBool(string name) => m_params.TryGetValue(name, out var v) && v is bool b && b;
 		public void SetInteger(string name, int value) => m_params[name] = value;
 		public int GetInteger(string name) => m_params.TryGetValue(name, out var v) && v is int i ? i : 0;
-		public void SetFloat(string name, float value) => m_params[name] = value;
-		public float GetFloat(string name) => m_params.TryGetValue(name, out var v) && v is float f ? f : 0f;
-		public void Play(string stateName) => Play(stateName, -1, 0f);
 		public void Play(string stateName, int layer, float normalizedTime) { m_state = stateName; m_layer = layer; m_normalizedTime = normalizedTime; }
 		public void Play(int stateNameHash, int layer, float normalizedTime) => Play(stateNameHash.ToString(), layer, normalizedTime);
 		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) => Play(stateName, layer, normalizedTime);
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) => Play(stateNameHash, layer, normalizedTime);
-	}
-
-	public class Animation : Behaviour
-	{
-		public bool isPlaying { get; private set; }
-		string m_clip;
-		public bool Play() { isPlaying = true; return true; }
-		public bool Play(string animation) { m_clip = animation; isPlaying = true; return true; }
-		public void Stop() => isPlaying = false;
 	}
 }

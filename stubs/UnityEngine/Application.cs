@@ -5,9 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum SystemLanguage { English = 10, Unknown = 43 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
 	public static class Application
 	{
@@ -25,18 +23,8 @@ namespace UnityEngine
 			set { s_dataPath = value; PlayerPrefs.Reload(); }
 		}
 		public static string dataPath => AppContext.BaseDirectory;
-		public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-		public static string temporaryCachePath => Path.GetTempPath();
 		public static string version { get; set; } = "1.0";
 		public static string identifier => "com.game.hrv";
-		public static string productName => "Game";
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
-		public static bool isPlaying => true;
-		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; } = -1;
-		public static SystemLanguage systemLanguage => SystemLanguage.English;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static void Quit() { Debug.Log("Application.Quit"); Player.QuitRequested = true; }
@@ -52,22 +40,17 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static float dpi => 96f;
 		public static int sleepTimeout { get; set; }
-		public static bool fullScreen { get; set; }
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
+		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
 	}
-	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum DeviceType { Desktop = 3 }
 	public static class SystemInfo
 	{
 		public static string deviceModel => "Stand-in PC";
 		public static string deviceName => Environment.MachineName;
 		public static DeviceType deviceType => DeviceType.Desktop;
 		public static string deviceUniqueIdentifier => Environment.GetEnvironmentVariable("DEVICE_ID") ?? "standin-" + Environment.MachineName.ToLowerInvariant();
-		public static string operatingSystem => Environment.OSVersion.ToString();
 	}
 }

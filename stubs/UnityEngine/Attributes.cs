@@ -10,22 +10,19 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : Attribute
 	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class SpaceAttribute : Attribute
 	{
-		public readonly float height;
-		public SpaceAttribute(float height) { this.height = height; }
+		public SpaceAttribute(float height) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TextAreaAttribute : Attribute
 	{
-		public readonly int minLines, maxLines;
-		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
+		public TextAreaAttribute(int minLines, int maxLines) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -34,11 +31,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-	// The game imports this namespace (GridPos.cs); the attribute is the engine's one type in it that scripts use.
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class FormerlySerializedAsAttribute : Attribute
-	{
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-	}
+	// The game imports this namespace (GridPos.cs) but uses none of its types.
+	static class NamespaceOnly { }
 }

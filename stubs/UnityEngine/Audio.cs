@@ -2,29 +2,18 @@
 // and sound nothing.
 namespace UnityEngine
 {
-	public class AudioClip : Object
-	{
-		public float length { get; set; }
-	}
+	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = true;
 		public void Play(ulong delay) => Play();
 		public void Stop() => isPlaying = false;
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
-	}
-
-	public class AudioListener : Behaviour
-	{
-		public static float volume { get; set; } = 1f;
 	}
 }

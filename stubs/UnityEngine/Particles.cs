@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's ParticleSystem (engine not rebuilt): keeps its play state and the module
-// values set on it; emits no particles.
+// Stand-in for the Unity engine's ParticleSystem (engine not rebuilt): keeps the module values set on it;
+// emits no particles.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -12,7 +12,6 @@ namespace UnityEngine
 
 		public struct Particle
 		{
-			public Vector3 position { get; set; }
 			public Vector3 velocity { get; set; }
 		}
 
@@ -30,11 +29,9 @@ namespace UnityEngine
 		public float emissionRate { get => m_rate.constant; set => m_rate = new MinMaxCurve(value); }
 		public Color startColor { get; set; } = Color.white;
 		public float startSize { get; set; } = 1f;
-		public bool isPlaying { get; private set; }
 		public int particleCount => 0;
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
-		public void Clear() { }
+		public void Play() { }
+		public void Stop() { }
 		public int GetParticles(Particle[] particles) => 0;
 		public void SetParticles(Particle[] particles, int size) { }
 	}

@@ -2,29 +2,18 @@
 // them; nothing is simulated, so a raycast hits nothing.
 namespace UnityEngine
 {
-	public class Collider : Component
-	{
-		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
-	}
+	public class Collider : Component { }
 	public class BoxCollider : Collider { }
 	public class Collider2D : Behaviour
 	{
-		public bool isTrigger { get; set; }
 		public Bounds bounds { get; set; }
 	}
 
 	public struct Bounds
 	{
-		public Vector3 center { get; set; }
 		public Vector3 size { get; set; }
-		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
 	}
 
-	public class Rigidbody : Component
-	{
-		public Vector3 velocity { get; set; }
-	}
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity { get; set; }
@@ -32,9 +21,7 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Collider collider { get; set; }
 		public Vector3 point { get; set; }
-		public Transform transform => collider?.transform;
 	}
 
 	public static class Physics

@@ -5,7 +5,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum ConnectionTesterStatus { Error = -2, Undetermined = -1, PublicIPIsConnectable = 2, PublicIPNoServerStarted = 4 }
+	public enum ConnectionTesterStatus { Error = -2, Undetermined = -1, PublicIPNoServerStarted = 4 }
 
 	public static class Network
 	{

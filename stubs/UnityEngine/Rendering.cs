@@ -1,33 +1,23 @@
-// Stand-in for the Unity engine's rendering types (engine not rebuilt): renderers, materials, shaders,
-// textures, sprites, meshes, text meshes, lights and cameras keep the values set on them and draw nothing.
+// Stand-in for the Unity engine's rendering types (engine not rebuilt): renderers, materials, textures,
+// sprites, meshes, text meshes, lights and cameras keep the values set on them and draw nothing.
 // Camera maps screen pixels to world units as a plain orthographic view from its position.
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-	public class Shader : Object
-	{
-		public static Shader Find(string name) => new Shader { name = name };
-	}
-
 	public class Material : Object
 	{
 		readonly Dictionary<string, object> m_props = new Dictionary<string, object>();
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; name = source.name; foreach (var p in source.m_props) m_props[p.Key] = p.Value; }
+		public Material(Material source) { name = source.name; foreach (var p in source.m_props) m_props[p.Key] = p.Value; }
 
-		public Shader shader { get; set; }
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
 		T Get<T>(string n, T fallback) => m_props.TryGetValue(n, out var v) && v is T t ? t : fallback;
-		public bool HasProperty(string n) => m_props.ContainsKey(n);
 		public void SetColor(string n, Color value) => m_props[n] = value;
 		public Color GetColor(string n) => Get(n, Color.white);
-		public void SetFloat(string n, float value) => m_props[n] = value;
-		public float GetFloat(string n) => Get(n, 0f);
 		public void SetTexture(string n, Texture value) => m_props[n] = value;
 		public Texture GetTexture(string n) => Get<Texture>(n, null);
 		public void SetTextureOffset(string n, Vector2 offset) => m_props[n + "_Offset"] = offset;
@@ -39,7 +29,6 @@ namespace UnityEngine
 		bool m_instanced;
 		public bool enabled { get; set; } = true;
 		public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = value ?? new Material[0]; m_instanced = false; } }
-		public Material sharedMaterial { get => m_materials.Length > 0 ? m_materials[0] : null; set => sharedMaterials = new[] { value }; }
 		// The first read makes this renderer's own copies of its shared materials, as the engine does
 		// (a renderer without any gets one blank material).
 		public Material[] materials
@@ -63,8 +52,7 @@ namespace UnityEngine
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer
 	{
-		public Mesh sharedMesh { get; set; }
-		public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.vertices = (Vector3[])sharedMesh.vertices.Clone(); }
+		public void BakeMesh(Mesh mesh) { }
 	}
 	public class SpriteRenderer : Renderer
 	{
@@ -80,68 +68,33 @@ namespace UnityEngine
 			m_positions[index] = position;
 		}
 	}
-	public class TrailRenderer : Renderer { }
 
-	public class MeshFilter : Component
-	{
-		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get => mesh; set => mesh = value; }
-	}
+	public class Mesh : Object { }
 
-	public class Mesh : Object
-	{
-		public Vector3[] vertices { get; set; } = new Vector3[0];
-	}
-
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-
-	public class Texture : Object
-	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-	}
+	public class Texture : Object { }
 
 	public class Texture2D : Texture
 	{
-		Color[] m_pixels;
-		public Texture2D() : this(0, 0) { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; m_pixels = new Color[width * height]; }
-		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = color; }
-		public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? m_pixels[y * width + x] : default;
-		public void Apply() { }
+		public Texture2D() { }
+		public Texture2D(int width, int height) { }
 	}
 
-	public class Sprite : Object
-	{
-		public Texture2D texture { get; set; }
-		public Rect rect { get; set; }
-	}
-
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public class Sprite : Object { }
 
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
 		public bool richText { get; set; } = true;
 	}
 
-	public enum LightType { Spot, Directional, Point }
 	public class Light : Behaviour
 	{
 		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class Camera : Behaviour
 	{
 		public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;

@@ -7,16 +7,13 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
 		public string name { get; }
 		internal Scene(string n) { name = n; }
 		public int buildIndex => SceneManager.BuildScenes.IndexOf(name);
-		public bool isLoaded => name == SceneManager.s_active.name;
-		public bool IsValid() => name != null;
-		public override string ToString() => name;
 	}
 
 	public static class SceneManager
@@ -27,9 +24,6 @@ namespace UnityEngine.SceneManagement
 		static string s_pending;
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
-		public static int sceneCountInBuildSettings => BuildScenes.Count;
 
 		internal static void Reset(string first) { s_active = new Scene(first); s_pending = null; }
 
@@ -37,11 +31,6 @@ namespace UnityEngine.SceneManagement
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { s_pending = sceneName; }
 		public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex < BuildScenes.Count ? BuildScenes[sceneBuildIndex] : "Scene" + sceneBuildIndex);
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			LoadScene(sceneName);
-			return new AsyncOperation { m_isDone = () => s_pending == null };
-		}
 
 		// Called at the end of a frame: the pending load takes place.
 		internal static void ProcessPending()
@@ -49,14 +38,10 @@ namespace UnityEngine.SceneManagement
 			if (s_pending == null) return;
 			string next = s_pending;
 			s_pending = null;
-			Scene old = s_active;
 			foreach (var go in Player.s_objects.Where(g => g.transform.parent == null && !g.m_dontDestroy).ToList())
 				if (Object.Alive(go)) go.DestroyNow();
-			sceneUnloaded?.Invoke(old);
 			s_active = new Scene(next);
-			Time.s_levelLoadTime = Time.time;
 			Debug.Log("[engine] scene loaded: " + next);
-			activeSceneChanged?.Invoke(old, s_active);
 			sceneLoaded?.Invoke(s_active, LoadSceneMode.Single);
 			Player.Broadcast("OnLevelWasLoaded", s_active.buildIndex);
 		}

@@ -12,7 +12,6 @@ namespace UnityEngine.SocialPlatforms
 	}
 	public interface ILocalUser : IUserProfile
 	{
-		bool authenticated { get; }
 		void Authenticate(Action<bool> callback);
 		// The form with a message answers as the plain one does.
 		void Authenticate(Action<bool, string> callback) => Authenticate(ok => callback?.Invoke(ok, ok ? "" : "not signed in"));
@@ -26,7 +25,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		public string userName => "";
 		public string id => "";
-		public bool authenticated => false;
 		public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
 	}
 	class SignedOutPlatform : ISocialPlatform

@@ -7,16 +7,11 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float timeSinceLevelLoad => time - s_levelLoadTime;
 		public static float realtimeSinceStartup => unscaledTime;
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime => time;
-		public static float smoothDeltaTime => deltaTime;
-		public static int frameCount => Player.FrameCount;
-		internal static float s_levelLoadTime;
 
-		internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = s_levelLoadTime = 0f; timeScale = 1f; fixedDeltaTime = 0.02f; }
+		internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0f; timeScale = 1f; fixedDeltaTime = 0.02f; }
 		internal static void Advance(float dt)
 		{
 			unscaledDeltaTime = dt;

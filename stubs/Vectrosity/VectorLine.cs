@@ -7,8 +7,8 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-	public enum LineType { Continuous, Discrete, Points }
-	public enum Joins { Fill, Weld, None }
+	public enum LineType { Continuous }
+	public enum Joins { Fill, Weld }
 
 	public class VectorLine
 	{
@@ -34,10 +34,7 @@ namespace Vectrosity
 		public string name { get; set; }
 		public List<Vector2> points2 { get; set; }
 		public List<Vector3> points3 { get; set; }
-		public Texture texture { get; }
 		public float lineWidth { get; set; }
-		public LineType lineType { get; }
-		public Joins joins { get; }
 		public Color color { get; set; } = Color.white;
 		public Material material { get; set; }
 		public float textureScale { get; set; }
@@ -46,12 +43,12 @@ namespace Vectrosity
 
 		public VectorLine(string name, List<Vector2> points, Texture texture, float width, LineType lineType, Joins joins)
 		{
-			this.name = name; points2 = points; this.texture = texture; lineWidth = width; this.lineType = lineType; this.joins = joins;
+			this.name = name; points2 = points; lineWidth = width;
 		}
 
 		public VectorLine(string name, List<Vector3> points, Texture texture, float width, LineType lineType)
 		{
-			this.name = name; points3 = points; this.texture = texture; lineWidth = width; this.lineType = lineType; joins = Joins.None;
+			this.name = name; points3 = points; lineWidth = width;
 		}
 
 		int Count => points2 != null ? points2.Count : points3.Count;

@@ -1,10 +1,9 @@
-// Stand-in for the Unity engine's Rect (engine not rebuilt): a screen rectangle by position and size.
+// Stand-in for the Unity engine's Rect (engine not rebuilt): a screen rectangle by position and size; the GUI
+// calls that take one draw nothing, so it keeps neither.
 namespace UnityEngine
 {
     public struct Rect
     {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's Vector3 (engine not rebuilt): a mutable 3D float vector; == compares within 1e-5.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -71,6 +70,5 @@ namespace UnityEngine
         public bool Equals(Vector3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 }
