@@ -19,17 +19,14 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => gameObject.GetComponent(type);
-		public Component GetComponent(string type) => gameObject.GetComponent(type);
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
 		public bool CompareTag(string t) => gameObject.CompareTag(t);
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
 		public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, value, options);
 
 		internal override void DestroyNow()
 		{
@@ -65,7 +62,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-		public bool useGUILayout { get; set; } = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -80,43 +76,15 @@ namespace UnityEngine
 			co.Step();
 			return co;
 		}
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			var m = Player.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-			return StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
-		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.m_done = true; m_coroutines.Remove(routine); } }
 		public void StopCoroutine(IEnumerator routine)
 		{
 			foreach (var co in m_coroutines.Where(c => c.m_stack.Contains(routine)).ToList()) StopCoroutine(co);
-		}
-		public void StopCoroutine(string methodName)
-		{
-			foreach (var co in m_coroutines.Where(c => c.m_method == methodName).ToList()) StopCoroutine(co);
 		}
 		public void StopAllCoroutines()
 		{
 			foreach (var co in m_coroutines) co.m_done = true;
 			m_coroutines.Clear();
 		}
-
-		public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time, -1f));
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => StartCoroutine(InvokeLater(methodName, time, repeatRate));
-		IEnumerator InvokeLater(string methodName, float time, float repeat)
-		{
-			yield return new WaitForSeconds(time);
-			do
-			{
-				Player.SendTo(this, methodName);
-				if (repeat >= 0f) yield return new WaitForSeconds(repeat);
-			} while (repeat >= 0f);
-		}
-		public void CancelInvoke()
-		{
-			foreach (var co in m_coroutines.Where(c => c.m_method == nameof(InvokeLater)).ToList()) StopCoroutine(co);
-		}
-		public bool IsInvoking(string methodName) => m_coroutines.Any(c => c.m_method == nameof(InvokeLater) && !c.m_done);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 	{
 		internal readonly MonoBehaviour m_owner;
 		internal readonly List<IEnumerator> m_stack = new List<IEnumerator>();
-		internal readonly string m_method;
 		internal bool m_done;
 		object m_wait;
 		float m_resumeAt;
@@ -21,8 +20,6 @@ namespace UnityEngine
 		{
 			m_owner = owner;
 			m_stack.Add(routine);
-			string n = routine.GetType().Name;
-			m_method = n.StartsWith("<") ? n.Substring(1, n.IndexOf('>') - 1) : n;
 		}
 
 		internal bool EndOfFrameWait => m_wait is WaitForEndOfFrame;
@@ -72,7 +69,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -82,31 +78,15 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float m_until;
-		public WaitForSecondsRealtime(float time) { m_until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < m_until;
-	}
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> m_predicate;
 		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
 		public override bool keepWaiting => !m_predicate();
 	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting => m_predicate();
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal Func<bool> m_isDone = () => true;
 		public bool isDone => m_isDone();
-		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 }

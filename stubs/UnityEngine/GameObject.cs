@@ -39,11 +39,8 @@ namespace UnityEngine
 		public Transform transform => m_transform;
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public bool activeSelf => m_activeSelf;
 		public bool activeInHierarchy => !m_destroyed && !m_isAsset && m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public bool active { get => activeInHierarchy; set => SetActive(value); }
-		public SceneManagement.Scene scene => new SceneManagement.Scene(m_scene);
 
 		public void SetActive(bool value)
 		{
@@ -95,7 +92,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => m_components.FirstOrDefault(c => Alive(c) && type.IsInstanceOfType(c));
-		public Component GetComponent(string type) => m_components.FirstOrDefault(c => Alive(c) && c.GetType().Name == type);
 		public T[] GetComponents<T>() => m_components.Where(c => Alive(c) && c is T).Cast<T>().ToArray();
 		public Component[] GetComponents(Type type) => m_components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -123,12 +119,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			var list = new List<T>();
-			for (Transform t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-			return list.ToArray();
-		}
 
 		public bool CompareTag(string t) => tag == t;
 
@@ -143,11 +133,6 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var c in AllComponentsInHierarchy().OfType<MonoBehaviour>().ToList())
-				Player.SendTo(c, methodName, value == null ? Array.Empty<object>() : new[] { value });
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -160,11 +145,7 @@ namespace UnityEngine
 			}
 			return Player.s_objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => Player.s_objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Player.s_objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-
-		public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
 		internal override void DestroyNow()
 		{
@@ -177,6 +158,4 @@ namespace UnityEngine
 			Player.Unregister(this);
 		}
 	}
-
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

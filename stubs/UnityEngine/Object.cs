@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { HideInHierarchy = 1, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -41,7 +41,6 @@ namespace UnityEngine
 			Player.ScheduleDestroy(obj, Time.time + t);
 		}
 		public static void DestroyImmediate(Object obj) { if (Alive(obj)) obj.DestroyNow(); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
 		internal virtual void DestroyNow() { m_destroyed = true; }
 
@@ -214,11 +213,6 @@ namespace UnityEngine
 			Player.SendTo(so, "Awake");
 			Player.SendTo(so, "OnEnable");
 			return so;
-		}
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(x => x != null);
-			return CreateInstance(t);
 		}
 	}
 }

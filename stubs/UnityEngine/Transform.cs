@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
 		internal readonly List<Transform> m_children = new List<Transform>();
@@ -16,16 +14,15 @@ namespace UnityEngine
 		Quaternion m_localRotation = Quaternion.identity;
 		Vector3 m_localScale = Vector3.one;
 
-		public bool hasChanged { get; set; }
 		public Transform parent { get => m_parent; set => SetParent(value); }
 		public Transform root => m_parent == null ? this : m_parent.root;
 		public int childCount => m_children.Count;
 		public Transform GetChild(int index) => m_children[index];
 		public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();
 
-		public Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
-		public Vector3 localScale { get => m_localScale; set { m_localScale = value; hasChanged = true; } }
+		public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
+		public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
+		public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
 		public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
 		public Vector3 position
@@ -68,36 +65,9 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) => b == 0f ? 0f : a / b;
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
 		public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			if (relativeTo == Space.Self) localRotation = localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-		public void LookAt(Transform target) => LookAt(target.position);
-		public void LookAt(Vector3 worldPosition) { if (worldPosition != position) rotation = Quaternion.LookRotation(worldPosition - position); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { if (worldPosition != position) rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-
+		public void Translate(float x, float y, float z) => position += TransformDirection(new Vector3(x, y, z));
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -140,19 +110,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) => Find(n);
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (var c in m_children.ToList()) c.SetParent(null); }
-		public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-		public void SetSiblingIndex(int index)
-		{
-			if (m_parent == null) return;
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(System.Math.Clamp(index, 0, m_parent.m_children.Count), this);
-		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 	}
 
 	public class RectTransform : Transform
