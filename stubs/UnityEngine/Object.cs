@@ -143,9 +143,12 @@ namespace UnityEngine
 			for (; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component)
 				&& t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && IsSerializable(f.FieldType))
+					if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || StandIn(t)) && IsSerializable(f.FieldType))
 						yield return f;
 		}
+
+		// The stand-in's own components (Text, renderers, ...) keep what the engine serializes in plain fields.
+		static bool StandIn(Type t) => t.Assembly == typeof(Object).Assembly;
 
 		internal static bool IsSerializable(Type t)
 		{

@@ -26,7 +26,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] m_materials = new Material[0];
-		bool m_instanced;
+		[System.NonSerialized] bool m_instanced;
 		public bool enabled { get; set; } = true;
 		public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = value ?? new Material[0]; m_instanced = false; } }
 		// The first read makes this renderer's own copies of its shared materials, as the engine does
