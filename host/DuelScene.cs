@@ -14,6 +14,17 @@ public static class DuelScene
 	// inspector debugging deck holds the game's default deck (the card assets), which comes before any other deck.
 	public static void Build(bool directStart)
 	{
+		var (root, _, player, _) = Board<CotSGameController, CotSPlayerController, CotSPlayerAI>("CotS_MainGame", true);
+		if (directStart)
+			player.debuggingDeck = System.Array.ConvertAll(PlayerMetaData.GetDefaultDeck(), id => Resources.Load<CardBase>("CardData/Base/" + id));
+		root.SetActive(true);
+	}
+
+	// The duel's objects under a root that is left inactive, so that a scene can add its own before waking it;
+	// winLoseCountdown adds the result screen and the countdown that starts the match (the main duel's).
+	public static (GameObject root, TGame game, TPlayer player, TAI ai) Board<TGame, TPlayer, TAI>(string sceneName, bool winLoseCountdown)
+		where TGame : CotSGameController where TPlayer : CotSPlayerController where TAI : CotSPlayerController
+	{
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 
@@ -33,25 +44,29 @@ public static class DuelScene
 		castAnimPrefab.AddComponent<AnimClipEnd>();
 
 		// Scene objects, inactive while their references are set, as a loaded scene wakes them.
-		GameObject root = new GameObject("CotS_MainGame");
+		GameObject root = new GameObject(sceneName);
 		root.SetActive(false);
 
 		root.AddComponent<ObjectPooling>();
 
-		GameObject winLoseGO = Child(root, "WinLoseScreen");
-		WinLoseScreen winLose = winLoseGO.AddComponent<WinLoseScreen>();
-		winLose.winGO = new[] { Child(winLoseGO, "Win") };
-		winLose.loseGO = new[] { Child(winLoseGO, "Lose") };
-		winLose.drawGO = new[] { Child(winLoseGO, "Draw") };
-		foreach (GameObject go in new[] { winLose.winGO[0], winLose.loseGO[0], winLose.drawGO[0] }) go.SetActive(false);
-		winLose.addText = Child(winLoseGO, "Text").AddComponent<Text>();
-		winLose.addText2 = Child(winLoseGO, "Text2").AddComponent<Text>();
-		winLoseGO.SetActive(false);
+		WinLoseScreen winLose = null;
+		if (winLoseCountdown)
+		{
+			GameObject winLoseGO = Child(root, "WinLoseScreen");
+			winLose = winLoseGO.AddComponent<WinLoseScreen>();
+			winLose.winGO = new[] { Child(winLoseGO, "Win") };
+			winLose.loseGO = new[] { Child(winLoseGO, "Lose") };
+			winLose.drawGO = new[] { Child(winLoseGO, "Draw") };
+			foreach (GameObject go in new[] { winLose.winGO[0], winLose.loseGO[0], winLose.drawGO[0] }) go.SetActive(false);
+			winLose.addText = Child(winLoseGO, "Text").AddComponent<Text>();
+			winLose.addText2 = Child(winLoseGO, "Text2").AddComponent<Text>();
+			winLoseGO.SetActive(false);
+		}
 
 		GameObject controllerGO = Child(root, "GameController");
-		CotSGameController controller = controllerGO.AddComponent<CotSGameController>();
+		TGame controller = controllerGO.AddComponent<TGame>();
 		controller.gameEndGO = winLose;
-		controllerGO.AddComponent<CountdownSynchronization>();
+		if (winLoseCountdown) controllerGO.AddComponent<CountdownSynchronization>();
 
 		Child(root, "GameState").AddComponent<CotSGameState>();
 
@@ -73,11 +88,9 @@ public static class DuelScene
 		anims.animParent = Child(animGO, "AnimParent").transform;
 		anims.cardCastAnimPrefab = castAnimPrefab;
 
-		CotSPlayerController player = PlayerObjects<CotSPlayerController>(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
+		TPlayer player = PlayerObjects<TPlayer>(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
 		player.gameObject.tag = "Player";
-		if (directStart)
-			player.debuggingDeck = System.Array.ConvertAll(PlayerMetaData.GetDefaultDeck(), id => Resources.Load<CardBase>("CardData/Base/" + id));
-		CotSPlayerController ai = PlayerObjects<CotSPlayerAI>(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
+		TAI ai = PlayerObjects<TAI>(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
 
 		MSBoardManager board = Child(root, "Board").AddComponent<MSBoardManager>();
 		board.playerData.mspc = player;
@@ -87,13 +100,12 @@ public static class DuelScene
 
 		TargettingCursor cursor = Child(root, "TargettingCursor").AddComponent<TargettingCursor>();
 		Player.FillPlaceholders(cursor, 0);
-
-		root.SetActive(true);
+		return (root, controller, player, ai);
 	}
 
 	// A player as the scene holds it: the controller with its HRV, mana, play and network parts, its avatar
 	// card (targetable), its hand animator, and the stack its minions and spells queue on (targetable).
-	public static T PlayerObjects<T>(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack) where T : CotSPlayerController
+	static T PlayerObjects<T>(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack) where T : CotSPlayerController
 	{
 		GameObject go = Child(root, name);
 		go.AddComponent<PhotonView>().viewID = main ? 1 : 2;
@@ -135,7 +147,7 @@ public static class DuelScene
 
 	// A stack token: its controller, the targetable a queued card is aimed through, the follower that moves
 	// it along the stack, its attack animation and the pivots it turns toward its target.
-	public static GameObject TokenPrefab(GameObject prefabs, string name)
+	static GameObject TokenPrefab(GameObject prefabs, string name)
 	{
 		GameObject go = Child(prefabs, name);
 		CotSStackToken token = go.AddComponent<CotSStackToken>();

@@ -138,49 +138,8 @@ namespace Tests
 		// opponent's health is a scene value, set low here so that the fight is short.
 		static CotSTutorialGame1 TutorialDuelScene(int opponentHealth)
 		{
-			GameObject prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
-			GameObject cardPrefab = Child(prefabs, "CardGO");
-			CardGOController cardTemplate = cardPrefab.AddComponent<CardGOController>();
-			cardTemplate.cardMeshes = Child(cardPrefab, "CardMeshes");
-			cardTemplate.explosionPrefab = Child(prefabs, "CardExplosion");
-			cardPrefab.AddComponent<TapGesture>();
-			GameObject castAnim = Child(prefabs, "CardCastAnim");
-			castAnim.AddComponent<CotSCastCardAnim>();
-			castAnim.AddComponent<Animator>();
-			castAnim.AddComponent<AnimEventController>();
-			castAnim.AddComponent<AnimClipEnd>();
-
-			GameObject root = new GameObject("CotS_GameTutorial1");
-			root.SetActive(false);
-			root.AddComponent<ObjectPooling>();
-			CotSTutorialGameController game = Child(root, "GameController").AddComponent<CotSTutorialGameController>();
-			Child(root, "GameState").AddComponent<CotSGameState>();
-			GameObject stackGO = Child(root, "Stack");
-			CotSStack stack = stackGO.AddComponent<CotSStack>();
-			stack.p1StackParent = Child(stackGO, "P1Stack").transform;
-			stack.p2StackParent = Child(stackGO, "P2Stack").transform;
-			stack.tempMidPoint1 = Child(stackGO, "MidPoint1").transform;
-			stack.tempMidPoint2 = Child(stackGO, "MidPoint2").transform;
-			stack.cotsTokenPrefab = DuelScene.TokenPrefab(prefabs, "StackToken");
-			stack.cotsCreatureTokenPrefab = DuelScene.TokenPrefab(prefabs, "CreatureToken");
-			CotSActionsResolverStacking resolver = Child(root, "ActionsResolver").AddComponent<CotSActionsResolverStacking>();
-			resolver.resolveOnAdd = true;
-			resolver.queueStackManager = stack;
-			CotSGameAnimManager anims = Child(root, "GameAnimManager").AddComponent<CotSGameAnimManager>();
-			anims.animParent = Child(anims.gameObject, "AnimParent").transform;
-			anims.cardCastAnimPrefab = castAnim;
-
-			var player = DuelScene.PlayerObjects<CotSTutorialPlayerController>(root, "Player", true, cardPrefab, stack.p1StackParent.gameObject, stack);
-			player.gameObject.tag = "Player";
-			var ai = DuelScene.PlayerObjects<CotSTutorialPlayerAIController>(root, "Opponent", false, cardPrefab, stack.p2StackParent.gameObject, stack);
+			var (root, game, player, ai) = DuelScene.Board<CotSTutorialGameController, CotSTutorialPlayerController, CotSTutorialPlayerAIController>("CotS_GameTutorial1", false);
 			ai.health = opponentHealth;
-			MSBoardManager board = Child(root, "Board").AddComponent<MSBoardManager>();
-			board.playerData.mspc = player;
-			board.playerData.playerCard = player.playerCardGO;
-			board.opponentData.mspc = ai;
-			board.opponentData.playerCard = ai.playerCardGO;
-			Player.FillPlaceholders(Child(root, "TargettingCursor").AddComponent<TargettingCursor>(), 0);
 
 			CotSTutorialGame1 tut = Child(root, "Tutorial").AddComponent<CotSTutorialGame1>();
 			tut.gameController = game;
