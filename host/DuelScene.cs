@@ -161,7 +161,7 @@ public static class DuelScene
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	public static GameObject Child(GameObject parent, string name)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);

@@ -60,12 +60,7 @@ namespace Tests
 			return r.Value;
 		}
 
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
-		}
+		static GameObject Child(GameObject parent, string name) => DuelScene.Child(parent, name);
 
 		static TouchscriptButton Button(GameObject parent, string name)
 		{
