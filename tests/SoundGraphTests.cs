@@ -57,6 +57,24 @@ namespace Tests {
             Assert.False(breath.isPlaying);
         }
 
+        // An id the game names loads from Resources/SoundAssets with a blank clip, which the main
+        // source takes at the data's volume and plays.
+        [Fact]
+        public void SoundByIdLoadsItsPlaceholderFromResources() {
+            Player.Reset();
+            var go = new GameObject("SoundManager");
+            go.SetActive(false);
+            var sm = go.AddComponent<SoundManager>();
+            sm.mainAudioSource = go.AddComponent<AudioSource>();
+            go.SetActive(true);
+            Player.Frame();
+
+            SoundManager.PlayAudio("CoTS_AddCardtoDeck", true);
+            Assert.Equal("CoTS_AddCardtoDeck", sm.mainAudioSource.clip.name);
+            Assert.Equal(1f, sm.mainAudioSource.volume);
+            Assert.True(sm.mainAudioSource.isPlaying);
+        }
+
         // The graph puts each streamed beat at its time (the sum of the intervals, seeded with one
         // 666.7 ms beat) and its rate 60000 / interval: x scrolls over widthTime seconds of beat time
         // across targetWidth, y maps 0..200 bpm onto targetHeight, both centred on the graph.

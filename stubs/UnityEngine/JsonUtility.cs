@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's JsonUtility (engine not rebuilt): JSON of an object's public and
 // [SerializeField] fields, through [Serializable] classes, arrays and lists. Enums are written as numbers
-// and read from numbers or names; engine object references are left out; unknown keys are ignored.
+// and read from numbers or names; engine object references are left out, except that an AudioClip the data
+// names is read as a blank clip of that name (as a missing prefab loads blank); unknown keys are ignored.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,7 +43,7 @@ namespace UnityEngine
 		internal static void Overwrite(JsonElement e, object obj)
 		{
 			foreach (FieldInfo f in Object.SerializedFields(obj.GetType()))
-				if (!IsObjectRef(f.FieldType) && e.TryGetProperty(f.Name, out JsonElement v))
+				if ((!IsObjectRef(f.FieldType) || f.FieldType == typeof(AudioClip)) && e.TryGetProperty(f.Name, out JsonElement v))
 					f.SetValue(obj, Read(v, f.FieldType, f.GetValue(obj)));
 		}
 
@@ -54,6 +55,7 @@ namespace UnityEngine
 		{
 			if (v.ValueKind == JsonValueKind.Null) return t.IsValueType ? current : null;
 			if (t == typeof(string)) return v.GetString();
+			if (t == typeof(AudioClip)) return new AudioClip { name = v.GetString() };
 			if (t == typeof(bool)) return v.GetBoolean();
 			if (t.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(t, v.GetString()) : Enum.ToObject(t, v.GetInt64());
 			if (t.IsPrimitive) return Convert.ChangeType(v.TryGetInt64(out long l) ? l : v.GetDouble(), t, CultureInfo.InvariantCulture);
