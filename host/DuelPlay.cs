@@ -1,8 +1,8 @@
 // The host's part in the duel against the AI when it starts there (host -- CotS_MainGame): the object the first
 // scene keeps across loads that the duel reads, HRVReader (the HRV behind the mana and the castable gem colours),
 // with its sensor connected as the first scene does once logged in; then the main player's taps, given as a
-// player gives them (a tap on a castable card, released on a valid target, as tests/DuelTests.cs does), and a few
-// progress lines.
+// player gives them (a tap on a castable card, released on a valid target, as tests/DuelTests.cs does; at the end,
+// a tap on the result screen), and a few progress lines.
 using System;
 using System.Linq;
 using GameAnalyticsSDK;
@@ -17,6 +17,7 @@ public static class DuelPlay
 	static HRVReader s_reader;
 	static float s_nextLine;
 	static bool s_over;
+	static int s_resultFrame;
 
 	// Before the duel scene: the first scene's HRVReader, kept across loads.
 	public static void KeptObjects()
@@ -33,6 +34,15 @@ public static class DuelPlay
 		if (Player.FrameCount == 1) s_reader.OnTapRefresh();   // the first scene's call once logged in: scan and connect
 		var main = MagicSchoolPlayerController.GetPlayer(0) as CotSPlayerController;
 		var ai = MagicSchoolPlayerController.GetPlayer(1) as CotSPlayerController;
+		if (s_over && UnityEngine.Object.FindObjectOfType<WinLoseScreen>() is WinLoseScreen result)
+		{
+			if (s_resultFrame == 0) s_resultFrame = Player.FrameCount;
+			else if (Player.FrameCount == s_resultFrame + FramesPerTap)
+			{
+				Console.WriteLine("[host] tap: the result screen");
+				result.tsButton.GetComponent<TapGesture>().Tap();
+			}
+		}
 		if (main == null || ai == null || s_over) return;
 		CotSGameController.PHASE phase = CotSGameController.GetCurrPhase();
 		if (phase == CotSGameController.PHASE.RUNNING && Player.FrameCount % FramesPerTap == 0) Tap(main);

@@ -60,6 +60,9 @@ public static class DuelScene
 			foreach (GameObject go in new[] { winLose.winGO[0], winLose.loseGO[0], winLose.drawGO[0] }) go.SetActive(false);
 			winLose.addText = Child(winLoseGO, "Text").AddComponent<Text>();
 			winLose.addText2 = Child(winLoseGO, "Text2").AddComponent<Text>();
+			GameObject next = Child(winLoseGO, "NextButton");   // the tap that moves on to the chest
+			next.AddComponent<TapGesture>();
+			winLose.tsButton = next.AddComponent<TouchscriptButton>();
 			winLoseGO.SetActive(false);
 		}
 
@@ -103,7 +106,7 @@ public static class DuelScene
 		return (root, controller, player, ai);
 	}
 
-	// A player as the scene holds it: the controller with its HRV, mana, play and network parts, its avatar
+	// A player as the scene holds it: the controller with its HRV, mana, play, analytics and network parts, its avatar
 	// card (targetable), its hand animator, and the stack its minions and spells queue on (targetable).
 	static T PlayerObjects<T>(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack) where T : CotSPlayerController
 	{
@@ -114,6 +117,9 @@ public static class DuelScene
 		mana.hrvWrapper = hrv;
 		T pc = go.AddComponent<T>();
 		go.AddComponent<PlayCardWrapper>();
+		GamePlayerAnalytics analytics = go.AddComponent<GamePlayerAnalytics>();   // the per-player duel analytics
+		analytics.player = pc;
+		analytics.manaAccumulator = mana;
 		pc.isMainPlayer = main;
 		pc.hrvWrapper = hrv;
 		pc.manaAccumulator = mana;

@@ -10,6 +10,7 @@ using TouchScript.Gestures;
 using TouchScript.Gestures.TransformGestures;
 using UnityEngine;
 using Xunit;
+using static MenuParts;
 
 namespace Tests
 {
@@ -77,90 +78,15 @@ namespace Tests
 		public string[] ServerDeck(User u) => Data.DecksOf(u.Id)[0].Cards.Select(dc => Data.CardById(Data.UserCards.Find(c => c.Id == dc.UserCardId).CardId).StringId).ToArray();
 
 		public void Dispose() => Server.Dispose();
-
-		// --- scene building, as the scene file would hold it
-
-		// A scene object: its references filled with blank placeholders, each animation controller with its
-		// animator and each button with its tap gesture, as the scene holds them; left inactive (Show wakes it).
-		public static T Make<T>(string name, Transform parent = null, int fill = 2) where T : Component
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			if (parent != null) go.transform.SetParent(parent, false);
-			T c = go.AddComponent<T>();
-			Player.FillPlaceholders(c, fill);
-			foreach (var a in go.GetComponentsInChildren<AnimController>(true))
-				if (a.GetComponent<Animator>() == null) a.gameObject.AddComponent<Animator>();
-			foreach (var b in go.GetComponentsInChildren<TouchscriptButton>(true))
-				if (b.GetComponent<TapGesture>() == null) b.gameObject.AddComponent<TapGesture>();
-			return c;
-		}
-
-		public static T Show<T>(T c) where T : Component
-		{
-			c.gameObject.SetActive(true);
-			return c;
-		}
-
-		public static void Tap(TouchscriptButton b) => b.GetComponent<TapGesture>().Tap();
-
-		// A placeholder gives way to the scene's real object.
-		public static T Replace<T>(T placeholder, T c) where T : Component { UnityEngine.Object.DestroyImmediate(placeholder.gameObject); return c; }
-
-		public static CotSUICard CardPrefab(Transform holder)
-		{
-			var card = new GameObject("card");
-			card.transform.SetParent(holder, false);
-			foreach (Type t in new[] { typeof(PressGesture), typeof(ReleaseGesture), typeof(TransformGesture), typeof(LerpToPos), typeof(TargetFollower) }) card.AddComponent(t);
-			var ui = card.AddComponent<CotSUICard>();
-			// A gem for each colour, each with its boosted look.
-			ui.castingCostGemPrefabs = Enumerable.Range(0, 4).Select(i =>
-			{
-				TextBouncer gem = Make<TextBouncer>("gem" + i, holder, 0), boosted = Make<TextBouncer>("boostedgem" + i, holder, 0);
-				gem.altGO = boosted.gameObject;
-				boosted.altGO = null;
-				boosted.gameObject.SetActive(true);
-				gem.gameObject.SetActive(true);
-				return gem.gameObject;
-			}).ToArray();
-			return ui;
-		}
-
-		public static Transform[] Slots(string name, int n, Transform parent) =>
-			Enumerable.Range(0, n).Select(i => { var t = new GameObject(name + i).transform; t.SetParent(parent, false); return t; }).ToArray();
 	}
 
 	public class DeckTests
 	{
-		// The deck builder as its scene holds it: the spellbook pages of the inventory, the eight deck
-		// slots with their glows and trigger boxes, the inspector and the tribe menu.
+		// The deck page (host/MainMenuScene.cs), once its deck row is laid out.
 		static CotSSDeckBuilding DeckBuilder(out CotSDeckHitbox[] hitboxes, out Collider sensor)
 		{
-			Transform holder = new GameObject("prefabs").transform;
-			holder.gameObject.SetActive(false);
-			CotSUICard card = Stage.CardPrefab(holder);
-			var display = Stage.Make<ChestItemController>("display", holder);
-			display.cgoPrefab = card.gameObject;
-			display.cgoParent = display.transform;
-			display.gameObject.SetActive(true);
-
-			var db = Stage.Make<CotSSDeckBuilding>("deckbuilding");
-			var page = Stage.Make<CotSSpellbookPage>("page", db.transform);
-			page.cardPos = Stage.Slots("pos", 9, page.transform);
-			page.cardDisplayPrefab = display.gameObject;
-			db.spellbookPagePrefabFirst = Stage.Replace(db.spellbookPagePrefabFirst, page);
-			db.spellbookPagePrefab = Stage.Replace(db.spellbookPagePrefab, page);
-			db.deckCardPrefab = card.gameObject;
-			db.deckCardPos = Stage.Slots("slot", 8, db.transform);
-			db.deckGlows = db.deckCardPos.Select(s => { var g = s.gameObject.AddComponent<GlowController>(); g.glows = Stage.Slots("glow", 3, s).Select(t => t.gameObject).ToArray(); return g; }).ToArray();
-			hitboxes = db.deckCardPos.Select((s, i) => { var h = s.gameObject.AddComponent<CotSDeckHitbox>(); h.parentDeckBuilder = db; h.hitboxId = i; return h; }).ToArray();
-			db.deckBuilderHitboxer.gameObject.AddComponent<CotSDeckHitboxSensor>();
-			sensor = db.deckBuilderHitboxer.gameObject.AddComponent<BoxCollider>();
-			db.tribeSelect.tribeBtns = new[] { "JOY", "FURY", "FEAR" }.Select(n => { var b = Stage.Show(Stage.Make<TouchscriptButton>(n, db.tribeSelect.transform)); b.onTapStrParam = n; return b; }).ToArray();
-			db.tribePortrait.sharedMaterials = new[] { new Material(), new Material() };
-			db.tribePortraitMats = Enumerable.Range(0, 3).Select(i => new Material { mainTexture = new Texture2D(1, 1) { name = "tribe" + i } }).ToArray();
-			Stage.Show(db);
-			Stage.Wait(() => db.deckCardPos.All(p => p.GetComponentInChildren<CotSUICard>() != null)); // the deck row is laid out
+			var db = MainMenuScene.DeckPage(null, out hitboxes, out sensor);
+			Stage.Wait(() => db.deckCardPos.All(p => p.GetComponentInChildren<CotSUICard>() != null));
 			return db;
 		}
 
@@ -200,10 +126,10 @@ namespace Tests
 			Player.Frame(); // the replaced card leaves the slot at the frame's end
 			Assert.Equal("ns_icebolt", db.deckCardPos[3].GetComponentInChildren<CotSUICard>().GetCard().cardId);
 
-			Stage.Tap(db.portraitTSB);
+			Tap(db.portraitTSB);
 			Assert.Equal(CotSSDeckBuilding.STATE.TRIBESELECT, db.currState);
-			Stage.Tap(db.tribeSelect.tribeBtns[2]);
-			Stage.Tap(db.tribeSelect.confirmTSB);
+			Tap(db.tribeSelect.tribeBtns[2]);
+			Tap(db.tribeSelect.confirmTSB);
 			Stage.Wait(() => stage.Data.DecksOf(u.Id)[0].Tribe == "2");
 			Stage.Wait(() => db.currState == CotSSDeckBuilding.STATE.READY);
 			Assert.Equal("tribe2", db.tribePortrait.materials[1].mainTexture.name);
@@ -303,20 +229,20 @@ namespace Tests
 			Player.RunFrames(3);
 			Assert.Equal("3", db.txtWins.text);
 
-			Stage.Tap(db.portraitTSB);
-			Stage.Tap(db.tribeSelect.bgTSB);
-			Stage.Tap(db.tribeSelect.confirmTSB);
+			Tap(db.portraitTSB);
+			Tap(db.tribeSelect.bgTSB);
+			Tap(db.tribeSelect.confirmTSB);
 			Player.RunFrames(150);
 			Assert.Equal(CotSSDeckBuilding.STATE.TRIBESELECT, db.currState);
 
-			Stage.Tap(db.tribeSelect.tribeBtns[0]);
-			Stage.Tap(db.tribeSelect.confirmTSB);
+			Tap(db.tribeSelect.tribeBtns[0]);
+			Tap(db.tribeSelect.confirmTSB);
 			Stage.Wait(() => db.currState == CotSSDeckBuilding.STATE.READY);
 			Assert.Equal(new[] { 3, 1 }, new[] { deck.Wins, deck.Loses });
 
-			Stage.Tap(db.portraitTSB);
-			Stage.Tap(db.tribeSelect.tribeBtns[1]);
-			Stage.Tap(db.tribeSelect.confirmTSB);
+			Tap(db.portraitTSB);
+			Tap(db.tribeSelect.tribeBtns[1]);
+			Tap(db.tribeSelect.confirmTSB);
 			Stage.Wait(() => deck.Tribe == "1" && deck.Wins == 0 && deck.Loses == 0);
 			Stage.Wait(() => db.currState == CotSSDeckBuilding.STATE.READY);
 			Assert.Equal(new[] { "-", "-" }, new[] { db.txtWins.text, db.txtLosses.text });
@@ -339,25 +265,25 @@ namespace Tests
 		// slowly, enough for one boost, and no time bonus).
 		static CotSCardForgeController Forge(out Collider sensor)
 		{
-			var hrv = Stage.Show(Stage.Make<HRVReader>("hrv", null, 0));
+			var hrv = Show(Make<HRVReader>("hrv", null, 0));
 			Player.Frame();
 			hrv.fakeHRVMode = true;
 			hrv.fakeHRV = 0.15f;
 			Transform holder = new GameObject("prefabs").transform;
 			holder.gameObject.SetActive(false);
-			var touch = Stage.Make<PlayerTouchController>("touch");
+			var touch = Make<PlayerTouchController>("touch");
 			foreach (Type t in new[] { typeof(PressGesture), typeof(TransformGesture), typeof(ReleaseGesture) }) touch.gameObject.AddComponent(t);
-			Stage.Show(touch);
-			var forge = Stage.Make<CotSCardForgeController>("forge");
-			forge.cardPrefab = Stage.CardPrefab(holder).gameObject;
-			forge.cardDeckPos = Stage.Slots("slot", 8, forge.transform);
+			Show(touch);
+			var forge = Make<CotSCardForgeController>("forge");
+			forge.cardPrefab = CardPrefab(holder).gameObject;
+			forge.cardDeckPos = Slots("slot", 8, forge.transform);
 			sensor = forge.deckBuilderHitboxer.gameObject.AddComponent<BoxCollider>();
 			forge.chargingController.gameObject.AddComponent<HRVWrapper>();
 			forge.chargingController.accumulator.gameObject.AddComponent<HRVWrapper>();
-			forge.chargingController.glowProjectile = Stage.Replace(forge.chargingController.glowProjectile, null);
-			forge.cardSlotHitbox.parentDeckBuilder = Stage.Replace(forge.cardSlotHitbox.parentDeckBuilder, null); // no deck builder in this scene
+			forge.chargingController.glowProjectile = Replace(forge.chargingController.glowProjectile, null);
+			forge.cardSlotHitbox.parentDeckBuilder = Replace(forge.cardSlotHitbox.parentDeckBuilder, null); // no deck builder in this scene
 			foreach (var a in new[] { forge.mainAnim, forge.boostGlowAtk, forge.boostGlowDef, forge.boostGlowCost }) a.gameObject.AddComponent<Animator>();
-			Stage.Show(forge);
+			Show(forge);
 			Player.RunFrames(2);
 			return forge;
 		}
@@ -368,7 +294,7 @@ namespace Tests
 			card.GetComponent<PressGesture>().Press();
 			Player.SendTo(forge.cardSlotHitbox, "OnTriggerEnter", sensor);
 			card.GetComponent<ReleaseGesture>().Release();
-			Stage.Tap(forge.goButton);
+			Tap(forge.goButton);
 			Assert.True(PlayOut(forge.mainAnim, "Start", 0));
 			Assert.Equal(CotSCardForgeController.STATE.CHARGING, forge.GetCurrState());
 		}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using GameAnalyticsSDK;
 using ServerStandIn;
 using TouchScript.Gestures;
 using UnityEngine;
@@ -97,7 +98,7 @@ namespace Tests {
                 Assert.True(Player.RunUntil(() => PlayerMetaData.HasInit() && PlayerMetaData.GetActiveDeckObj().Length == 8, 10f));
             });
             User user = server.Data.FindUser("dev_test4");
-            int mmr = PlayerMetaData.GetPlayerMMR();
+            int mmr = PlayerMetaData.GetPlayerMMR(), sent = GameAnalytics.Events.Count, owned = server.Data.CardStringIdsOf(user.Id).Count;
             Assert.Equal(3, main.GetCardsInHand().Length);
             Assert.Equal(3, ai.GetCardsInHand().Length);
 
@@ -120,6 +121,9 @@ namespace Tests {
                 return CotSGameController.GetCurrPhase() == CotSGameController.PHASE.END;
             }, 600f));
             Assert.True(casts > 0 && aiQueued);
+            // Each player's analytics: the cards drawn, the magic power and the defence (health) as they change.
+            foreach (string e in new[] { "Player:DrawCard:", "Opponent:DrawCard:", "Player:MagicPower", "Opponent:Defence" })
+                Assert.Contains(GameAnalytics.Events.Skip(sent), x => x.Contains("Duel:" + e));
             Assert.True(main.health <= 0 || ai.health <= 0);
             bool won = ai.health <= 0 && main.health > 0;
 
@@ -129,6 +133,17 @@ namespace Tests {
             Assert.Equal(mmr + (won ? 10 : -10), PlayerMetaData.GetPlayerMMR());
             Assert.True(Player.RunUntil(() => !CotSWinChestSceneController.s_sendingResult && user.Mmr == PlayerMetaData.GetPlayerMMR(), 5f));
             Assert.Equal(won ? ServerData.MedalsPerWin : 0, user.Medals);
+
+            // The result screen's tap: the chest scene (host/UnlockedCardScene.cs) opens the chest the server rolled
+            // for a win, then the main menu loads.
+            MenuParts.Tap(screen.tsButton);
+            Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "UnlockedCardScene", 2f));
+            OpenChestFlow flow = UnlockedCardScene.Build().openChestFlow;
+            if (won) {
+                Assert.True(Player.RunUntil(() => flow.mainAnim.GetComponent<Animator>().GetBool("Play"), 2f));
+                Assert.Equal(server.Data.CardStringIdsOf(user.Id).Skip(owned).OrderBy(c => c), ShopTests.OpenChest(flow).OrderBy(c => c));
+            }
+            Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 2f));
         }
 
         [Fact]

@@ -232,6 +232,8 @@ namespace Tests
 			Assert.False(PlayerMetaData.HasInit());                  // logged out, the first scene loads again
 			Player.RunFrames(2);
 			Assert.Equal("LoadingScreen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			new GameObject("SceneLoader").AddComponent<SceneLoader>();   // the loading screen's: on to the build's first scene
+			Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "StartScene", 3f));
 		}
 
 		[Fact]

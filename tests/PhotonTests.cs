@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,28 +7,19 @@ using Xunit;
 namespace Tests {
     // Issue 7: online duel and challenge through the game's own classes on the in-process Photon stand-in.
     public class PhotonTests {
-        const string DuelScene = "DuelScene";
+        const string DuelScene = GlobalConsts.vsAIScene;
 
         public PhotonTests() {
             Player.Reset();
             PhotonServer.Reset();
         }
 
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         static bool SceneIs(string name) => SceneManager.GetActiveScene().name == name;
 
-        // The finding-duel screen as its scene holds it: its Awake starts the ranked search.
+        // The finding-duel scene as host/ builds it: its screen's Awake starts the ranked search.
         static void StartRankedSearch() {
             ConnectionSettings.GameMode = GAMEMODE.MULTIPLAYER;
-            var go = new GameObject("FindingDuel");
-            go.SetActive(false);
-            var panel = go.AddComponent<RankedDuelPanel>();
-            var screen = go.AddComponent<FindingDuelScreen>();
-            Set(screen, "rankedDuelPanel", panel);
-            Set(screen, "gameSceneName", DuelScene);
-            go.SetActive(true);
+            FindingDuelScene.Build();
         }
 
         static RoomOptions RankedRoom(int mmr, RoomType type) => new RoomOptions {

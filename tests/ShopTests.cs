@@ -2,8 +2,8 @@ using System.Linq;
 using ServerStandIn;
 using TouchScript.Gestures;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static MenuParts;
 
 namespace Tests
 {
@@ -17,46 +17,15 @@ namespace Tests
 			Stage.Wait(() => got != null);
 		}
 
-		// The chest opening panel: the reward cards come out of a pile on the first reward spot.
-		static OpenChestFlow ChestFlow(Transform holder)
-		{
-			var card = Stage.Make<ChestItemController>("reward", holder);
-			card.cgoPrefab = Stage.CardPrefab(holder).gameObject;
-			card.cgoParent = card.transform;
-			card.gameObject.SetActive(true);
-			var flow = Stage.Make<OpenChestFlow>("openchest");
-			flow.gameObject.AddComponent<TapGesture>();
-			flow.mainAnim.gameObject.AddComponent<Animator>();
-			flow.rewardPos = Stage.Slots("rewardpos", 3, flow.transform);
-			flow.rewardCardPrefab = card;
-			return Stage.Show(flow);
-		}
-
-		// The shop panel: three chests with their prices and names.
-		static ChestShopController Shop()
-		{
-			Transform holder = new GameObject("prefabs").transform;
-			holder.gameObject.SetActive(false);
-			var shop = Stage.Make<ChestShopController>("shop");
-			shop.boxGOs = Stage.Slots("box", 3, shop.transform).Select(t => t.gameObject).ToArray();
-			shop.boxes = shop.boxGOs.Select(b => b.AddComponent<MeshRenderer>()).ToArray();
-			shop.prices = shop.boxGOs.Select(b => Stage.Show(Stage.Make<TextBouncer>("price", b.transform, 0))).ToArray();
-			shop.chestName = shop.boxGOs.Select(b => Stage.Show(Stage.Make<TextBouncer>("name", b.transform, 0))).ToArray();
-			shop.placeholderChests = shop.boxGOs.Select(b => new GameObject("label").AddComponent<Text>()).ToArray();
-			shop.openChestFlow = Stage.Replace(shop.openChestFlow, ChestFlow(holder));
-			shop.notapAnim.gameObject.AddComponent<Animator>();
-			return Stage.Show(shop);
-		}
-
 		// The player taps through the opening chest: it cracks open, each card comes forward, and Done
 		// closes it once the last card is out; the closing animation's end ends the flow.
-		static string[] OpenChest(OpenChestFlow flow)
+		internal static string[] OpenChest(OpenChestFlow flow)
 		{
 			var anim = flow.mainAnim.GetComponent<Animator>();
 			var tap = flow.GetComponent<TapGesture>();
 			Stage.Wait(() => anim.GetBool("End") || Tapped(tap));
 			string[] shown = flow.rewardPos[0].GetComponentsInChildren<ChestItemController>().Select(c => c.GetUICard().GetCard().cardId).ToArray();
-			Stage.Tap(flow.btnDone);
+			Tap(flow.btnDone);
 			Assert.False(anim.GetBool("Play"));
 			flow.mainAnim.AnimEndCBInt(0);
 			return shown;
@@ -72,7 +41,7 @@ namespace Tests
 			User u = stage.Login("buyer");
 			LoadChests();
 			Assert.Equal(0, Stage.Call(cb => DataLogging.S_GoldAdd(5000, cb)));
-			var shop = Shop();
+			var shop = MainMenuScene.ShopPage(null);
 			Player.Frame();
 			int price = int.Parse(shop.prices[0].text);
 
@@ -115,53 +84,6 @@ namespace Tests
 			Player.RunFrames(10);
 		}
 
-		static TextBouncer[] Texts(Component parent, string name, int n = 1) =>
-			Enumerable.Range(0, n).Select(i => Stage.Show(Stage.Make<TextBouncer>(name + i, parent.transform, 0))).ToArray();
-		static GameObject[] Objects(Component parent, string name, int n = 3) => Stage.Slots(name, n, parent.transform).Select(t => t.gameObject).ToArray();
-
-		// The main menu's season page: the leaderboard and its list, the season panel (rival, tribes,
-		// past winners, season end) and the season reward controller.
-		static CotSSeasonsController Seasons(out CotSLeaderboardPanel list)
-		{
-			Transform holder = new GameObject("prefabs").transform;
-			holder.gameObject.SetActive(false);
-			Stage.Show(Stage.Make<Leaderboard>("leaderboard", null, 1));
-			list = Stage.Make<CotSLeaderboardPanel>("leaderboardlist");
-			list.entryProto = Stage.Show(Stage.Make<CotSLeaderboardEntry>("row", list.transform, 1)).gameObject;
-			list.entryPlayer = Stage.Replace(list.entryPlayer, Stage.Show(Stage.Make<CotSLeaderboardEntry>("myrow", list.transform, 1)));
-			Stage.Show(list);
-
-			var s = Stage.Make<CotSSeasonsController>("seasons");
-			s.mainAnim.gameObject.AddComponent<Animator>();
-			s.seasonNames = Texts(s, "seasonname");
-			s.daysLeft = Texts(s, "daysleft");
-			s.daysLeftShort = Texts(s, "daysleftshort");
-			s.playerPos = Texts(s, "pos");
-			s.playerName = Texts(s, "name");
-			s.playerMedals = Texts(s, "medals");
-			s.playerWins = Texts(s, "wins");
-			s.playerLosses = Texts(s, "losses");
-			s.topTribeMedals = Texts(s, "tribemedals", 3);
-			s.topTribeFillbars = Enumerable.Range(0, 3).Select(i => Stage.Show(Stage.Make<FillBar>("tribebar" + i, s.transform, 0))).ToArray();
-			s.pastWinners = Enumerable.Range(0, 3).Select(i => Stage.Show(Stage.Make<CotSSeasonsPastWinners>("past" + i, s.transform, 1))).ToArray();
-			s.rivalPanel = Stage.Replace(s.rivalPanel, Stage.Show(Stage.Make<CotSSeasonsRivals>("rival", s.transform, 1)));
-			s.seasonRival = Stage.Replace(s.seasonRival, s.rivalPanel);
-			s.rivalPanel.rivalFaces = Objects(s.rivalPanel, "rivalface");
-			s.rivalPanel.playerFaces = Objects(s.rivalPanel, "playerface");
-			s.rivalPanel.rivalFillbars = Objects(s.rivalPanel, "rivalbar");
-			s.endPanel.topRank = Enumerable.Range(0, 3).Select(i => Stage.Show(Stage.Make<CotSSeasonsPastWinners>("top" + i, s.endPanel.transform, 1))).ToArray();
-			s.endPanel.winTribeTxt = Objects(s.endPanel, "tribename");
-			s.endPanel.winTribePortrait = Objects(s.endPanel, "tribeportrait");
-			s.openChestFlow = Stage.Replace(s.openChestFlow, ChestFlow(holder));
-
-			var rewards = Stage.Make<CotSSeasonRewardController>("seasonrewards");
-			rewards.seasonController = Stage.Replace(rewards.seasonController, s);
-			rewards.openChestFlow = Stage.Replace(rewards.openChestFlow, s.openChestFlow);
-			Stage.Show(s);
-			Stage.Show(rewards);
-			return s;
-		}
-
 		// Three players of the season: the panels show the season, the player's place, medals and
 		// record, the rival just above with their tribe, the tribes' scores and the leaderboard list.
 		[Fact]
@@ -172,7 +94,7 @@ namespace Tests
 			Contender(stage, "Bob", 1, 2);
 			Contender(stage, "Cat", 0, 1);
 			LoadSeason();
-			var s = Seasons(out var list);
+			var s = MainMenuScene.SeasonsPage(null, out var list);
 			Stage.Wait(() => s.rivalPanel.rivalName.text == "Bob" && !s.rivalPanel.rivalFaces[0].activeSelf); // the rival, then their deck's tribe
 
 			Assert.Equal(CotSSeasonsController.TYPE.INSEASON, s.GetCurrentState());
@@ -198,7 +120,7 @@ namespace Tests
 			using var stage = new Stage();
 			User u = stage.Login("poor");
 			LoadChests();
-			var shop = Shop();
+			var shop = MainMenuScene.ShopPage(null);
 			Player.Frame();
 			var refused = shop.notapAnim.GetComponent<Animator>();
 			var opening = shop.openChestFlow.mainAnim.GetComponent<Animator>();
@@ -234,7 +156,7 @@ namespace Tests
 			User ann = Contender(stage, "Ann", 2, 2);
 			User dan = stage.Login("Dan");
 			LoadSeason();
-			var s = Seasons(out _);
+			var s = MainMenuScene.SeasonsPage(null, out _);
 			var page = s.mainAnim.GetComponent<Animator>();
 			Stage.Wait(() => s.GetCurrentState() == CotSSeasonsController.TYPE.RECRUITMENT);
 			Assert.Equal(0, page.GetInteger("STATE"));
@@ -257,7 +179,7 @@ namespace Tests
 			Assert.Equal(ann.Id, Stage.Call(DataLogging.S_SetSeasonRival));
 			for (int i = 0; i < 2; i++) Stage.Call(cb => DataLogging.S_GameEndClaimReward(true, cb));
 			LoadSeason();
-			var s = Seasons(out _);
+			var s = MainMenuScene.SeasonsPage(null, out _);
 			Stage.Wait(() => s.rivalPanel.rivalName.text == "Ann");
 			int cards = stage.Data.CardStringIdsOf(cat.Id).Count, gold = cat.Gold;
 
@@ -281,7 +203,7 @@ namespace Tests
 			User cat = Contender(stage, "Cat", 0, 1);
 			stage.Data.EndCurrentSeason();
 			LoadSeason();
-			var s = Seasons(out _);
+			var s = MainMenuScene.SeasonsPage(null, out _);
 			Stage.Wait(() => s.GetCurrentState() == CotSSeasonsController.TYPE.ENDSEASON && s.pastWinners[0].winnerName.text == "Ann");
 
 			Assert.Equal(new[] { "Season 1", "3", "rd" }, new[] { s.endPanel.seasonNames.text, s.endPanel.posText.text, s.endPanel.posSuperscript.text });
@@ -298,6 +220,26 @@ namespace Tests
 			Assert.Equal(cat.Gold, PlayerMetaData.GetPlayerGold());
 			Assert.Equal(stage.Data.CardStringIdsOf(cat.Id).Skip(cards).OrderBy(c => c), OpenChest(s.openChestFlow));
 			Assert.Equal(CotSSeasonsController.TYPE.RECRUITMENT, s.GetCurrentState());
+		}
+
+		// The main menu as the start builds it once logged in: the pages load the player's deck, the shop's
+		// chests and the season; Find a Duel leaves through the loading screen for the finding-duel scene.
+		[Fact]
+		public void TheMainMenuLoadsThePagesAndFindADuelLeavesForTheSearch()
+		{
+			using var stage = new Stage();
+			User u = stage.Login("menu");
+			LoadSeason();
+			var menu = MainMenuScene.Build();
+			Stage.Wait(() => menu.Deck.deckCardPos.All(p => p.GetComponentInChildren<CotSUICard>() != null));
+			Assert.Equal(stage.ServerDeck(u), menu.Deck.deckCardPos.Select(p => p.GetComponentInChildren<CotSUICard>().GetCard().cardId));
+			Assert.All(menu.Shop.prices, p => Assert.Contains(int.Parse(p.text), stage.Data.Chests.Select(c => c.Price)));
+			Assert.Equal(CotSSeasonsController.TYPE.RECRUITMENT, menu.Seasons.GetCurrentState());
+
+			Tap(menu.Duel.findDuelButton);
+			Stage.Wait(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LoadingScreen");
+			Assert.Equal(FindADuelMenu.FindingDuelSceneName, SceneLoader.GetSceneToLoad());
+			Assert.Equal(GAMEMODE.MULTIPLAYER, ConnectionSettings.GameMode);
 		}
 
 		// The ranks and the shop's chests are the server's: the rank for a medal count is the band it

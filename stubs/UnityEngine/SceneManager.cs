@@ -18,8 +18,8 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		// The build's scene list, so that a scene can be loaded by index (the host may set it).
-		public static List<string> BuildScenes { get; } = new List<string>();
+		// The build's scene list, so that a scene can be loaded by index: the first scene, then the ones it leads to.
+		public static List<string> BuildScenes { get; } = new List<string> { "StartScene", "LoadingScreen", "MainMenu", "FindingDuel", "CotS_MainGame", "UnlockedCardScene" };
 		internal static Scene s_active = new Scene("StartScene");
 		static string s_pending;
 
