@@ -238,7 +238,8 @@ namespace Tests
 
 			Tap(menu.Duel.findDuelButton);
 			Stage.Wait(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LoadingScreen");
-			Assert.Equal(FindADuelMenu.FindingDuelSceneName, SceneLoader.GetSceneToLoad());
+			new GameObject("SceneLoader").AddComponent<SceneLoader>();   // the loading screen's, which carries on
+			Stage.Wait(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == FindADuelMenu.FindingDuelSceneName);
 			Assert.Equal(GAMEMODE.MULTIPLAYER, ConnectionSettings.GameMode);
 		}
 
