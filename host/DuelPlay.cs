@@ -59,8 +59,8 @@ public static class DuelPlay
 	}
 
 	// The first card in hand that the mana and the HRV allow: a minion onto the player's stack, any other card at
-	// a valid target, the opponent's side first.
-	static void Tap(CotSPlayerController main)
+	// a valid target, the opponent's side first. True once a card is released on its target.
+	public static bool Tap(CotSPlayerController main)
 	{
 		foreach (CardGOController cgo in main.GetCardsInHand())
 		{
@@ -71,8 +71,9 @@ public static class DuelPlay
 					.OrderBy(t => t.owner == main).FirstOrDefault();
 			if (target == null) continue;
 			cgo.GetComponent<TapGesture>().Tap();
-			if (main.TargetReleaseOnTargetable(target)) return;
+			if (main.TargetReleaseOnTargetable(target)) return true;
 		}
+		return false;
 	}
 
 	static int Played(string who) => GameAnalytics.Events.Count(e => e.Contains("Duel:" + who + ":PlayCard:"));

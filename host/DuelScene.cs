@@ -25,8 +25,7 @@ public static class DuelScene
 	public static (GameObject root, TGame game, TPlayer player, TAI ai) Board<TGame, TPlayer, TAI>(string sceneName, bool winLoseCountdown)
 		where TGame : CotSGameController where TPlayer : CotSPlayerController where TAI : CotSPlayerController
 	{
-		GameObject prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
+		GameObject prefabs = MenuParts.Prefabs().gameObject;
 
 		// Prefabs: a card in hand, the two stack tokens and the casting animation.
 		GameObject explosion = Child(prefabs, "CardExplosion");

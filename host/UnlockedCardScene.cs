@@ -7,14 +7,12 @@ public static class UnlockedCardScene
 {
 	public static CotSWinChestSceneController Build()
 	{
-		Transform prefabs = new GameObject("Prefabs").transform;
-		prefabs.gameObject.SetActive(false);
 		GameObject go = new GameObject("WinChestScene");
 		go.SetActive(false);
 		CotSWinChestSceneController scene = go.AddComponent<CotSWinChestSceneController>();
 		scene.menuItems = new[] { DuelScene.Child(go, "Menu") };
 		scene.unlockedMenu = new[] { DuelScene.Child(go, "UnlockedMenu") };
-		scene.openChestFlow = MenuParts.ChestFlow(prefabs);
+		scene.openChestFlow = MenuParts.ChestFlow(MenuParts.Prefabs());
 		scene.medalCount = MenuParts.Make<CotSMedalcountAnim>("MedalCount", go.transform, 0);
 		go.SetActive(true);
 		return scene;

@@ -269,8 +269,7 @@ namespace Tests
 			Player.Frame();
 			hrv.fakeHRVMode = true;
 			hrv.fakeHRV = 0.15f;
-			Transform holder = new GameObject("prefabs").transform;
-			holder.gameObject.SetActive(false);
+			Transform holder = Prefabs();
 			var touch = Make<PlayerTouchController>("touch");
 			foreach (Type t in new[] { typeof(PressGesture), typeof(TransformGesture), typeof(ReleaseGesture) }) touch.gameObject.AddComponent(t);
 			Show(touch);

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using GameAnalyticsSDK;
 using ServerStandIn;
-using TouchScript.Gestures;
 using UnityEngine;
 using Xunit;
 
@@ -102,22 +101,13 @@ namespace Tests {
             Assert.Equal(3, main.GetCardsInHand().Length);
             Assert.Equal(3, ai.GetCardsInHand().Length);
 
-            // The player casts whatever the mana and the HRV allow: minions on its stack, the rest at a valid target.
+            // The player casts whatever the mana and the HRV allow, with the host's taps: minions on its stack, the rest
+            // at a valid target.
             int casts = 0;
             bool aiQueued = false;
             Assert.True(Player.RunUntil(() => {
                 aiQueued |= CotSStack.GetStackTokens(false).Length > 0;
-                if (Player.FrameCount % 30 == 0)
-                    foreach (CardGOController cgo in main.GetCardsInHand()) {
-                        CardBase card = cgo.GetCard();
-                        if (!CardBase.CheckCanCast(card, main.GetCurrMana(), main.GetHrvScore(true))) continue;
-                        CotSTargetable target = card.type == CardBase.CARDTYPE.MINION ? Stack(main)
-                            : CotSTargetable.S_GetValidTargets(card, true).Where(t => CotSTargetable.S_CheckIsValidTarget(card, t))
-                                .OrderBy(t => t.owner == main).First();
-                        cgo.GetComponent<TapGesture>().Tap();
-                        if (main.TargetReleaseOnTargetable(target)) casts++;
-                        break;
-                    }
+                if (Player.FrameCount % 30 == 0 && DuelPlay.Tap(main)) casts++;
                 return CotSGameController.GetCurrPhase() == CotSGameController.PHASE.END;
             }, 600f));
             Assert.True(casts > 0 && aiQueued);

@@ -84,9 +84,7 @@ namespace Tests
 		// A card in hand as the scene's prefab holds it, kept under an inactive holder.
 		static GameObject CardPrefab()
 		{
-			GameObject holder = new GameObject("Prefabs");
-			holder.SetActive(false);
-			GameObject card = Child(holder, "CardGO");
+			GameObject card = Child(MenuParts.Prefabs().gameObject, "CardGO");
 			card.AddComponent<CardGOController>();
 			card.AddComponent<TapGesture>();
 			return card;
