@@ -28,7 +28,7 @@ static class Program
 	static string s_unbuilt;
 	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed, s_found, s_connected;
 	static int s_beats, s_batch, s_cached, s_sent;
-	static string s_session = "";
+	static string s_session = "", s_sensorStatus = "";
 
 	static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>
 	{
@@ -119,6 +119,9 @@ static class Program
 			s_connected = true;
 			Console.WriteLine("[host] sensor connected: " + s_start.Reader.m_heartrate.Name + " (" + s_start.Reader.m_heartrate.Adress + ")");
 		}
+		string status = s_start.Reader.GetStatusStr();
+		if (!s_connected && status != s_sensorStatus) Console.WriteLine("[host] sensor status at " + Time.time.ToString("0") + " s: " + status.Replace("\n", " "));
+		s_sensorStatus = status;
 		if (CachedDataLogging.sessionId != s_session)
 		{
 			s_session = CachedDataLogging.sessionId;

@@ -79,5 +79,29 @@ namespace Tests {
             Assert.Contains("reason: " + disconnectReason.LINK_LOSS, status);
             Assert.Equal(HRVReader.MenuState.START, HRVReader.GetState());
         }
+
+        [Fact]
+        public void SensorWhoseFileCantBeReadIsNotFoundAndTheScanTimesOutAndStartsAgain() {
+            Player.Reset();
+            Environment.SetEnvironmentVariable("HRM_RR_FILE", Path.Combine(Path.GetTempPath(), "hrm-rr-missing-" + Guid.NewGuid().ToString("N") + ".txt"));
+            var reader = new GameObject("HRVReader").AddComponent<HRVReader>();
+            var statuses = new List<string>();
+
+            try {
+                Player.Frame();
+                reader.OnTapRefresh();
+                Assert.True(Player.RunUntil(() => {
+                    if (statuses.LastOrDefault() != reader.GetStatusStr()) statuses.Add(reader.GetStatusStr());
+                    return statuses.Count(x => x.StartsWith("searching")) == 2;
+                }, 100f));
+            } finally {
+                Environment.SetEnvironmentVariable("HRM_RR_FILE", null);
+            }
+
+            // Nothing found for the 90 s of the scan; it times out, the sensor is dropped and a new scan starts.
+            Assert.True(Time.time >= 90f);
+            Assert.Equal(new[] { "searching for Devices...", "Disconnected", "searching for Devices..." }, statuses.SkipWhile(x => !x.StartsWith("searching")).Where(x => !x.StartsWith("checking")));
+            Assert.Equal(HRVReader.MenuState.SCANNING, HRVReader.GetState());
+        }
     }
 }

@@ -2,7 +2,8 @@
 // device that connects when asked; HeartRate is the one stand-in sensor. Once synced it delivers, packet
 // by packet at the pace the intervals give in scaled game time, the RR intervals (milliseconds, one a
 // line) of the file named by the setting HRM_RR_FILE (default: sample_rr.txt beside this assembly),
-// with the pulse rate they imply. At the end of the file the sensor goes silent and the link is lost.
+// with the pulse rate they imply; a scan doesn't find it while that file can't be read. At the end of the
+// file the sensor goes silent and the link is lost.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -71,7 +72,6 @@ public class HeartRate : BleDevice
 	public void Sync(bool logging)
 	{
 		if (!m_connected) return;
-		m_rr = ReadIntervals(RRFile());
 		m_next = 0;
 		m_lastBeatAt = Time.time;
 		m_synced = true;
@@ -113,6 +113,17 @@ public class HeartRate : BleDevice
 		if (beats.Count == 0) return;
 		m_last = new HeartRate_Measurement(beats);
 		OnHRMDataReceived?.Invoke();
+	}
+
+	// Reads the recording when a scan looks for the sensor; a sensor whose file can't be read is not found.
+	internal bool ReadRecording()
+	{
+		try { m_rr = ReadIntervals(RRFile()); return true; }
+		catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is FormatException)
+		{
+			BluetoothLEPlugin.Log("not found: can't read " + RRFile() + ": " + e.Message);
+			return false;
+		}
 	}
 
 	static string RRFile()

@@ -64,13 +64,13 @@ public static class BluetoothLEPlugin
 		Log("initialized, sensor " + s_sensor.Name + " " + s_sensor.Adress);
 	}
 
-	// Scans for the given seconds; the sensor, while in range, is reported once per scan.
+	// Scans for the given seconds; the sensor, while in range and its recording readable, is reported once per scan.
 	public static void Scan(int seconds)
 	{
 		if (!Initialized) throw new BluetoothLEPluginException("BluetoothLEPlugin: Scan before Initialize");
 		s_scanEnd = Time.time + seconds;
 		HeartRate sensor = s_sensor;
-		if (sensor.m_inRange) Post(() => { if (Scanning) BleDeviceFoundEvent?.Invoke(sensor); });
+		if (sensor.m_inRange && sensor.ReadRecording()) Post(() => { if (Scanning) BleDeviceFoundEvent?.Invoke(sensor); });
 	}
 
 	// Reports the adapter's state through the scan event.
