@@ -26,7 +26,7 @@ static class Program
 	static int s_menus;
 	static bool s_direct, s_duel, s_done;
 	static string s_unbuilt;
-	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed, s_found, s_connected;
+	static bool s_elvaNoTapped, s_policyTapped, s_logoShown, s_revealed, s_found, s_connected, s_schoolTablet;
 	static int s_beats, s_batch, s_cached, s_sent;
 	static string s_session = "", s_sensorStatus = "";
 
@@ -119,6 +119,8 @@ static class Program
 			s_connected = true;
 			Console.WriteLine("[host] sensor connected: " + s_start.Reader.m_heartrate.Name + " (" + s_start.Reader.m_heartrate.Adress + ")");
 		}
+		if (!s_schoolTablet && (s_schoolTablet = PlayerMetaData.GetIsSchoolTablet()))
+			Console.WriteLine("[host] school tablet: the device is marked as one (its sensor is on the school's list)");
 		string status = s_start.Reader.GetStatusStr();
 		if (!s_connected && status != s_sensorStatus) Console.WriteLine("[host] sensor status at " + Time.time.ToString("0") + " s: " + status.Replace("\n", " "));
 		s_sensorStatus = status;

@@ -134,6 +134,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ConnectingToASensorOnTheSchoolsListRegistersTheTablet()
+		{
+			using var b = new Backend();
+			b.Data.AddSchoolSensor("02:00:00:00:00:01"); // the stand-in sensor's address
+			StartScene s = StartScene.Build();
+			Backend.LogIn(s);
+			Assert.True(Player.RunUntil(() => b.Data.Tablets.Count > 0, 60f));
+			Tablet t = Assert.Single(b.Data.Tablets);
+			Assert.Equal((PlayerMetaData.GetPlayerId(), b.Data.SchoolSensors[0].Id, SystemInfo.deviceUniqueIdentifier), (t.UserId, t.SensorId, t.DeviceName));
+			Assert.True(PlayerMetaData.GetIsSchoolTablet());
+		}
+
+		[Fact]
 		public void TutorialHookSendsANewPlayerToTheTutorialWithoutDefaultCards()
 		{
 			using var b = new Backend();

@@ -35,16 +35,16 @@ namespace ServerStandIn
 			return null;
 		}
 
-		// Server <port> [--cards DIR] [--users FILE] [--build VERSION] [--season-days N]
+		// Server <port> [--cards DIR] [--users FILE] [--build VERSION] [--season-days N] [--school-sensors ADDRESS,...]
 		public static int Main(string[] args)
 		{
 			int port;
 			if (args.Length < 1 || !int.TryParse(args[0], out port))
 			{
-				Console.Error.WriteLine("usage: Server <port> [--cards DIR] [--users FILE] [--build VERSION] [--season-days N]");
+				Console.Error.WriteLine("usage: Server <port> [--cards DIR] [--users FILE] [--build VERSION] [--season-days N] [--school-sensors ADDRESS,...]");
 				return 2;
 			}
-			string cards = null, users = null, build = null, days = null;
+			string cards = null, users = null, build = null, days = null, school = null;
 			for (int i = 1; i + 1 < args.Length; i += 2)
 			{
 				switch (args[i])
@@ -53,15 +53,17 @@ namespace ServerStandIn
 					case "--users": users = args[i + 1]; break;
 					case "--build": build = args[i + 1]; break;
 					case "--season-days": days = args[i + 1]; break;
+					case "--school-sensors": school = args[i + 1]; break;
 					default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 				}
 			}
 			ServerData data = new ServerData(cards ?? FindCardDataDir(), users);
 			if (build != null) data.CurrentBuild = build;
 			if (days != null) data.SetSeasonLength(TimeSpan.FromDays(double.Parse(days, CultureInfo.InvariantCulture)));
+			if (school != null) foreach (string address in school.Split(',')) data.AddSchoolSensor(address.Trim());
 			using (Running r = new Running(port, data))
 			{
-				Console.WriteLine("Listening on " + r.Url + " (" + data.Cards.Count + " cards from " + (data.CardDataDir ?? "nowhere") + ", " + data.PasswordUsers.Count + " password users)");
+				Console.WriteLine("Listening on " + r.Url + " (" + data.Cards.Count + " cards from " + (data.CardDataDir ?? "nowhere") + ", " + data.PasswordUsers.Count + " password users, " + data.SchoolSensors.Count + " school sensors)");
 				ManualResetEvent stop = new ManualResetEvent(false);
 				Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
 				AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();

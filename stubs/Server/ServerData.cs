@@ -66,7 +66,7 @@ namespace ServerStandIn
 		public readonly List<Deck> Decks = new List<Deck>();
 		public readonly List<Sensor> Sensors = new List<Sensor>();
 		// The school's own sensors (the "school MT list"), apart from the sensors players save on their accounts;
-		// connecting to one marks the device as a school tablet. None unless added here.
+		// connecting to one marks the device as a school tablet. None unless given (AddSchoolSensor, the option --school-sensors).
 		public readonly List<Sensor> SchoolSensors = new List<Sensor>();
 		public readonly List<Tablet> Tablets = new List<Tablet>();
 		public readonly List<Season> Seasons = new List<Season>();
@@ -256,6 +256,7 @@ namespace ServerStandIn
 					Tablet t = new Tablet { Id = Next<Tablet>(), UserId = u.Id, SensorId = s.Id, DeviceModel = r.F("deviceModel"), DeviceName = r.F("deviceName"),
 						DeviceType = r.F("deviceType"), DeviceUniqueIdentifier = r.F("deviceUniqueIdentifier") };
 					Tablets.Add(t);
+					Console.WriteLine("tablet " + t.Id + " registered: user " + u.Id + ", school sensor " + s.Id + " (" + s.MacAddress + "), device " + t.DeviceName);
 					return new { id = t.Id, user_id = t.UserId, sensor_id = t.SensorId, status = "ok" };
 				},
 
@@ -348,6 +349,8 @@ namespace ServerStandIn
 		public void EndCurrentSeason() { lock (this) EndSeason(DateTime.UtcNow); }
 
 		public void SetSeasonLength(TimeSpan length) { lock (this) { SeasonLength = length; Current.End = Current.Start + length; } }
+
+		public void AddSchoolSensor(string macAddress) { lock (this) SchoolSensors.Add(new Sensor { Id = Next<Sensor>(), MacAddress = macAddress }); }
 
 		// ---------------------------------------------------------------- loading
 
