@@ -290,7 +290,8 @@ namespace ServerStandIn
 
 				// The old password login: plain-text replies, no token.
 				["GET /mhvg/getset"] = r => { PasswordUser p = PasswordUsers.Find(x => x.Name == r.Q("username")); return p == null ? "" : p.Setting; },
-				["GET /mhvg/auth"] = r => PasswordUsers.Exists(x => x.Hash == r.Q("hash")) ? "1" : "0",
+				// The request names its user by the setting its hash begins with (the one /mhvg/getset gave); that user's hash is checked.
+				["GET /mhvg/auth"] = r => { string h = r.Q("hash") ?? ""; PasswordUser p = PasswordUsers.Find(x => h.StartsWith(x.Setting)); return p != null && p.Hash == h ? "1" : "0"; },
 			};
 		}
 
