@@ -110,7 +110,7 @@ public static class DuelScene
 	static T PlayerObjects<T>(GameObject root, string name, bool main, GameObject cardPrefab, GameObject stackGO, CotSStack stack) where T : CotSPlayerController
 	{
 		GameObject go = Child(root, name);
-		go.AddComponent<PhotonView>().viewID = main ? 1 : 2;
+		go.AddComponent<NetworkPlayer>();   // in an online duel, the view whose id is its player's
 		HRVWrapper hrv = go.AddComponent<HRVWrapper>();
 		CotSManaAccumulator mana = main ? go.AddComponent<CotSManaAccumulator>() : go.AddComponent<CotSManaAccumulatorAI>();
 		mana.hrvWrapper = hrv;

@@ -48,6 +48,38 @@ namespace Tests {
             Assert.False(PhotonNetwork.isMessageQueueRunning);
         }
 
+        static bool Queued(bool mainPlayer, string cardId) => CotSStack.GetStackTokens(mainPlayer).Any(t => t.GetSourceCard()?.cardId == cardId);
+
+        [Fact]
+        public void CardsPlayedInARankedDuelAreCastOnTheOtherSide() {
+            StartRankedSearch();
+            Assert.True(Player.RunUntil(() => PhotonNetwork.inRoom, 15f));
+            PhotonPlayer rival = PhotonServer.AddPlayer("Rival");
+            PhotonServer.JoinRoom(rival, PhotonNetwork.room.Name);
+            System.Action<Scene, LoadSceneMode> build = (s, m) => global::DuelScene.Build();
+            SceneManager.sceneLoaded += build;
+            try {
+                Assert.True(Player.RunUntil(() => SceneIs(DuelScene), 5f));
+            } finally {
+                SceneManager.sceneLoaded -= build;
+            }
+            PhotonServer.RaiseEvent(rival, (byte)DuelEvents.Synchronization, null, new RaiseEventOptions { Receivers = ReceiverGroup.All });
+            var main = (CotSPlayerController)MagicSchoolPlayerController.GetPlayer(0);
+            Assert.True(Player.RunUntil(() => main.CanChooseCast(), 10f));
+            main.manaAccumulator.SetMana(10);
+
+            // The player's card goes to the rival as an RPC to the player's view, and is cast here as the server relays it back.
+            main.SelectCard(main.AddCardToHand(CardDeck.GetCard("nm_frostling")));
+            main.ConfirmSelect();
+            Assert.True(main.TargetReleaseOnTargetable(CotSTargetable.GetStackTargetable(main)));
+            ServerMessage played = PhotonServer.Received(rival).Single(m => m.MethodName == "PlayCardRPC");
+            Assert.Equal((ServerMessage.RpcEvent, PhotonNetwork.player.ID, "nm_frostling"), (played.EventCode, played.ViewId, played.Data[0]));
+
+            // The rival's card, an RPC to its view here, is cast by the opponent's side.
+            PhotonServer.SendRpc(rival, rival.ID, "PlayCardRPC", new object[] { "nm_flameimp", false, 7, played.Data[3], rival.ID, 0f });
+            Assert.True(Player.RunUntil(() => Queued(true, "nm_frostling") && Queued(false, "nm_flameimp"), 5f));
+        }
+
         [Fact]
         public void RankedSearchWithNobodyJoiningFallsBackToSingleplayerAfter30Seconds() {
             StartRankedSearch();

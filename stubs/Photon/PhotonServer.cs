@@ -1,8 +1,8 @@
 // Stand-in for the Photon match server (the server is not rebuilt): the rooms of this process,
 // match-making, and the routing of events, RPCs and view data between the clients in a room.
 // The local game is one client (PhotonNetwork); the "server side" API below lets the start and the
-// tests act as other devices: connect a player, create or join a room, raise events, send view data,
-// leave, and read what that player received.
+// tests act as other devices: connect a player, create or join a room, raise events, send view data and
+// RPCs, leave, and read what that player received.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,12 +11,19 @@ using System.Text.RegularExpressions;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-// A message the server delivered to another device's player.
+// A message the server delivered to another device's player: a raised event (its code and Content), an RPC
+// (code RpcEvent: the ViewId, MethodName and its parameters in Data) or view data (code ViewDataEvent: the ViewId
+// and the values the view's observed components wrote, in Data).
 public sealed class ServerMessage
 {
+	public const byte RpcEvent = 200, ViewDataEvent = 201;
+
 	public int SenderId { get; internal set; }
 	public byte EventCode { get; internal set; }
 	public object Content { get; internal set; }
+	public int ViewId { get; internal set; }
+	public string MethodName { get; internal set; }
+	public object[] Data { get; internal set; }
 }
 
 public static class PhotonServer
@@ -91,11 +98,13 @@ public static class PhotonServer
 		foreach (var p in sender.m_room.m_players.Where(p => p != sender).ToList())
 		{
 			if (p.IsLocal) PhotonNetwork.Enqueue(() => FindView(viewID)?.Deserialize(data));
-			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID });
+			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID, EventCode = ServerMessage.ViewDataEvent, ViewId = viewID, Data = data });
 		}
 	}
 
-	internal static void SendRpc(PhotonPlayer sender, int viewID, string methodName, object[] parameters, bool toSender)
+	// An RPC to the others in the sender's room (and the sender too, toSender), run on their view with this id;
+	// another device sends its own this way.
+	public static void SendRpc(PhotonPlayer sender, int viewID, string methodName, object[] parameters, bool toSender = false)
 	{
 		if (sender.m_room == null) return;
 		foreach (var p in sender.m_room.m_players.Where(p => toSender || p != sender).ToList())
@@ -107,7 +116,7 @@ public static class PhotonServer
 					if (view == null) Debug.LogWarning("Received RPC \"" + methodName + "\" for view " + viewID + ", which does not exist here");
 					else view.ExecuteRpc(methodName, parameters);
 				});
-			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID });
+			else s_inbox[p].Add(new ServerMessage { SenderId = sender.ID, EventCode = ServerMessage.RpcEvent, ViewId = viewID, MethodName = methodName, Data = parameters });
 		}
 	}
 
