@@ -213,6 +213,28 @@ namespace Tests
 			Assert.Equal(left.OrderBy(c => c), PlayerMetaData.GetInventoryCardData().Select(c => c.cardId).OrderBy(c => c));
 		}
 
+		// A dropped card that takes the only deck copy of a doubled card leaves its spares as they were:
+		// the price shown is still the one spare's, and that is what the sale pays.
+		[Fact]
+		public void ReplacingTheDecksOnlyCopyKeepsTheSellPrice()
+		{
+			using var stage = new Stage();
+			User u = stage.Login("swapper");
+			string replaced = stage.ServerDeck(u)[3];
+			Stage.Call(cb => DataLogging.S_AddCardToInventory(new[] { "ns_icebolt", replaced }, cb));
+			var db = DeckBuilder(out var hitboxes, out var sensor);
+			CotSUICard icebolt = SpellbookCard("ns_icebolt");
+
+			Hold(icebolt, db);
+			Player.SendTo(hitboxes[3], "OnTriggerEnter", sensor);
+			icebolt.GetComponent<ReleaseGesture>().Release();
+			Stage.Wait(() => stage.ServerDeck(u)[3] == "ns_icebolt");
+			db.ExtraCardsShowSellBox();
+			Assert.Equal("Sell spare \ncards for 2G?", db.sellboxDialogBox.text);
+			db.ExtraCardsTrySell();
+			Stage.Wait(() => u.Gold == 2);
+		}
+
 		// The tribe menu: confirming with no tribe picked does nothing; picking the deck's own tribe
 		// keeps the deck's record; a new tribe starts the record again on the server.
 		[Fact]

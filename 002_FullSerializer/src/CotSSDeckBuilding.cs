@@ -1222,9 +1222,9 @@ public class CotSSDeckBuilding : CotSSpellbookController
                 deckNums[oldCard.cardId].Remove(oldCard.GetUserCardId());
             }
 
-            // The removed copy becomes sellable only when the player owns more than one copy of
-            // that card.
-            if (PlayerMetaData.GetCardCount(oldCard.cardId) > 1)
+            // The removed copy becomes sellable only when another copy of that card stays in the
+            // deck.
+            if (deckNums.ContainsKey(oldCard.cardId) && deckNums[oldCard.cardId].Count > 0)
             {
                 potentialSellPrice += pricePerCard;
             }
