@@ -95,7 +95,7 @@ namespace Tests {
         // The Magic School casting round from its start object: 2 s move-in, one breath of countdown,
         // two breaths of charging at 10 x HRV per maxTime, then the bonus after dropBonusTime. The HRV
         // comes from the reader's test-play value.
-        static (int bonus, MSCastingSequence cast) CastingRound(float firstBreathHRV, float laterHRV) {
+        static (int bonus, MSCastingSequence cast) CastingRound(float firstBreathHRV, float laterHRV, Func<MSCastingSequence, BreathingScreenUI> screen = null) {
             Scene(30f, 2);
             var reader = new GameObject("HRVReader").AddComponent<HRVReader>();
             var cast = Make<MSCastingSequence>("cast", c => {
@@ -103,6 +103,7 @@ namespace Tests {
                 c.countdownAnim = new GameObject("countdown").AddComponent<AnimEventController>();
                 c.breathingFeedback = new GameObject("feedback").AddComponent<AnimEventController>();
                 c.bonusText = new GameObject("bonus").AddComponent<TextBouncer>();
+                c.breathingScreenUI = screen?.Invoke(c);
             }, fill: false);
             Make<BreathOMeterController>("breathOMeter", b => b.castingSequence = cast, fill: false);
             int bonus = -1;
@@ -132,6 +133,24 @@ namespace Tests {
             var (bonus, cast) = CastingRound(0.5f, 0.2f);
             Assert.Equal(3, bonus);
             Assert.Equal(3.5f, cast.GetMagicPowerFrac(), 1);
+        }
+
+        // The ping-pong laser screen over a casting round against an opponent: the player's laser
+        // shows the charge, the 5 whole balls of HRV 0.5 by the round's end.
+        [Fact]
+        public void PingPongLaserScreenShowsTheCharge() {
+            Text pow = null;
+            CastingRound(0.5f, 0.5f, c => {
+                Make<MagicSchoolPlayerController>("player", fill: false);
+                Make<MagicSchoolPlayerController>("opponent", p => p.isMainPlayer = false, fill: false);
+                return Make<BreathingScreenLaserPingPongUI>("lasers", u => {
+                    u.gameObject.AddComponent<HRVWrapper>();
+                    u.castingSequence = c;
+                    u.laser1 = Make<BreathingScreenLaser>("laser1", l => l.hrvText = pow = new GameObject("pow").AddComponent<Text>(), fill: false);
+                    u.laser2 = Make<BreathingScreenLaser>("laser2", fill: false);
+                }, fill: false);
+            });
+            Assert.Equal("5", pow.text);
         }
 
         // An MSPG challenge picked from its list entry by a tap: a short countdown, then a magic-power

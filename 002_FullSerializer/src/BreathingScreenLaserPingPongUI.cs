@@ -20,9 +20,11 @@ public class BreathingScreenLaserPingPongUI : BreathingScreenLaserUI
     // Use this for initialization
     void Start()
     {
+        hrvWrapper = GetComponent<HRVWrapper>();
+
         updateDelegate = UpdateReady;
 
-        // Same setup as the base Start, which this hides; hrvWrapper is not fetched here.
+        // Same setup as the base Start, which this hides.
         if (castingSequence != null && !castingSequence.useFinalCount)
             accumulatedPow = true;
 

@@ -19,7 +19,7 @@ public class BreathingScreenLaserUI : BreathingScreenUI
 
     public MSCastingSequence castingSequence;
 
-    private HRVWrapper hrvWrapper;
+    protected HRVWrapper hrvWrapper;
     protected float hrv1;
     protected float hrv2;
 
