@@ -271,5 +271,19 @@ namespace Tests {
             Assert.Equal(5f, GlobalConsts.BPM);
             Assert.Equal("5.0", again.middle.text);
         }
+
+        // The pace chosen in one run is the shared pace of the next from its start, before any chooser.
+        [Fact]
+        public void ChosenPaceIsTheNextRunsPace() {
+            Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+            Scene(6.5f, 5);
+            var (_, flick) = Chooser();
+            flick.Flick(new Vector2(-40f, 0f));
+
+            Scene(6.5f, 5);
+            GlobalConsts.hasInitOptions = false; // a new run
+            GlobalConsts.CheckInitOptions();
+            Assert.Equal(7f, GlobalConsts.BPM);
+        }
     }
 }

@@ -81,7 +81,7 @@ public class GlobalConsts {
 
     public static float moveTimescale = 1.0f;
     /// <summary>
-    /// Default only. CheckInitOptions replaces it with the saved "savedBpm" preference when one
+    /// Default only. CheckInitOptions replaces it with the saved "cl_bpmPP" preference when one
     /// exists.
     /// </summary>
     public static float BPM = 6.5f;
@@ -110,7 +110,7 @@ public class GlobalConsts {
         if (hasInitOptions) return;
         hasInitOptions = true;
         // If the key is missing, the current BPM is passed back as the fallback and is kept.
-        BPM = PlayerPrefs.GetFloat("savedBpm", BPM);
+        BPM = PlayerPrefs.GetFloat("cl_bpmPP", BPM);
     }
     #endregion
 }
