@@ -92,6 +92,22 @@ namespace Tests {
             }
         }
 
+        // Once the pace and breaths are chosen the meter screen's auto breather breathes in.
+        [Fact]
+        public void MeterScreensBreatherBreathesOnceTheParametersAreChosen() {
+            Scene(30f, 1);
+            var indicator = Make<BreathIndicator>("indicator");
+            var breather = Make<AutoBreather>("breather", b => b.breathIndicator = indicator, fill: false);
+            var panel = Make<MMBreathMeterPanel>("meter", p => {
+                p.gameObject.AddComponent<HRVWrapper>();
+                p.autoBreather = breather;
+            }, fill: false, active: false);
+            var setter = Make<MMBreathSetter>("setter", s => s.nextScreen = panel);
+            Player.Frame();
+            setter.OnNextPanel();
+            Assert.True(Player.RunUntil(() => breather.State() == BreathController.GameStates.RISE, 5f));
+        }
+
         // The Magic School casting round from its start object: 2 s move-in, one breath of countdown,
         // two breaths of charging at 10 x HRV per maxTime, then the bonus after dropBonusTime. The HRV
         // comes from the reader's test-play value.

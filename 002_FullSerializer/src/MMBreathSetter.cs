@@ -27,6 +27,7 @@ public class MMBreathSetter : MonoBehaviour {
 
     public void OnNextPanel() {
         gameObject.SetActive(false);
+        GlobalConsts.gamePause = false;
         nextScreen.ShowScreen(breathNum);
         CachedDataLogging.SetEventDict("BPM", GlobalConsts.BPM+"");
     }
