@@ -86,6 +86,22 @@ namespace Tests
 			Assert.All(b.Data.BeatsOf(session.Id), x => Assert.Equal(900, x.Rr));
 		}
 
+		// A batch the server took is no longer kept as in flight: the next start sends nothing again.
+		[Fact]
+		public void BatchTheServerTookIsNotSentAgainByTheNextStart()
+		{
+			using var b = new Backend();
+			Session session = Open(b);
+			Beats(Enumerable.Repeat(900, 8));
+			Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7, 12f));
+			Player.RunUntil(() => false, 8f);   // the in-flight list is stored at most every 7 s
+
+			Backend.NewProcess();
+			new GameObject("DataLoggingObjects").AddComponent<CachedDataLogging>();
+			Player.RunUntil(() => false, 8f);
+			Assert.Equal(7, b.Data.BeatsOf(session.Id).Count);
+		}
+
 		[Fact]
 		public void BeatsOfTwoSessionsNeverShareABatch()
 		{

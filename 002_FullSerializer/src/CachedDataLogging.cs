@@ -334,6 +334,7 @@ public class CachedDataLogging : MonoBehaviour
         }
         ongoingData.Remove(w);
         cachedOngoingData.Remove(scd);
+        cacheOngoingFlag = true;
     }
 
     protected static void AddToOngoingDataCache(WWW w, string hash, string dat)
@@ -963,7 +964,7 @@ public class CachedDataLogging : MonoBehaviour
         }
         if (!force)
         {
-            if (!cacheOngoingFlag || cachedOngoingData == null || cachedOngoingData.Count == 0)
+            if (!cacheOngoingFlag || cachedOngoingData == null || (cachedOngoingData.Count == 0 && cachedOngoingPPEmpty))
             {
                 return;
             }
