@@ -126,6 +126,7 @@ namespace Tests {
 
             // The result screen's tap: the chest scene (host/UnlockedCardScene.cs) opens the chest the server rolled
             // for a win, then the main menu loads.
+            Player.Frame(); // the result screen, shown as the match ended, hooks its button as it starts
             MenuParts.Tap(screen.tsButton);
             Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "UnlockedCardScene", 2f));
             OpenChestFlow flow = UnlockedCardScene.Build().openChestFlow;
