@@ -67,6 +67,15 @@ static class Program
 			Watch();
 		}
 
+		// Back in the menu, the player stays until the game has stored no upload as still in flight (it stores them at most
+		// every 7 s), so that the next start doesn't send again what the server took.
+		for (float stay = Time.time + 20f; s_done && Time.time < stay && (PlayerPrefs.GetString(CachedDataLogging.shiftOngoingPP, "[]") != "[]"
+			|| PlayerPrefs.GetString(DataLoggingEvents.shiftOngoingPP, "[]") != "[]"); )
+		{
+			Player.Frame();
+			Watch();
+		}
+
 		string why = s_done ? "back in the main menu after the duel" : s_unbuilt != null ? "the game loaded " + s_unbuilt + (s_direct ? ", after the direct duel" : ", a scene host/ doesn't build")
 			: Player.QuitRequested ? "the game quit" : "time cap of " + MaxSeconds + " s reached";
 		Console.WriteLine("[host] stopped after " + Player.FrameCount + " frames, " + Time.time.ToString("0.0") + " s: " + why);

@@ -86,20 +86,24 @@ namespace Tests
 			Assert.All(b.Data.BeatsOf(session.Id), x => Assert.Equal(900, x.Rr));
 		}
 
-		// A batch the server took is no longer kept as in flight: the next start sends nothing again.
+		// A batch the server took is no longer kept as in flight: the next start sends none of it again, beats or
+		// trial events.
 		[Fact]
 		public void BatchTheServerTookIsNotSentAgainByTheNextStart()
 		{
 			using var b = new Backend();
 			Session session = Open(b);
+			TrialManagerAnalyticsInterface.DuelEnter();
 			Beats(Enumerable.Repeat(900, 8));
-			Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7, 12f));
-			Player.RunUntil(() => false, 8f);   // the in-flight list is stored at most every 7 s
+			Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7 && b.Data.EventsOf(session.Id).Count == 1, 12f));
+			Player.RunUntil(() => false, 8f);   // the in-flight lists are stored at most every 7 s
 
 			Backend.NewProcess();
-			new GameObject("DataLoggingObjects").AddComponent<CachedDataLogging>();
+			var go = new GameObject("DataLoggingObjects");
+			go.AddComponent<CachedDataLogging>();
+			go.AddComponent<DataLoggingEvents>();
 			Player.RunUntil(() => false, 8f);
-			Assert.Equal(7, b.Data.BeatsOf(session.Id).Count);
+			Assert.Equal((7, 1), (b.Data.BeatsOf(session.Id).Count, b.Data.EventsOf(session.Id).Count));
 		}
 
 		[Fact]

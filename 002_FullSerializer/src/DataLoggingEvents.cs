@@ -151,6 +151,7 @@ public class DataLoggingEvents : MonoBehaviour
         }
         ongoingData.Remove(w);
         cachedOngoingData.Remove(scd);
+        cacheOngoingFlag = true;
     }
 
     protected static void AddToOngoingDataCache(WWW w, string hash, string dat) {
