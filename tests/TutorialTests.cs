@@ -168,6 +168,7 @@ namespace Tests
 		{
 			using Running server = ServerSignIn("novice");
 			CotSTutorialPanel.DoneIntroTutorial();
+			UnityEngine.Random.InitState(1); // the draws and the AI's plays of a match the player wins
 			CotSTutorialGame1 tut = TutorialDuelScene(4);
 			CotSTutorialPlayerController pc = tut.playerController;
 			CotSTargetable shadowBrood = tut.aiController.playerCardGO.GetComponent<CotSTargetable>();
