@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's WWW, WWWForm and UnityWebRequest (engine not rebuilt): real HTTP requests
-// through one shared HttpClient, run on a worker thread; isDone turns true when the answer is in.
+// through one shared HttpClient, run on a worker thread; as in the engine, isDone turns true only at the start of a
+// frame after the answer is in (never within the frame, nor the call, that sent the request).
 // Setting: GAME_SERVER_URL (default http://127.0.0.1:5080) replaces the scheme, host and port of every request
 // URL (path and query kept), so that no run calls the hosts written in the code.
 using System;
@@ -54,13 +55,14 @@ namespace UnityEngine.Networking
 	{
 		static readonly HttpClient s_client = new HttpClient(new SocketsHttpHandler { UseProxy = false });
 		// The in-flight requests of all kinds; the frame loop waits for those started before each frame.
-		internal static readonly List<Task> s_pending = new List<Task>();
+		internal static readonly List<(Task task, UnityWebRequest req)> s_pending = new List<(Task, UnityWebRequest)>();
 
 		readonly string m_url, m_method;
 		readonly byte[] m_body;
 		readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
 		string m_error;
 		long m_code;
+		bool m_done; // set by the frame loop
 
 		internal UnityWebRequest(string url, string method, byte[] body = null)
 		{
@@ -81,8 +83,8 @@ namespace UnityEngine.Networking
 		{
 			var headers = m_headers.ToList();
 			Task task = Task.Run(() => Run(headers));
-			s_pending.Add(task);
-			return new UnityWebRequestAsyncOperation { m_isDone = () => task.IsCompleted };
+			s_pending.Add((task, this));
+			return new UnityWebRequestAsyncOperation { m_isDone = () => m_done };
 		}
 
 		async Task Run(List<KeyValuePair<string, string>> headers)
@@ -114,12 +116,13 @@ namespace UnityEngine.Networking
 		}
 
 		// Called at the start of each frame: waits (at most 15 s of real time in all) for the requests
-		// started before this frame, then forgets the finished ones.
+		// started before this frame, then marks the finished ones done and forgets them.
 		internal static void AwaitPending()
 		{
 			if (s_pending.Count == 0) return;
-			Task.WaitAll(s_pending.ToArray(), TimeSpan.FromSeconds(15));
-			s_pending.RemoveAll(t => t.IsCompleted);
+			Task.WaitAll(s_pending.Select(p => p.task).ToArray(), TimeSpan.FromSeconds(15));
+			foreach (var p in s_pending) if (p.task.IsCompleted) p.req.m_done = true;
+			s_pending.RemoveAll(p => p.req.m_done);
 		}
 	}
 
