@@ -13,13 +13,19 @@ namespace Tests
 	// Issue 9: heart-rate sessions and trial events uploaded by CachedDataLogging and DataLoggingEvents.
 	public class UploadTests
 	{
+		// The game's uploaders, on the object that holds them.
+		static void Uploaders()
+		{
+			var go = new GameObject("DataLoggingObjects");
+			go.AddComponent<CachedDataLogging>();
+			go.AddComponent<DataLoggingEvents>();
+		}
+
 		// A signed-in guest with the game's uploaders and an open session on the server.
 		static Session Open(Backend b)
 		{
 			User u = b.SignedIn();
-			var go = new GameObject("DataLoggingObjects");
-			go.AddComponent<CachedDataLogging>();
-			go.AddComponent<DataLoggingEvents>();
+			Uploaders();
 			Assert.Equal(0, Backend.Call(CachedDataLogging.TryStartSession));
 			return b.Data.Sessions.Single(s => s.UserId == u.Id && s.Id.ToString() == CachedDataLogging.sessionId);
 		}
@@ -99,9 +105,7 @@ namespace Tests
 			Player.RunUntil(() => false, 8f);   // the in-flight lists are stored at most every 7 s
 
 			Backend.NewProcess();
-			var go = new GameObject("DataLoggingObjects");
-			go.AddComponent<CachedDataLogging>();
-			go.AddComponent<DataLoggingEvents>();
+			Uploaders();
 			Player.RunUntil(() => false, 8f);
 			Assert.Equal((7, 1), (b.Data.BeatsOf(session.Id).Count, b.Data.EventsOf(session.Id).Count));
 		}
