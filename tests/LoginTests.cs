@@ -293,6 +293,26 @@ namespace Tests
 			Assert.Equal(result == 0, menu.loginButton.interactable);
 		}
 
+		// Issue 21: the test screen's Log-In button waits on its requests in a loop that holds the frame.
+		[Fact]
+		public void TestScreensLogInWaitsForTheServersVerdict()
+		{
+			using var b = new Backend();
+			var manager = new GameObject("LogInManager").AddComponent<LogInManager>();
+			Player.Frame();
+			TextWriter console = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(TextWriter.Synchronized(log));
+			try
+			{
+				foreach (string password in new[] { "demo_password", "demo_passwort" })
+					Assert.True(System.Threading.Tasks.Task.Run(() => manager.StartLogIn("demo_user", password)).Wait(TimeSpan.FromSeconds(20)), "still waiting");
+			}
+			finally { Console.SetOut(console); }
+			Assert.Equal(new[] { "Successfuly logged in, user exists, password correct", "Auth fail" },
+				log.ToString().Split('\n').Select(l => l.Trim()).Where(l => l == "Auth fail" || l.StartsWith("Successfuly")));
+		}
+
 		static T Popup<T>() where T : Component
 		{
 			var go = new GameObject(typeof(T).Name);

@@ -15,6 +15,7 @@ namespace UnityEngine
 		internal bool m_done;
 		object m_wait;
 		float m_resumeAt;
+		internal static int s_resumes; // counts every resumption, so a reader can tell a held loop from a yielding one
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
@@ -38,6 +39,7 @@ namespace UnityEngine
 		// Runs the coroutine until its next yield.
 		internal void Step()
 		{
+			s_resumes++;
 			m_wait = null;
 			while (!m_done && m_stack.Count > 0)
 			{

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's WWW, WWWForm and UnityWebRequest (engine not rebuilt): real HTTP requests
 // through one shared HttpClient, run on a worker thread; as in the engine, isDone turns true only at the start of a
-// frame after the answer is in (never within the frame, nor the call, that sent the request).
+// frame after the answer is in (never within the frame, nor the call, that sent the request), except for a loop
+// that holds the frame on WWW.isDone (GetPostWrapper's synchronous GET and POST), which gets the answer.
 // Setting: GAME_SERVER_URL (default http://127.0.0.1:5080) replaces the scheme, host and port of every request
 // URL (path and query kept), so that no run calls the hosts written in the code.
 using System;
@@ -29,10 +30,24 @@ namespace UnityEngine
 			m_op = m_request.Send();
 		}
 
-		public bool isDone => m_op.isDone;
+		(int frame, int resumes) m_lastRead = (-1, -1);
+
+		// A second read within one frame with no coroutine resumed between means the reader holds the frame: it waits
+		// for the answer. A yield on the request, or a read once a frame, still ends in a later frame.
+		public bool isDone
+		{
+			get
+			{
+				if (m_op.isDone) return true;
+				var now = (Player.FrameCount, Coroutine.s_resumes);
+				if (m_lastRead == now) return m_request.AwaitAnswer();
+				m_lastRead = now;
+				return false;
+			}
+		}
 		public string error => m_request.error;
 		public string text => m_request.downloadHandler.text;
-		public override bool keepWaiting => !isDone;
+		public override bool keepWaiting => !m_op.isDone;
 
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 	}
@@ -113,6 +128,14 @@ namespace UnityEngine.Networking
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 			if (string.IsNullOrEmpty(server)) server = "http://127.0.0.1:5080";
 			return new Uri(new Uri(server).GetLeftPart(UriPartial.Authority) + uri.PathAndQuery);
+		}
+
+		// Waits (at most 15 s) for this request's answer, for a caller that holds the frame until it is in.
+		internal bool AwaitAnswer()
+		{
+			int i = s_pending.FindIndex(p => p.req == this);
+			if (i >= 0 && s_pending[i].task.Wait(TimeSpan.FromSeconds(15))) { m_done = true; s_pending.RemoveAt(i); }
+			return m_done;
 		}
 
 		// Called at the start of each frame: waits (at most 15 s of real time in all) for the requests
