@@ -70,14 +70,15 @@ namespace UnityEngine.Networking
 	{
 		static readonly HttpClient s_client = new HttpClient(new SocketsHttpHandler { UseProxy = false });
 		// The in-flight requests of all kinds; the frame loop waits for those started before each frame.
-		internal static readonly List<(Task task, UnityWebRequest req)> s_pending = new List<(Task, UnityWebRequest)>();
+		internal static readonly List<UnityWebRequest> s_pending = new List<UnityWebRequest>();
 
 		readonly string m_url, m_method;
 		readonly byte[] m_body;
 		readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
 		string m_error;
 		long m_code;
-		bool m_done; // set by the frame loop
+		Task m_task;
+		bool m_done; // set by the frame loop, or by a caller that holds the frame (AwaitAnswer)
 
 		internal UnityWebRequest(string url, string method, byte[] body = null)
 		{
@@ -97,8 +98,8 @@ namespace UnityEngine.Networking
 		public UnityWebRequestAsyncOperation Send()
 		{
 			var headers = m_headers.ToList();
-			Task task = Task.Run(() => Run(headers));
-			s_pending.Add((task, this));
+			m_task = Task.Run(() => Run(headers));
+			s_pending.Add(this);
 			return new UnityWebRequestAsyncOperation { m_isDone = () => m_done };
 		}
 
@@ -133,8 +134,7 @@ namespace UnityEngine.Networking
 		// Waits (at most 15 s) for this request's answer, for a caller that holds the frame until it is in.
 		internal bool AwaitAnswer()
 		{
-			int i = s_pending.FindIndex(p => p.req == this);
-			if (i >= 0 && s_pending[i].task.Wait(TimeSpan.FromSeconds(15))) { m_done = true; s_pending.RemoveAt(i); }
+			if (m_task.Wait(TimeSpan.FromSeconds(15))) m_done = true;
 			return m_done;
 		}
 
@@ -143,9 +143,9 @@ namespace UnityEngine.Networking
 		internal static void AwaitPending()
 		{
 			if (s_pending.Count == 0) return;
-			Task.WaitAll(s_pending.Select(p => p.task).ToArray(), TimeSpan.FromSeconds(15));
-			foreach (var p in s_pending) if (p.task.IsCompleted) p.req.m_done = true;
-			s_pending.RemoveAll(p => p.req.m_done);
+			Task.WaitAll(s_pending.Select(r => r.m_task).ToArray(), TimeSpan.FromSeconds(15));
+			foreach (var r in s_pending) if (r.m_task.IsCompleted) r.m_done = true;
+			s_pending.RemoveAll(r => r.m_done);
 		}
 	}
 
