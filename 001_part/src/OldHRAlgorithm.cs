@@ -134,9 +134,9 @@ public class OldHRAlgorithm {
         Reset();
         results = new List<double>();
         results.Clear();
-        previousInterBeatInterval = arrayOfRR[0];
-        upperValue = arrayOfRR[0];
-        lowerValue = arrayOfRR[0];
+        previousInterBeatInterval = arrayOfRR[0] * 1000;
+        upperValue = arrayOfRR[0] * 1000;
+        lowerValue = arrayOfRR[0] * 1000;
 
 		if (arrayOfRR[1] > arrayOfRR[0]){
 			risingHRV = true;
