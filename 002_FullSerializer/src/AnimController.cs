@@ -148,7 +148,7 @@ public class AnimController : MonoBehaviour {
 			return;
 		}
 		// Both bounds start at -1, so the first call always recomputes.
-		if(currPos > currBtmThreshold && currPos < currTopThreshold){
+		if(currPos >= currBtmThreshold && currPos < currTopThreshold){
 			return;
 		}
 		currBtmThreshold = -1;
