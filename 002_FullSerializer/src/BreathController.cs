@@ -89,7 +89,10 @@ public class BreathController : MonoBehaviour
             return 0.0f;
 
         // This is the remaining fraction of the current phase. WAITDROP's startTime is set to a
-        // small positive value, so this never divides by zero.
+        // small positive value; a zero startTime (START, or before any state) returns 0.
+        if (breathController.startTime == 0.0f)
+            return 0.0f;
+
         return breathController.GetTimer() / breathController.startTime;
     }
 
