@@ -200,8 +200,9 @@ public class BreathingScreenLaserUI : BreathingScreenUI
         else
             pow2 = MagicSchoolPlayerController.GetPlayer(1).GetCastPower() * (maxDuration - timer) / maxDuration;
 
-        // When pow1 and pow2 are both 0 this gives NaN.
-        float frac = sine + pow1 / (pow1 + pow2);
+        // When pow1 and pow2 are both 0 the gauge is split evenly.
+        float totalPow = pow1 + pow2;
+        float frac = sine + (totalPow != 0 ? pow1 / totalPow : 0.5f);
         // Each side always keeps at least 10% of the gauge.
         frac = Mathf.Max(0.1f, Mathf.Min(0.9f, frac));
 
