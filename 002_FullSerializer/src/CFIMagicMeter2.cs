@@ -58,6 +58,9 @@ public class CFIMagicMeter2 : MMMeterBase
 		
 		freshBreath = true;
 		storedMagicPower = 0;
+		currChargeTime = 0f;
+		prevStoredMP = 0f;
+		addRate = 0f;
 		if(bigFBCharger != null)
 			smallFBThreshold = 1.0f / bigFBCharger.smallFbNeeded;
 		
@@ -107,10 +110,15 @@ public class CFIMagicMeter2 : MMMeterBase
 				bufferedFBs += 1;
 		}
 		
-		// With nothing buffered the cast ends now; otherwise UpdateBufferedFBs finishes it after
-		// the last spawn.
+		// With nothing buffered or left to resolve the cast ends now; otherwise UpdateBufferedFBs
+		// or the last big fireball hit finishes it.
 		if(bufferedFBs == 0)
-			ReallyFinishCasting();
+		{
+			if((spawnedFBs == null || spawnedFBs.Count < fbNeeded) && bigFBCharger.BigFBDones())
+				ReallyFinishCasting();
+			else
+				OnHalfBreath();
+		}
 	}
 	
 	protected void UpdateFBChargings()
