@@ -187,7 +187,7 @@ public class CardConsolidatingController : MonoBehaviour
 	}
 	protected bool CompareCardsSpell(DataLogging.GetBackendCardData backendCard){
 		string stringid = DataLogging.GetStringIdFromCardIntId(backendCard.id);
-		CardSpell cardSpell = (CardSpell)CardDeck.GetCard (stringid);
+		CardSpell cardSpell = CardDeck.GetCard (stringid) as CardSpell;
 		
 		if (!CompareCardsBase (backendCard, cardSpell))
 			return false;
@@ -202,7 +202,7 @@ public class CardConsolidatingController : MonoBehaviour
 	}
 	protected bool CompareCardsArmour(DataLogging.GetBackendCardData backendCard){
 		string stringid = DataLogging.GetStringIdFromCardIntId(backendCard.id);
-		CardEquipment cardEquip = (CardEquipment)CardDeck.GetCard (stringid);
+		CardEquipment cardEquip = CardDeck.GetCard (stringid) as CardEquipment;
 		
 		if (!CompareCardsBase (backendCard, cardEquip))
 			return false;
@@ -218,7 +218,7 @@ public class CardConsolidatingController : MonoBehaviour
 	}
 	protected bool CompareCardsWeapon(DataLogging.GetBackendCardData backendCard){
 		string stringid = DataLogging.GetStringIdFromCardIntId(backendCard.id);
-		CardEquipment cardEquip = (CardEquipment)CardDeck.GetCard (stringid);
+		CardEquipment cardEquip = CardDeck.GetCard (stringid) as CardEquipment;
 		
 		if (!CompareCardsBase (backendCard, cardEquip))
 			return false;
@@ -231,7 +231,7 @@ public class CardConsolidatingController : MonoBehaviour
 	}
 	protected bool CompareCardsCreature(DataLogging.GetBackendCardData backendCard){
 		string stringid = DataLogging.GetStringIdFromCardIntId(backendCard.id);
-		CardMinion cardMinion = (CardMinion)CardDeck.GetCard (stringid);
+		CardMinion cardMinion = CardDeck.GetCard (stringid) as CardMinion;
 		
 		if (!CompareCardsBase (backendCard, cardMinion))
 			return false;
@@ -302,10 +302,10 @@ public class CardConsolidatingController : MonoBehaviour
 		case CARDSTAT.COST: return (backendCard.casting_cost != cb.cost);
 		case CARDSTAT.GEMCOL: return (backendCard.natural_gem_colour.ToUpper() != cb.gemColor.ToString());
 		case CARDSTAT.CASTTIME: return (backendCard.casting_time != cb.castTime);
-		// DESC and EFFECTTEXT are compared against the opposite card fields from the ones used in
+		// DESC and EFFECTTEXT are compared against the same card fields as the ones used in
 		// CompareCardsBase.
-		case CARDSTAT.DESC: return ( backendCard.description != cb.spellbookDesc);
-		case CARDSTAT.EFFECTTEXT: return (backendCard.effect_text != cb.description);
+		case CARDSTAT.DESC: return ( backendCard.description != cb.description);
+		case CARDSTAT.EFFECTTEXT: return (backendCard.effect_text != cb.spellbookDesc);
 		case CARDSTAT.DMG: return (backendCard.damage != cb.GetStat(CardBase.STAT.ATK));
 		case CARDSTAT.DEF:
 			{
