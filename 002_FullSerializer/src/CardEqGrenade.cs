@@ -24,6 +24,7 @@ public class CardEqGrenade : CardEquipment {
                 tarCards.Add(tar.cgo.GetCard());
         }
         if(tarCards.Count == 0) return new CotSAction.SubActions[0];
+        Dictionary<CardBase, int> dealt = new Dictionary<CardBase, int>();
         for(int i = 0; i < 3; i++) {
             sub = new CotSAction.SubActions();
             sub.sourceCardGameId = equippedCM.GetCardGameId();
@@ -31,13 +32,16 @@ public class CardEqGrenade : CardEquipment {
             atkTarget = tarCards[random.Next(0, tarCards.Count)];
             sub.targetCardGameId = atkTarget.GetCardGameId();
             int val = 1; //dmg
-            // With MERCY, the hit is lowered to DEFTOTAL - 1 so it cannot kill a minion. For
-            // example, DEF 1 gives 0 damage. value2 marks that this reduction happened.
+            // With MERCY, the hit is lowered so the hits summed on one target stay at DEFTOTAL - 1
+            // and cannot kill a minion. For example, DEF 1 gives 0 damage. value2 marks that this reduction happened.
+            int prior;
+            dealt.TryGetValue(atkTarget, out prior);
             if(atkTarget.type == CardBase.CARDTYPE.MINION && equippedCM.HasStatus(CardBase.EffectsData.EFFECT.MERCY))
-                if(val >= atkTarget.GetStat(CardBase.STAT.DEFTOTAL)) {
-                    val = atkTarget.GetStat(CardBase.STAT.DEFTOTAL) - 1;   //-1 dmg if above target def (min 0)
+                if(val + prior >= atkTarget.GetStat(CardBase.STAT.DEFTOTAL)) {
+                    val = atkTarget.GetStat(CardBase.STAT.DEFTOTAL) - 1 - prior;   //-1 dmg if above target def (min 0)
                     sub.value2++;
                 }
+            dealt[atkTarget] = prior + Mathf.Max(0, val);
             sub.value = val;
             subacts.Add(sub);
         }
@@ -62,6 +66,7 @@ public class CardEqGrenade : CardEquipment {
     public CotSAction.SubActions[] DoAtkAction(CardBase target) {
         CotSAction.SubActions sub;
         List<CotSAction.SubActions> subacts = new List<CotSAction.SubActions>();
+        int dealtTotal = 0;
         for(int i = 0; i < 3; i++) {
             sub = new CotSAction.SubActions();
             sub.sourceCardGameId = equippedCM.GetCardGameId();
@@ -69,10 +74,11 @@ public class CardEqGrenade : CardEquipment {
             sub.targetCardGameId = target.GetCardGameId();
             int val = 1; //dmg
             if(target.type == CardBase.CARDTYPE.MINION && equippedCM.HasStatus(CardBase.EffectsData.EFFECT.MERCY))
-                if(val >= target.GetStat(CardBase.STAT.DEFTOTAL)) {
-                    val = target.GetStat(CardBase.STAT.DEFTOTAL) - 1;   //-1 dmg if above target def (min 0)
+                if(val + dealtTotal >= target.GetStat(CardBase.STAT.DEFTOTAL)) {
+                    val = target.GetStat(CardBase.STAT.DEFTOTAL) - 1 - dealtTotal;   //-1 dmg if above target def (min 0)
                     sub.value2++;
                 }
+            dealtTotal += Mathf.Max(0, val);
             sub.value = val;
             subacts.Add(sub);
         }
