@@ -437,11 +437,11 @@ public class CardEquipment : CardBase
         for(int i = 0; i < numOfTargets; ++i)
         {
             targetHelper = new CotSAction.TargetClass();
-            if(targetCards.Length > i)
+            if(targetCards != null && targetCards.Length > i && targetCards[i] != null)
             {
                 targetHelper.targetCardId = targetCards[i].GetCardGameId();
             }
-            if(targetPos.Length > i)
+            if(targetPos != null && targetPos.Length > i)
             {
                 targetHelper.position = targetPos[i];
             }
@@ -451,7 +451,7 @@ public class CardEquipment : CardBase
         // subActions
         List<CotSAction.SubActions> actionList = new List<CotSAction.SubActions>();
         CotSAction.SubActions sa;
-        foreach(CardBase targ in targetCards)
+        foreach(CardBase targ in targetCards ?? new CardBase[0])
         {
             if(targ != null)
             {
