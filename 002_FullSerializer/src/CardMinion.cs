@@ -423,7 +423,7 @@ Purpose:  This gets the subtype of the minion
 		// Sub-action order is the resolution order: the attack, the applied effects, the
 		// attacker's ONATTACK triggers, the target's ONDAMAGED triggers, the counterattack, then
 		// the target's ONDEATH triggers.
-		if (target.type == CARDTYPE.MINION)
+		if (target.type == CARDTYPE.MINION && ((CardMinion)target).effectTriggers != null)
 		{
 			foreach (EffectTriggers et in ((CardMinion)target).effectTriggers)
 			{
@@ -439,7 +439,7 @@ Purpose:  This gets the subtype of the minion
 
 		// ONDEATH triggers are queued in advance when the computed damage would bring the target
 		// to zero defence.
-		if (target.type == CARDTYPE.MINION && dispDmg >= target.GetStat(STAT.DEFTOTAL))
+		if (target.type == CARDTYPE.MINION && dispDmg >= target.GetStat(STAT.DEFTOTAL) && ((CardMinion)target).effectTriggers != null)
 		{
 			foreach (EffectTriggers et in ((CardMinion)target).effectTriggers)
 			{
@@ -511,7 +511,7 @@ Purpose:  This gets the subtype of the minion
 
 	public override void RemoveAllStatus(bool includeEq = false, bool skipAnim = false)
 	{
-		if (equippedEq != null)
+		if (includeEq && equippedEq != null)
 		{
 			// Equipment is destroyed before the base class clears statuses.
 			for (int i = equippedEq.Length - 1; i >= 0; i--)
