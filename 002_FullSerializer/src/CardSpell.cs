@@ -173,7 +173,7 @@ public class CardSpell : CardBase {
         if(targetPos != null && maxIdx < targetPos.Length) maxIdx = targetPos.Length;
         for(int i = 0; i < maxIdx; i++) {
             targ = new CotSAction.TargetClass();
-            if(targetCards.Length > i)
+            if(targetCards != null && targetCards.Length > i && targetCards[i] != null)
                 targ.targetCardId = targetCards[i].GetCardGameId();
             if(targetPos != null && targetPos.Length > i)
                 targ.position = targetPos[i];
@@ -187,7 +187,7 @@ public class CardSpell : CardBase {
         float appliedDmg = 0;
         // Each non-null target gets the main damage or heal subaction, then one APPLYEFFECT entry
         // carrying all addEffects.
-        foreach(CardBase target in targetCards) {
+        foreach(CardBase target in targetCards ?? new CardBase[0]) {
             if(target != null) {
                 subact = new CotSAction.SubActions();
                 subact.sourceCardGameId = GetCardGameId();
@@ -227,9 +227,9 @@ public class CardSpell : CardBase {
         if(subtype == SUBTYPE.DAMAGE) {
             bool vis;
             CardBase teammate, ene = CotSGameState.S_GetPlayerCard(owner);
-            for(int i = 0; i < targetCards.Length; i++) {
+            for(int i = 0; targetCards != null && i < targetCards.Length; i++) {
                 teammate = targetCards[i];
-                if(teammate.type == CardBase.CARDTYPE.MINION) {
+                if(teammate != null && teammate.type == CardBase.CARDTYPE.MINION) {
                     vis = appliedDmg >= teammate.GetStat(CardBase.STAT.DEFTOTAL);
                     foreach(EffectTriggers et in ((CardMinion)teammate).effectTriggers) {
                         if(et.trigger == EffectTriggers.TRIGGERS.ONDAMAGED || (vis && et.trigger == EffectTriggers.TRIGGERS.ONDEATH))
