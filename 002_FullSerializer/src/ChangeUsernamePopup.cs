@@ -52,13 +52,14 @@ public class ChangeUsernamePopup : MonoBehaviour
     {
         if (sending == true) return;
 
-        // Both buttons are locked at once. After invalid input they stay locked until ShowPopup
-        // runs again.
+        // Both buttons are locked at once. After invalid input Cancel is unlocked again, while
+        // Submit stays locked until the text is edited or ShowPopup runs again.
         cancelBtn.interactable = submitBtn.interactable = false;
 
         newUsername = textInput.text;
         if (!CheckInput(newUsername))
         {
+            cancelBtn.interactable = true;
             if (invalidValue != null)
             {
                 invalidValue.SetActive(true);
