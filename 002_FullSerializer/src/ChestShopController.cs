@@ -450,6 +450,10 @@ public class ChestShopController : MonoBehaviour
 				shopAnim.BoolPlayFalse();
 			}
 		}
+		else
+		{
+			OnDoneBuy();
+		}
 	}
 	
 	protected void SetupChests(CotSChestData[] chests)
