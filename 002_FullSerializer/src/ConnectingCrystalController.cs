@@ -96,8 +96,7 @@ public class ConnectingCrystalController : MonoBehaviour
 	public void SetNames(string macAddress, string alias="")
 	{
 		deviceMac = macAddress;
-		// An empty alias falls back to the MAC for deviceAlias, but the text fields still show the
-		// alias as given, so they go blank.
+		// An empty alias falls back to the MAC for deviceAlias, which the text fields show.
 		if (alias == string.Empty)
 		{
 			deviceAlias = macAddress;
@@ -109,11 +108,11 @@ public class ConnectingCrystalController : MonoBehaviour
 		
 		if (deviceNameTxt != null)
 		{
-			deviceNameTxt.text = alias;
+			deviceNameTxt.text = deviceAlias;
 		}
 		if (deviceNameTxtBouncer != null)
 		{
-			deviceNameTxtBouncer.text = alias;
+			deviceNameTxtBouncer.text = deviceAlias;
 		}
 	}
 	
