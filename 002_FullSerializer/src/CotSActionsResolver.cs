@@ -112,8 +112,8 @@ public class CotSActionsResolver : MonoBehaviour
 
     public void SetOnDoneResolve(GlobalConsts.DelegateVoid del)
     {
-        // The argument is ignored and any stored callback is cleared.
-        onDoneResolve = null;
+        // Stores the callback to run once the queue has been emptied.
+        onDoneResolve = del;
     }
 
     /// <summary>
@@ -298,6 +298,9 @@ public class CotSActionsResolver : MonoBehaviour
                 firstTargetPos = cc.position;
             }
         }
+
+        if (ca.actionType != CotSAction.ACTION.CAST && firstTarget == null)
+            valid = false;
 
         // Invalid or target-less actions still go through DoneResolve so the queue moves on.
         if (!valid)
