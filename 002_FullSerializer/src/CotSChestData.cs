@@ -158,7 +158,7 @@ public class CotSChestData
 			{
 				return cd;
 			}
-			cd = s_chestsData[i];
+			cd = new CotSChestData(s_chestsData[i]);
 		}
 		return cd;
 	}
