@@ -163,9 +163,9 @@ public class CotSContextMenu : MonoBehaviour
 
     private void Update()
     {
-        // GetKey is true every frame the key is held, so OnBackBtn runs repeatedly while Escape is
-        // down.
-        if (Input.GetKey(KeyCode.Escape))
+        // GetKeyDown is true only on the frame Escape is pressed, so OnBackBtn runs once per
+        // press.
+        if (Input.GetKeyDown(KeyCode.Escape))
         {
             OnBackBtn();
         }

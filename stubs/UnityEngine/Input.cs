@@ -7,6 +7,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static bool GetKey(KeyCode key) => false;
+		public static bool GetKeyDown(KeyCode key) => false;
 	}
 
 	public enum FullScreenMovieControlMode { CancelOnInput = 2 }
