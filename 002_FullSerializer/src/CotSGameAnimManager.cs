@@ -329,7 +329,7 @@ public class CotSGameAnimManager : MonoBehaviour {
 		}
 		currRunningAnims.Add(ac);
 		ac.onDoneAnim = this.OnDoneAnim;
-		CardGOController cgoSrc = ac.source.GetCardGO();
+		CardGOController cgoSrc = ac.source != null ? ac.source.GetCardGO() : null;
 		CardGOController cgoTar = ac.targetCGO;
 		if(cgoTar == null) {
 			ac.OnAnimEnd();
@@ -532,7 +532,7 @@ public class CotSGameAnimManager : MonoBehaviour {
 				ac.targetCGO.AddDispDef(-ac.valInt, true);
 			}
 			// The attacking minion loses 1 displayed health unless its subtype is 2.
-			if (ac.source.type == CardBase.CARDTYPE.MINION && ac.source.GetSubType() != 2 && ac.source.GetCardGO() != null) {
+			if (ac.source != null && ac.source.type == CardBase.CARDTYPE.MINION && ac.source.GetSubType() != 2 && ac.source.GetCardGO() != null) {
 				ac.source.GetCardGO().AddDispDef(-1,false);
 			}
 			if(ac.target != null) {
