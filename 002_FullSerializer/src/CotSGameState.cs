@@ -330,6 +330,7 @@ public class CotSGameState : MonoBehaviour {
         foreach (CardMinion cm in toVerify) {
             if (checkImmune && cm.HasStatus(CardBase.EffectsData.EFFECT.SPELLPROOF)) {
                 validTargets.Remove(cm);
+                continue;
             }
             if (!ownGuard && cm.GetOwner() == from && cm.HasStatus(CardBase.EffectsData.EFFECT.GUARD)) {
                 ownGuard = true;
@@ -420,14 +421,13 @@ public class CotSGameState : MonoBehaviour {
         if (pos == 10) return p1Ava;
         if (pos == 20) return p2Ava;
         if (pos > 20) { //pos2
-            pos -= 20;
-            // Minion slot 1 maps to index 1 here, but S_GetCardPos uses index+1. These two do not
-            // round-trip.
+            pos -= 21;
+            // Minion code offset 1 maps to index 0 here, matching S_GetCardPos which uses index+1.
             if (pos < p2Minions.Length) return p2Minions[pos];
             return null;
         }
         if (pos > 10) { //pos1
-            pos -= 10;
+            pos -= 11;
             if (pos < p1Minions.Length) return p1Minions[pos];
             return null;
         }
