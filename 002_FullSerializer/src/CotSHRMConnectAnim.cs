@@ -536,9 +536,9 @@ public class CotSHRMConnectAnim : CotSHRMConnectAnimBase
         CheckTSLayer();
         if (panBox != null)
         {
-            // Subscribing to TransformStarted, together with the camera layer, lets pans on the
+            // Subscribing to Transformed, together with the camera layer, lets pans on the
             // box reach OnPan even when this object is not directly under the gesture.
-            panBox.TransformStarted += OnTSTransformGesture;
+            panBox.Transformed += OnTSTransformGesture;
         }
     }
 
