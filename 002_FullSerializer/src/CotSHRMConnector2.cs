@@ -26,6 +26,7 @@ public class CotSHRMConnector2 : MonoBehaviour {
 
     private MenuState m_state;
     private List<BleDevice> m_adresses = new List<BleDevice>();
+    private Vector2 scrollPosition = Vector2.zero;
    
     public HeartRate m_heartrate;
 
@@ -177,9 +178,7 @@ public class CotSHRMConnector2 : MonoBehaviour {
 
     void OnGUI()
     {
-        // The scroll position is a local reset to zero on every repaint, so the list cannot stay
-        // scrolled between frames.
-        Vector2 scrollPosition = Vector2.zero;
+        // The scroll position is kept in a field, so the list stays scrolled between frames.
         GUI.skin = m_skin;
         GUIStyle mainstyle = GUI.skin.GetStyle("Label_left");
         mainstyle.fontSize = 31;
@@ -237,6 +236,7 @@ public class CotSHRMConnector2 : MonoBehaviour {
                         if (GUI.Button(new Rect(Screen.width - (20 + offset) - (buttonupdate.x + 20), i * (buttonupdate.y + 20 + 50), buttonupdate.x + 20, buttonupdate.y + 20), "Connect"))
                         {
                             MenuConnect(kv);
+                            break;
                         }
                         i++;
                     }
@@ -245,7 +245,7 @@ public class CotSHRMConnector2 : MonoBehaviour {
                     // This is only reached after the Update button clears m_currentDevice, and
                     // MenuConnect leaves the SCANNING state. As written it does not fire during
                     // normal scanning.
-                    if (m_currentDevice != null)
+                    if (m_currentDevice != null && m_state == MenuState.SCANNING)
                     {
                         ConnectDevice(m_currentDevice);
                     }
