@@ -240,9 +240,9 @@ public class CotSHeartbeatGraph : MonoBehaviour
 
         if (s_widthTime > 5f)
             widthTime = s_widthTime;
-        // This compares maxReadings but sets maxRead, the upper axis bound, to twice widthTime.
+        // Raises the reading cap to twice widthTime when it is lower.
         if (maxReadings < widthTime * 2)
-            maxRead = widthTime * 2;
+            maxReadings = Mathf.CeilToInt(widthTime * 2);
         pses = new List<ParticlesEmmisionRate>();
         targetMinRead = minRead;
         targetMaxRead = maxRead;
