@@ -237,7 +237,7 @@ public class CotSLeaderboardPanel : MonoBehaviour {
 
 			// Creates only the rows that fit on screen at the current offset; with offset 0 that
 			// is rows 0..numOnScreen-1.
-			if (i >= currIdxOffset && (i + currIdxOffset) < numOnScreen) {
+			if (i >= currIdxOffset && i < (currIdxOffset + numOnScreen)) {
 				panel = AddPanel (lbd, i);
 				entryList.Add (panel);
 				panel.transform.localPosition = entryPos;
