@@ -449,7 +449,13 @@ public class CotSLoginInit : MonoBehaviour {
     }
 
     protected void DoneAddCard(int ret) {
-        // The add result is ignored; the inventory check is simply repeated.
+        // Each add uses up a retry, so a failed add, or one the local inventory doesn't show,
+        // quits once none are left; otherwise the inventory check is repeated.
+        retries--;
+        if (retries < 0) {
+            DoQuit(true);
+            return;
+        }
         GetInventoryCB(0);
         if (autologinFillbar != null) {
             autologinFillbar.SetFillBarFrac(0.45f);
@@ -857,9 +863,8 @@ public class CotSLoginInit : MonoBehaviour {
                 return;
             }
             else {
-                // Retries reuse the same id and callbacks; CheckUserExist resets the retry count
-                // to retryTimes each time.
-                CheckUserExist(nslEid, onCheckExists, onCheckNoExists);
+                // Retries reuse the same id and callbacks and keep the current retry count.
+                DataLogging.S_InitPlayerData(nslEid, CheckUserExistCB, false);
             }
         }
     }
@@ -930,6 +935,7 @@ public class CotSLoginInit : MonoBehaviour {
         slTimeoutTimer -= Time.deltaTime;
         if (slTimeoutTimer > 0f) { return; }
 
+        updateDelegate = null;
         // This flag blocks any late social login callback from starting a second login chain.
         slTimedOut = true;
         if (hasNSLogin) {
