@@ -158,7 +158,7 @@ public class CotSManaAccumulator : MonoBehaviour
 		if(GlobalConsts.gamePause)
 			return;
 		
-		if(currMana >= maxMana)
+		if(currMana > maxMana)
 			return;
 		
 		float		dt			= Time.deltaTime;
