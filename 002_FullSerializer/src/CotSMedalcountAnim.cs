@@ -58,6 +58,7 @@ public class CotSMedalcountAnim : MonoBehaviour
 
 		// Works on a copy so the added medals never change the shared leaderboard record.
 		lbd = new Leaderboard.LeaderBoardData(lbd); 
+		medalCountAnim.TriggerStart(); 
 	}
 
 	
@@ -105,7 +106,8 @@ public class CotSMedalcountAnim : MonoBehaviour
         mca = this; 
 
 		lbd = Leaderboard.GetPlayerLeaderboardData(); 
-		lbd = new Leaderboard.LeaderBoardData(lbd); 
+		if(lbd != null)
+			lbd = new Leaderboard.LeaderBoardData(lbd); 
 		if(lbd == null)
 		{
 			lbd = new Leaderboard.LeaderBoardData(); 
