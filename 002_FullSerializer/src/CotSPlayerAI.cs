@@ -815,7 +815,7 @@ public class CotSPlayerAI : CotSPlayerController
             // castings also join. Shorter ones are skipped because maxLength is already larger.
             if(maxLength < castPool[i].Length) { maxLength = castPool[i].Length; maxPool_1.Clear(); }
 
-            if (maxLength >= castPool[i].Length) { maxPool_1.Add(castPool[i]); }
+            if (maxLength == castPool[i].Length) { maxPool_1.Add(castPool[i]); }
 
             // A casting that holds at least one minion goes into maxPool_2 once, whatever its
             // length.
