@@ -497,14 +497,16 @@ public class CotSPlayerController : MagicSchoolPlayerController
 		CardGOController[] drawnCards = new CardGOController[cardsToDraw];
 		CardBase cardBase;
 		int manaCurve = manaCurveNum;
-		// Draws stop after cardsToDraw successes or once drawnCount reaches cardsToDraw * 3, and
-		// since drawnCount only grows on a successful draw, the bound that holds is cardsToDraw.
+		// Draws stop after cardsToDraw successes or after cardsToDraw * 3 attempts, whichever
+		// comes first.
 		// Slots for draws that return null stay null in the result; callers that index [0] rely on
 		// at least one success.
 		int maxAttempts = cardsToDraw * 3;
 		int drawnCount = 0;
-		while (drawnCount < cardsToDraw && drawnCount < maxAttempts)
+		int attempts = 0;
+		while (drawnCount < cardsToDraw && attempts < maxAttempts)
 		{
+			attempts++;
 			cardBase = this.deck.DrawCard(false, manaCurve, 0, true);
 			if (cardBase != null)
 			{
@@ -568,7 +570,7 @@ public class CotSPlayerController : MagicSchoolPlayerController
 							current.SetGemGlow(CardBase.CheckValidGemColor(current.GetCard().GetGemColor(), HRVReader.GetHRVScore()));
 							// Glow 1 marks a card that can be cast now and glow 2 one that cannot;
 							// exactly one of the two is on.
-							if (CardBase.CheckCanCast(current.GetCard(), currMana, this.hrvWrapper.HRV))
+							if (CardBase.CheckCanCast(current.GetCard(), currMana, this.GetHrvScore()))
 							{
 								current.SetGlow(true, 1);
 								current.SetGlow(false, 2);
@@ -717,9 +719,12 @@ public class CotSPlayerController : MagicSchoolPlayerController
         {
             AvatarLoader.S_SetPlayer2Ava(avatarId);
         }
-        // The tribe effect is queued for both players here; InitializePlayerAvatar queues it again
-        // on the receiving client.
-        this.InitTribeEffect(avatarId);
+        // The tribe effect is queued here for the main player, and offline for both players; online,
+        // InitializePlayerAvatar queues it for the opponent on the receiving client.
+        if (this.isMainPlayer || ConnectionSettings.GameMode != GAMEMODE.ONLINEMULTIPLAYER)
+        {
+            this.InitTribeEffect(avatarId);
+        }
     }
 
     private void SetPlayerName()
