@@ -425,6 +425,7 @@ public class CotSSeasonsController : LevelSelectPanel
 		}
 		else
 		{
+			rivalId = ussd.rival_id;
 			DataLogging.S_DoGetPlayerLeaderboardData(ussd.rival_id, OnGetRivalLBD);
 		}
 		Leaderboard.UpdatePlayerLeaderboardData(ussd);
