@@ -43,11 +43,11 @@ public class CotSSeasonsRivals : MonoBehaviour
     }
     public void SwitchToWaitDat()
     {
-        // Set the tribe before UpdateData so s_tribeId is known and the matching face is shown.
-        if (waitTribe != -1)
-            SetTribe(waitTribe);    //Wait until tribe updates
         // With a null waitRivalDat this clears the rival and sets the bar full.
         UpdateData(waitRivalDat);
+        // Set the tribe after UpdateData so the new rival is current and the matching face is shown.
+        if (waitTribe != -1 && waitRivalDat != null)
+            SetTribe(waitTribe);    //Wait until tribe updates
         waitTribe = -1;
         waitRivalDat = null;
     }
@@ -126,6 +126,7 @@ public class CotSSeasonsRivals : MonoBehaviour
     protected void GetDecksCB(DataLogging.DeckData[] decks)
     {
         if (decks == null || decks.Length == 0) return;
+        if (s_rivalDat == null) return;
         int tribeId = -1;
         // The tribe comes from the first deck only; a failed parse leaves 0, not -1.
         int.TryParse(decks[0].tribe, out tribeId);
