@@ -112,6 +112,8 @@ public class CotSSpellbookInspector : MonoBehaviour
 				}
 				else if (card.GetSubType() == (int)CardEquipment.SUBTYPE.ARMOUR)
 				{
+					atkTextBoosted.gameObject.SetActive(false);
+					atkText.gameObject.SetActive(true);
 					if (atkText != null)
 						atkText.text = "-";
 					if (defText != null)
