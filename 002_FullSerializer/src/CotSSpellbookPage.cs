@@ -39,7 +39,7 @@ public class CotSSpellbookPage : MonoBehaviour
 		bool remove = false;
 		// A page that is not showing only stores its data; its cards are built once ShowPage(true)
 		// is called.
-		if (cardsInPage == null || cardsInPage.Length > 0)
+		if (cardsInPage == null || cardsInPage.Length > 0 || cards.Length > 0)
 		{
 			remove = true && showingPage;
 		}
