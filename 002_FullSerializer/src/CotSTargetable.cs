@@ -75,7 +75,7 @@ public class CotSTargetable : MonoBehaviour
 			if( target.targetType != TARGETABLETYPE.AVATAR ) return false;
 			break;
 		case CardBase.TARGET.OPP_CARDS:
-			if( ( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION ) || target.owner == source.GetOwner() ) return false;
+			if( ( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION && target.targetType != TARGETABLETYPE.SPELL ) || target.owner == source.GetOwner() ) return false;
 			break;
 		case CardBase.TARGET.OPP_MINION:
 			if( ( target.targetType != TARGETABLETYPE.MINION ) || target.owner == source.GetOwner() ) return false;
@@ -84,7 +84,7 @@ public class CotSTargetable : MonoBehaviour
 			if( ( target.targetType != TARGETABLETYPE.AVATAR ) || target.owner == source.GetOwner() ) return false;
 			break;
 		case CardBase.TARGET.OWN_CARDS:
-			if( ( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION ) || target.owner != source.GetOwner() ) return false;
+			if( ( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION && target.targetType != TARGETABLETYPE.SPELL ) || target.owner != source.GetOwner() ) return false;
 			break;
 		case CardBase.TARGET.OWN_MINION:
 			if( ( target.targetType != TARGETABLETYPE.MINION ) || target.owner != source.GetOwner() ) return false;
@@ -93,7 +93,7 @@ public class CotSTargetable : MonoBehaviour
 			if( ( target.targetType != TARGETABLETYPE.AVATAR ) || target.owner != source.GetOwner() ) return false;
 			break;
 		case CardBase.TARGET.ALL_CARDS:
-			if( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION ) return false;
+			if( target.targetType != TARGETABLETYPE.AVATAR && target.targetType != TARGETABLETYPE.MINION && target.targetType != TARGETABLETYPE.SPELL ) return false;
 			break;
 		case CardBase.TARGET.STACK:
 			// Stack targeting skips the SPELLPROOF check entirely.
@@ -192,7 +192,7 @@ public class CotSTargetable : MonoBehaviour
 		if( !canTargetImmune || ( tags != null && tags.Length > 0 ) ){
 			// Walks backwards so RemoveAt does not shift entries still to be checked.
 			for( int i=retList.Count-1; i>=0; i--){
-				if( retList[i].cgo == null ){
+				if( retList[i] == null || retList[i].cgo == null ){
 					retList.RemoveAt(i);
 					continue;
 				}
@@ -215,7 +215,7 @@ public class CotSTargetable : MonoBehaviour
 
 		if( exclude != null ){
 			for( int i=retList.Count-1; i>=0; i--){
-				if( retList[i].cgo != null && retList[i].cgo.GetCard() == exclude ){
+				if( retList[i] != null && retList[i].cgo != null && retList[i].cgo.GetCard() == exclude ){
 					retList.RemoveAt(i);
 				}
 			}
