@@ -25,7 +25,7 @@ public class CotSTutorialDoneController : MonoBehaviour
 	{
 		// A deck needs 8 unique cards; fewer means the tutorial rewards, or the default deck, are
 		// granted first.
-		if (PlayerMetaData.GetUniqueCardsNum() < 8)
+		if (PlayerMetaData.GetUniqueCardsNum() < 8 && retries >= 0)
 		{
 			DebugPlayerUI.AddSystemText("Adding default cards");
 
@@ -49,7 +49,12 @@ public class CotSTutorialDoneController : MonoBehaviour
 	protected void DoneAddCard(int ret)
 	{
 		// Goes through the inventory check again so the deck is fetched only once the card count
-		// is met.
+		// is met, or once the retries run out.
+		if (ret != 0)
+		{
+			DebugPlayerUI.AddSystemText("Failed to add cards. Retries left " + retries);
+		}
+		retries--;
 		GetInventoryCB(0);
 		SetFillbar(0.45f);
 
