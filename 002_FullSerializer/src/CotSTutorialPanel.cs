@@ -43,6 +43,7 @@ public class CotSTutorialPanel : MonoBehaviour {
         // The load above runs first so its side effects (avatar sync, default deck save) still
         // happen before the data is replaced.
         tutorialData = new TutorialData();
+        tutorialData.cards = new List<string>(PlayerMetaData.GetDefaultDeck());
         SaveTutorialData();
     }
 
