@@ -99,8 +99,8 @@ public class CotSTutorialPlayerController : CotSPlayerController
 	{		
 		// terminate any player cast action
 		if(!canCastCard ||
-			(!canTargetSelf && targetable.owner == (CotSPlayerController)this) ||
-			(!canTargetOpp && targetable.owner != (CotSPlayerController)this))
+			(!canTargetSelf && targetable != null && targetable.owner == (CotSPlayerController)this) ||
+			(!canTargetOpp && targetable != null && targetable.owner != (CotSPlayerController)this))
 		{
 			ResetSelectCard();
 			animManager.UnMinimize();
