@@ -234,6 +234,7 @@ public class CotSTutorialStartSegment : CotSTutorialController
                 phase1TapOkInstructions.AddOnTap(NextPhase);
                 break;
             case 4:
+                phase1TapOkInstructions.ClearOnTap();
                 SoundManager.PlayAudio(okSound, false);
 
                 magicSensorInstructionsAnim.BoolPlayFalse(string.Empty);
