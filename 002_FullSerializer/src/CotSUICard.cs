@@ -277,7 +277,7 @@ public class CotSUICard : MonoBehaviour
 					cdPortSpel.material.mainTexture = card.imageTexture;
 				break;
 			case CardBase.CARDTYPE.MINION:
-				if( card.GetMinionSize() <= 1 )
+				if( card.GetMinionSize() <= 1 || crFrame == cdPortCrea )
 				{
 					if( cdPortCrea != null )
 						cdPortCrea.material.mainTexture = card.imageTexture;
@@ -367,7 +367,7 @@ public class CotSUICard : MonoBehaviour
 	{
 		if( glows == null ) return;
 		foreach( GameObject g in glows )
-			if( g.activeSelf )
+			if( g != null && g.activeSelf )
 				g.SetActive( false );
 	}
 	
