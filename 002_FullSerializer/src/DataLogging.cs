@@ -520,7 +520,7 @@ public class DataLogging : MonoBehaviour
             }
 
             if (cb != null)
-                cb.Invoke(-1);
+                cb.Invoke(0);
 
         }
 	}
@@ -1122,6 +1122,7 @@ public class DataLogging : MonoBehaviour
 
             if (doneCB != null)
                 doneCB(null);
+            yield break;
         }
         else
         {
@@ -1915,7 +1916,7 @@ public class DataLogging : MonoBehaviour
         if (Debug.isDebugBuild)
             Debug.Log("JSON " + json);
 
-        WWW w = new WWW(weburl, System.Text.Encoding.ASCII.GetBytes(json), GetAuthHeaderJSON());
+        WWW w = new WWW(weburl, System.Text.Encoding.UTF8.GetBytes(json), GetAuthHeaderJSON());
 
         if (Debug.isDebugBuild)
             Debug.Log(weburl);
