@@ -281,7 +281,7 @@ public class DataLoggingEvents : MonoBehaviour
         // The event is sent as an escaped JSON string in the "event" field, e.g. main "a", sub "b"
         // gives {\"a\":\"b\"}; main and sub are not escaped.
         string evVal = "{\\\"" + main + "\\\":\\\"" + sub + "\\\"}";
-        string msg = "{" + string.Format("\"session_id\":{0},\"timestamp\":{1},\"time_in_game\":{2:0.##},\"event\":\"{3}\"", sessId, ts, Time.time, evVal) + "}";
+        string msg = "{" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "\"session_id\":{0},\"timestamp\":{1},\"time_in_game\":{2:0.##},\"event\":\"{3}\"", sessId, ts, Time.time, evVal) + "}";
 
         // When the session changes, the old batch is sent at once so events from two sessions are
         // never mixed.
