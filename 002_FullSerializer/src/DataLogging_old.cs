@@ -642,7 +642,7 @@ public class DataLogging_old : MonoBehaviour {
 
 		System.TimeSpan timeSpan = DateTime.UtcNow.Subtract(new DateTime (1970, 1, 1));
 		TimeSpan elapsed = new System.TimeSpan(timeSpan.Ticks);
-		string message = "{" + string.Format("\"rr\":{0:N3},\"timestamp\":{1},\"timeingame\":{2:N2},\"gamedata\":\"{3}\",\"gamescore\":{4:D},\"gamemetric\":{5:N3},\"buildnumber\":\"{6}\",\"device\":\"{7}\"",
+		string message = "{" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "\"rr\":{0:F3},\"timestamp\":{1},\"timeingame\":{2:F2},\"gamedata\":\"{3}\",\"gamescore\":{4:D},\"gamemetric\":{5:F3},\"buildnumber\":\"{6}\",\"device\":\"{7}\"",
 			(float)hrv, currRRTimeMSAdd.ToString(), Time.time, gamedata, TimerPointsUI.GetScore(), algoscore, Application.version, SystemInfo.deviceModel) + "}";
 		if(Debug.isDebugBuild)
 		{
@@ -777,11 +777,15 @@ public class DataLogging_old : MonoBehaviour {
 
 	protected void UpdateSendShiftCachedData()
 	{
-		if(shiftCachedData == null || shiftCachedData.Count == 0)
+		if(shiftCachedData == null)
 		{
 			return;
 		}
 		UpdateSaveToPlayerPref();
+		if(shiftCachedData.Count == 0)
+		{
+			return;
+		}
 		// Limits how many cached uploads are in flight; the count is raised in SendShiftCachedPing
 		// and lowered when its request returns.
 		if(cacheSendCounter > maxCacheSend)
