@@ -60,9 +60,10 @@ public class DebugPlayerUI : MonoBehaviour
             return string.Empty;
 
         List<string> set = new List<string>();
+        if (dpui.addCards != null)
         foreach (CardBase cb in dpui.addCards)
         {
-            if (!cb.hidden)
+            if (cb != null && !cb.hidden)
                 set.Add(cb.cardId);
         }
         string[] earned = PlayerMetaData.GetEarnedCards();
@@ -150,7 +151,9 @@ public class DebugPlayerUI : MonoBehaviour
             {
                 cci = dpui.debugCards[a];
 
-                // cci is not checked for null here, unlike GetMinionsWithTag.
+                // Empty slots are skipped, as in GetMinionsWithTag.
+                if (cci == null)
+                    continue;
                 if (val > 0 && val != cci.cost)
                 {
                     continue;
@@ -184,6 +187,8 @@ public class DebugPlayerUI : MonoBehaviour
             for (int a = 0; a < dpui.addCards.Length; a++)
             {
                 cci = dpui.addCards[a];
+                if (cci == null)
+                    continue;
 
                 if (val > 0 && val != cci.cost)
                 {
