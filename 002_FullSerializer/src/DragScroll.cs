@@ -67,9 +67,8 @@ public class DragScroll : MonoBehaviour
 	void Start () {
 		TransformGesture tg = GetComponent<TransformGesture>();
 		if (tg != null) {
-			// Subscribes to TransformStarted, so this runs when a gesture starts and not on each
-			// move while it goes on.
-			GetComponent<TransformGesture>().TransformStarted += OnPan;
+			// Subscribes to Transformed, so this runs on each move while a gesture goes on.
+			GetComponent<TransformGesture>().Transformed += OnPan;
 		}
 		
 		if (targetMove == null) {
