@@ -24,9 +24,9 @@ public class FillBar : MonoBehaviour
         if (!doLerp || force)
         {
             Vector3 pScale = Vector3.one;
-            // The instant path sets targetFill but not currFill, so a later lerp starts from the
-            // old currFill.
-            targetFill = pScale.x = Mathf.Max(0.0f, Mathf.Min(1.0f, frac));
+            // The instant path sets both targetFill and currFill, so a later lerp starts from the
+            // shown value.
+            currFill = targetFill = pScale.x = Mathf.Max(0.0f, Mathf.Min(1.0f, frac));
 
             fillBar.localScale = pScale;
         }
