@@ -35,6 +35,7 @@ public class FillbarMasked : FillBar
         if(!doLerp || force)
         {    
             targetFill = Mathf.Max(0.0f, Mathf.Min(1.0f, frac));
+            currFill = targetFill;
             // With frac 0.5 and a mask 200 wide, the width becomes 100.
             rt.sizeDelta = new Vector2( targetFill * maxWidth, rt.sizeDelta.y );
         }
