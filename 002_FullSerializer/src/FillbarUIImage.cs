@@ -18,7 +18,7 @@ public class FillbarUIImage : FillBar
         if (!doLerp || force)
         {
             Vector3 pScale = Vector3.one;
-            targetFill = pScale.x = Mathf.Max(0.0f, Mathf.Min(1.0f, frac));
+            currFill = targetFill = pScale.x = Mathf.Max(0.0f, Mathf.Min(1.0f, frac));
             // fillAmount takes the unclamped frac, while targetFill holds the clamped value.
             fillImage.fillAmount = frac;
         }
