@@ -7,7 +7,7 @@ namespace FullSerializer {
     /// </summary>
     [AttributeUsage(
         AttributeTargets.Class |
-        AttributeTargets.Enum |
+        AttributeTargets.Struct |
         AttributeTargets.Interface)]
     public sealed class fsForwardAttribute : System.Attribute {
         /// <summary>
