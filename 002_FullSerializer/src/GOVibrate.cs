@@ -35,8 +35,8 @@ public class GOVibrate : MonoBehaviour {
 		timer -= Time.deltaTime;
 		if(timer>0) return;
 		timer+= vibrateFreezeTime;
-		tempPos.x = UnityEngine.Random.Range(-vibrateMagnitude, vibrateMagnitude);
-		tempPos.y = UnityEngine.Random.Range(-vibrateMagnitude, vibrateMagnitude);
+		tempPos.x = startPos.x + UnityEngine.Random.Range(-vibrateMagnitude, vibrateMagnitude);
+		tempPos.y = startPos.y + UnityEngine.Random.Range(-vibrateMagnitude, vibrateMagnitude);
 		transform.localPosition = tempPos;
 	}
 }
