@@ -178,6 +178,7 @@ public class HRVReader_old : MonoBehaviour {
 		{
 			hrvr = null;
 		}
+		BluetoothLEPlugin.BleDeviceScanEvent -= OnDeviceScan;
 	}
 
 	/// <summary>
@@ -233,6 +234,7 @@ public class HRVReader_old : MonoBehaviour {
 		{
 			m_hRControlPointFeaturedEvent = ControlPointFeatured;
 		}
+		BluetoothLEPlugin.HRControlPointFeatureEvent -= m_hRControlPointFeaturedEvent;
 		BluetoothLEPlugin.HRControlPointFeatureEvent += m_hRControlPointFeaturedEvent;
 		if(b_Loggin) { Debug.Log("HeartRateScene: HRControlPointFeatureEvent subscribed"); }
 		
@@ -242,6 +244,7 @@ public class HRVReader_old : MonoBehaviour {
 		{
 			m_bleDeviceDisconnectedEvent =  OnDeviceDisconnected;
 		}
+		BluetoothLEPlugin.BleDeviceDisconnectEvent -= m_bleDeviceDisconnectedEvent;
 		BluetoothLEPlugin.BleDeviceDisconnectEvent += m_bleDeviceDisconnectedEvent;
 		if(b_Loggin) { Debug.Log("HeartRateScene: BleDeviceDisconnectEvent subscribed"); }
 
@@ -995,7 +998,7 @@ public class HRVReader_old : MonoBehaviour {
 				// Milliseconds until the next beat is drawn, using integer division. At 75 bpm
 				// this gives 60000/75 = 800 ms. The initial rate of 1 gives 60000 ms, until
 				// displayData sets the real rate.
-				m_tickrate = 60*1000/(m_currentrate);
+				m_tickrate = 60*1000/(Math.Max(m_currentrate, 1u));
 				
 				List<Vector3> header = new List<Vector3>();
 				for(int i = 0; i < i_EKGArray.Length; ++i)
