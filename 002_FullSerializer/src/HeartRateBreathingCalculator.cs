@@ -74,7 +74,9 @@ public class HeartRateBreathingCalculator : MonoBehaviour {
         if (!updateCurrFrac || readings == null) {
             return currFrac;
         }
-        currFrac = 1.0f - (float) (lastReading - currMinAvg) / (currMaxAvg - currMinAvg);
+        if (currMaxAvg != currMinAvg) {
+            currFrac = 1.0f - (float) (lastReading - currMinAvg) / (currMaxAvg - currMinAvg);
+        }
         updateCurrFrac = false;
         return currFrac;
     }
@@ -143,7 +145,9 @@ public class HeartRateBreathingCalculator : MonoBehaviour {
         if (lastReading < currMinAvg) {
             lastReading = currMinAvg;
         }
-        currFrac = 1.0f - (float) (lastReading - currMinAvg) / (currMaxAvg - currMinAvg);
+        if (currMaxAvg != currMinAvg) {
+            currFrac = 1.0f - (float) (lastReading - currMinAvg) / (currMaxAvg - currMinAvg);
+        }
     }
 
     protected void ReCalculateMaxMin() {
