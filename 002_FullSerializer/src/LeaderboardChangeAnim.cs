@@ -254,6 +254,12 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		{
 			foreach(CotSLeaderboardEntry entry in entryList)
 			{
+				Transform container = entry.transform.parent;
+				if(container != null && container != staticContainer)
+				{
+					entry.transform.SetParent(entryParent);
+					Destroy(container.gameObject);
+				}
 				ReturnLeaderboardEntryToPool(entry);
 			}
 			
@@ -284,8 +290,7 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		for(int i = 0; i < leaderboardDataList.Count; ++i)
 		{
 			Leaderboard.LeaderBoardData data = leaderboardDataList[i];
-			// If the player is not in the list, oldPos stays -1 and the windows below are built
-			// from -1.
+			// If the player is not in the list, oldPos stays -1 and no rows are built.
 			if(data.username == PlayerMetaData.GetUsername())
 			{
 				//player board, set currPos for init move
@@ -305,12 +310,19 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 			}
 		}
 		
+		if(oldPos < 0)
+		{
+			return;
+		}
+		
 		//establish which part of the list gets added
 		startEntryIdx = Mathf.Max(0, oldPos - 5);
 		endEntryIdx = Mathf.Min(leaderboardDataList.Count, oldPos + 7);
 		
 		//Loop through the leaderboard data to find the new index
 		bool foundPlayer = false;
+		newPos = leaderboardDataList.Count - 1;
+		newRank = leaderboardDataList[newPos].rank;
 		for(int i = 0; i < leaderboardDataList.Count; ++i)
 		{
 			Leaderboard.LeaderBoardData dataOther = leaderboardDataList[i];
@@ -349,7 +361,7 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		// The window runs 5 rows above to 7 below the new place and is widened so it always takes
 		// in the old place too.
 		startEntryIdx = Mathf.Min(oldPos, Mathf.Max(0, newPos - 5));
-		endEntryIdx = Mathf.Max(oldPos, Mathf.Min(leaderboardDataList.Count, newPos + 7));
+		endEntryIdx = Mathf.Max(oldPos + 1, Mathf.Min(leaderboardDataList.Count, newPos + 7));
 		
 		//depending on condition, insert the new list in different containers for scrolling
 		int startIdx, endIdx;
@@ -369,9 +381,8 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		//We put the containers inside of containers to make scrolling easier
 		int entryCount = endEntryIdx - startEntryIdx;
 		Vector3 currPos = Vector3.zero;
-		// i counts from 0 and not from startEntryIdx, so the rows built are always the top
-		// entryCount of the list.
-		for(int i = 0; i < entryCount; ++i)
+		// i runs from startEntryIdx, so the rows built are the window around the player.
+		for(int i = startEntryIdx; i < endEntryIdx; ++i)
 		{
 			GameObject containerGO = new GameObject();
 			
@@ -391,6 +402,7 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 			
 			CotSLeaderboardEntry entry = AddPanel(
 				leaderboardDataList[i], i == oldPos);
+			entryList.Add(entry);
 			
 			entry.transform.SetParent(containerGO.transform);
 			entry.transform.localPosition = Vector3.zero;
