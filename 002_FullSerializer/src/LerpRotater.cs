@@ -37,9 +37,9 @@ public class LerpRotater : MonoBehaviour
         {
             if (atLocalPos)
             {
-                LerpToTarget(target.localPosition);
+                LerpToTarget(target.localEulerAngles);
             } else {
-                LerpToTarget(target.position);
+                LerpToTarget(target.eulerAngles);
             }
         }
     }
@@ -68,9 +68,9 @@ public class LerpRotater : MonoBehaviour
         {
             if (atLocalPos)
             {
-                LerpToTarget(target.localPosition);
+                LerpToTarget(target.localEulerAngles);
             } else {
-                LerpToTarget(target.position);
+                LerpToTarget(target.eulerAngles);
             }
         }
 	}
