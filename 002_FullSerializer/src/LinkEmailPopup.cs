@@ -178,7 +178,7 @@ public class LinkEmailPopup : MonoBehaviour
         string matchEmailPattern = null;
         // Needs a letter or digit at the start and end of the local part and of each domain label,
         // and a top-level domain of 2 to 9 letters.
-        matchEmailPattern = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
+        matchEmailPattern = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
 
         // Throws if val is null.
         return Regex.IsMatch(val, matchEmailPattern);
