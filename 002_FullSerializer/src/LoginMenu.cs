@@ -332,9 +332,8 @@ public class LoginMenu : MonoBehaviour
 		else
 		{
 			LogStatus("Loading inventory FAILED");
-			// A failed inventory load calls LoginResult(1) again, which restarts the inventory
-			// request.
-			LoginResult(1);
+			// A failed inventory load does not stop the chain; it goes on to the leaderboard.
+			StartCoroutine (GetLeaderboard (DoneGetLeaderboard));
 		}
 	}
     
@@ -349,10 +348,10 @@ public class LoginMenu : MonoBehaviour
 
     protected IEnumerator GetInventory()
     {
-        // With logging off, the coroutine ends without calling InventoryDone, so the chain never
-        // reaches LaunchGame.
+        // With logging off, the request is skipped and the chain goes straight on to InventoryDone.
         if (GlobalConsts.doShiftLogging == false)
         {
+            InventoryDone();
             yield break;
         }
         string weburl = string.Empty;
@@ -384,6 +383,8 @@ public class LoginMenu : MonoBehaviour
     {
         if (GlobalConsts.doShiftLogging == false)
         {
+            if (doneCB != null)
+                doneCB();
             yield break;
         }
 
@@ -405,8 +406,8 @@ public class LoginMenu : MonoBehaviour
 
             if (doneCB != null)
             {
-                // On error this retries the leaderboard request with no delay and no retry limit.
-                StartCoroutine(GetLeaderboard(doneCB));
+                // On error the chain goes on with no leaderboards set.
+                doneCB();
             }
         }
         else
