@@ -235,7 +235,7 @@ public class MSBoardManager : MonoBehaviour
                 // board, a target at pos 1 with offset 0 hits pos 2 if it is filled, otherwise pos
                 // 0.
                 if (mainTarg.cardPos < MSBoardManager.boardSize - 1)
-                    nbCard = targOwner.GetMinionCard(mainTarg.cardPos + 1 + offset);
+                    nbCard = targOwner.GetMinionCard(mainTarg.cardPos + mainTarg.GetMinionSizeForPos() + offset);
                 if(nbCard == null)
                     nbCard = targOwner.GetMinionCard(mainTarg.cardPos - 1 + offset);
                 // A card that spans more than one slot can occupy the neighbour slot too.
@@ -295,14 +295,14 @@ public class MSBoardManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds cgo only when tempList already contains it, so a card can appear in tempList more than
-    /// once.
+    /// Adds cgo only when tempList does not already contain it, so a card appears in tempList at
+    /// most once.
     /// </summary>
     public static void CheckAddToAttackedList(CardGOController cgo)
     {
         if (boardManager == null)
             return;
-        if(boardManager.tempList != null && boardManager.tempList.Contains(cgo))
+        if(boardManager.tempList != null && !boardManager.tempList.Contains(cgo))
         {
             boardManager.tempList.Add(cgo);
         }
