@@ -225,6 +225,8 @@ public class MSBreathingAnim : MonoBehaviour
 
         for (int o = 0; o < hrAnims.Length; o++)
         {
+            if (hrAnims[o] == null)
+                continue;
             if (flip)
             {
                 // On a flip the position is mirrored so the animation carries on from the matching
@@ -255,7 +257,7 @@ public class MSBreathingAnim : MonoBehaviour
         hinal *= 0.5f;
         // The sine is halved to -0.5..0.5, so intervals run 400 to 800; e.g. 0.25 gives 100 + 600
         // = 700.
-        uint num = (uint)(hinal * 400f) + 600u;
+        uint num = (uint)(hinal * 400f + 600f);
         HeartRateBreathingCalculator.ReadHeartRateInterval(num);
         if (Debug.isDebugBuild)
         {
