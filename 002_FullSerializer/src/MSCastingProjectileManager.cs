@@ -26,6 +26,7 @@ public class MSCastingProjectileManager : MonoBehaviour
     protected GlobalConsts.DelegateVoid onFBSingleHit;
     protected float powerPerBall = 1f;
     protected List<CardGOController> prevTargets;
+    protected List<float> prevPows = new List<float>();
     protected List<CardGOController> enoughedTargets;
     protected bool hasCastables = true;
     protected float fireballRotIncrement = -0.2f;
@@ -59,6 +60,7 @@ public class MSCastingProjectileManager : MonoBehaviour
         finishBreath = false;
         if (prevTargets != null)
             prevTargets.Clear();
+        prevPows.Clear();
         if (enoughedTargets != null)
             enoughedTargets.Clear();
     }
@@ -114,7 +116,7 @@ public class MSCastingProjectileManager : MonoBehaviour
     {
         // Gives the shot its own ammo so it does not use up stored fireballs.
         storedFB++;
-        TrySpawnFireball(target, pow);
+        TrySpawnFireball(target, pow, true);
     }
 
     private void Start()
@@ -166,9 +168,11 @@ public class MSCastingProjectileManager : MonoBehaviour
             return;
         CardGOController targ = prevTargets[prevTargets.Count - 1];
         prevTargets.RemoveAt(prevTargets.Count - 1);
+        float pow = prevPows[prevPows.Count - 1];
+        prevPows.RemoveAt(prevPows.Count - 1);
         // Power is removed at once; the ammo comes back only when the return orb lands, or right
         // away with no prefab or source.
-        targ.AddBonus(-powerPerBall);
+        targ.AddBonus(-pow);
         if (fireballPrefab == null || fbSource == null)
         {
             AddAmmo(1);
@@ -347,6 +351,7 @@ public class MSCastingProjectileManager : MonoBehaviour
         targ.AddBonus(pow);
         // Every landed ball is recorded so undo can take them back one by one, most recent first.
         prevTargets.Add(targ);
+        prevPows.Add(pow);
         targ.tempPowCount--;
         CheckDoneOrbs();
     }
