@@ -389,7 +389,9 @@ public class MSCastingSequence : MMMeterBase
     protected virtual void InitPlayerAvatarAnims()
     {
         //Ending breath stuff
+        onEndSingleBreath -= CheckFullBreath;
         onEndSingleBreath += CheckFullBreath;
+        onHalfBreath -= CheckHalfBreath;
         onHalfBreath += CheckHalfBreath;
 
         //Set avatar Stuff
