@@ -96,6 +96,8 @@ public class MSCastingSequence_old : MMMeterBase
         // With no projectile the hit is applied at once, so the bonus still counts.
         if (projectilePrefab == null)
         {
+            float val = (score * breathCountFB) / (float)breathNum * 10f;
+            prevFireballScore = Mathf.RoundToInt(val) / 10f;
             OnFireballHit();
             return;
         }
