@@ -50,6 +50,16 @@ public class MSPGObjGroupTutorial3 : MSPGObjectivesGroup {
         }
     }
 
+    public override bool CheckDoProc() {
+        // A segment past the first opens its dialog when the tracker goes back to the challenge.
+        if(currSegment > 0 && currSegment < segments) {
+            mspgObjTracker.WaitGroupProc();
+            OnTap();
+            return true;
+        }
+        return false;
+    }
+
     void Start() {
         foreach(MSPGObjectivesBase obj in objectives) {
             if(obj != null) {
@@ -87,13 +97,14 @@ public class MSPGObjGroupTutorial3 : MSPGObjectivesGroup {
 
     /// <summary>
     /// Segment index follows the count of finished objectives, so objectives must finish in order
-    /// to reach the matching dialog; currPhase is not reset here, so the next segment continues
-    /// from the last phase count.
+    /// to reach the matching dialog; currPhase is reset here, so the next segment starts from its
+    /// first line.
     /// </summary>
     protected void OnObjDone(MSPGObjectivesBase obj) {
         objsDone++;
 
         currSegment = objsDone;
+        currPhase = -1;
     }
 
     /// <summary>
