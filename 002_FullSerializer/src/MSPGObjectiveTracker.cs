@@ -532,7 +532,7 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 				if (quipIsPre) {
 					StartProvingGrounds();
 				} else {
-					dialogBub.FadeOut(0.2f);
+					if (dialogBub != null) dialogBub.FadeOut(0.2f);
 					if (countdownTimer <= 0f) {
 						GlobalConsts.gamePause = false;
 					}
@@ -584,7 +584,7 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 		updateDelegate = UpdateWaitContinueChallenge;
 		// Only when the challenge does not start a group proc is the bubble faded here; otherwise
 		// the proc owns the dialog.
-		if (currChallenge != null && !currChallenge.CheckDoProc()) {
+		if (currChallenge != null && !currChallenge.CheckDoProc() && dialogBub != null) {
 			dialogBub.FadeOut(0.2f);
 		}
 	}
