@@ -426,6 +426,7 @@ public class MSTCWiseMaster : MonoBehaviour {
 			break;
 		case 3:
 			tutPlayerController.onMullTryKeep = null;
+			updateWaitTime = null;
 			avatarTarget.BoolPlayFalse("");
 			castingSequence.onMoveInDel = NextPhase;
 			break;
