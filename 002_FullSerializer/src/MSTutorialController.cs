@@ -502,6 +502,7 @@ public class MSTutorialController : MonoBehaviour
 		case 3://'Beginner’s Mind' like messages, start look at crystal ball
 			// Unhooked so a later mulligan keep cannot skip a phase.
 			tutPlayerController.onMullTryKeep = null;
+			updateWaitTime = null;
 			hourglass.gameObject.SetActive(false);
 			avatarTarget.BoolPlayFalse();
 			
