@@ -224,6 +224,7 @@ public class MagicTransmitterSettings : MonoBehaviour
 		if(newName != currName || doAlert)
 		{
 			PlayerMetaData.SetPreferredDeviceName(newName);
+			currName = newName;
 		}
 	}
 }
