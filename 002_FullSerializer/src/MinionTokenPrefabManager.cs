@@ -49,12 +49,12 @@ public class MinionTokenPrefabManager : MonoBehaviour {
         isEQ = val;
     }
     /// <summary>
-    /// Calling with the current state does nothing, so texture, gem and power level are only taken
-    /// when the flag actually flips.
+    /// Calling with the current state only sets the value a pending delayed removal ends on, so
+    /// texture, gem and power level are only taken when the flag actually flips.
     /// </summary>
     public void SetHasWpn(bool val, Texture texture = null, CardBase.GEMCOL gemCol = CardBase.GEMCOL.WHITE, int powLevel = 1, bool doWait = false) {
-        if(hasWpn == val) return;
         wpnBoolToVal = val;
+        if(hasWpn == val) return;
         // A delayed removal only flips hasWpn after 700 ms, on a thread-pool timer rather than the
         // main thread. The Update pass then runs on the next frame after that.
         if(!val && doWait) {
@@ -165,7 +165,7 @@ public class MinionTokenPrefabManager : MonoBehaviour {
                 if(withWeapon != null) withWeapon.SetActive(false);
                 if(withArmor != null) withArmor.SetActive(false);
             } else {
-                if(mainToken != null) mainToken.SetActive(false);
+                if(mainToken != null) mainToken.SetActive(!hasWpn && !hasArm);
                 if(withWpnArm != null) withWpnArm.SetActive(false);
                 if(withWeapon != null) withWeapon.SetActive(hasWpn);
                 if(withArmor != null) withArmor.SetActive(hasArm);
