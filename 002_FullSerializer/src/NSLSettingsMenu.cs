@@ -219,6 +219,8 @@ public class NSLSettingsMenu : MonoBehaviour
 
     protected void ReCheckNSL()
     {
+        if (CotSLoginInit.GetLoginType() == CotSLoginInit.LOGINTYPE.SHORTLEASH)
+            return;
         if (string.IsNullOrEmpty(PlayerMetaData.GetEmail()))
         {
             nslMenu.SetActive(true);
