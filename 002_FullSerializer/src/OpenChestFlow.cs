@@ -144,7 +144,7 @@ public class OpenChestFlow : MonoBehaviour
             {
                 placeholderText.text = chest.chestDispName + "\n";
                 placeholderText.text += "Gold : " + chest.rolledGold + "\n";
-                placeholderText.text += "Cards : " + string.Join(", ", chest.rolledCards);
+                placeholderText.text += "Cards : " + string.Join(", ", chest.rolledCards ?? new string[0]);
             }
             // The text summary shows for 10 seconds, then the flow ends by itself in Update.
             timer = 10.0f;
@@ -205,8 +205,11 @@ public class OpenChestFlow : MonoBehaviour
                 // lock.
                 if (currAnimState == ANIMSTATE.PLACEHOLDER)
                 {
-                    placeholderText.text = string.Empty;
-                    placeholderText.gameObject.SetActive(false);
+                    if (placeholderText != null)
+                    {
+                        placeholderText.text = string.Empty;
+                        placeholderText.gameObject.SetActive(false);
+                    }
                     EndChestFlow();
                 }
             }
@@ -227,10 +230,7 @@ public class OpenChestFlow : MonoBehaviour
             mainAnim.BoolPlayFalse();
         }
 
-        if(onEndFlow != null)
-        {
-            onEndFlow();
-        }
+        GlobalConsts.DelegateVoid endCB = onEndFlow;
         // Cleared so that callbacks from this flow do not fire again at the end of the next flow.
         onEndFlow = null;
 
@@ -249,6 +249,11 @@ public class OpenChestFlow : MonoBehaviour
                 Destroy(c.go);
             }
             chestItems.Clear();
+        }
+
+        if (endCB != null)
+        {
+            endCB();
         }
     }
 
