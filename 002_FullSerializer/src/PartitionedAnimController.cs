@@ -60,7 +60,7 @@ public class PartitionedAnimController : AnimController {
 			}
 		}else if(val > currMax){
 			if(currIdx == fracs.Length - 1){
-				return currMax;
+				return 1f;
 			}else{
 				currMin = fracs[currIdx];
 				currMax = fracs[currIdx+1];
