@@ -29,7 +29,7 @@ public class PlayerCardGO : CardGOController {
 		Vector3 targPos = targGo.transform.position;
 		targPos.y = tribeRef.position.y;
 		
-		Vector3 angles = new Vector3( 0, 0, Vector3.Angle( targPos-tribeRef.position, Vector3.forward ) );
+		Vector3 angles = new Vector3( 0, 0, Vector3.SignedAngle( targPos-tribeRef.position, Vector3.forward, Vector3.up ) );
 		mainTrans.localEulerAngles = angles;
 		// The counter pivot spins the opposite way so its child keeps its orientation.
 		counterTrans.localEulerAngles = mainTrans.localEulerAngles * -1;

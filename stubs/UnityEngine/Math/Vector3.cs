@@ -44,6 +44,10 @@ namespace UnityEngine
             return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * 180f / Mathf.PI;
         }
 
+        // Angle(from, to), negative when Cross(from, to) points against the axis (the engine's sign).
+        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
+            => Angle(from, to) * (Dot(axis, Cross(from, to)) < 0f ? -1f : 1f);
+
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
