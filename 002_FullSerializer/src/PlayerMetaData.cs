@@ -329,8 +329,8 @@ public class PlayerMetaData
 			return;
 		}
 
-		// && binds tighter than ||, so the '@' check runs even when checkFormat is false.
-		if (checkFormat && string.IsNullOrEmpty(email) || email.IndexOf("@") < 0)
+		// The empty and '@' checks only run when checkFormat is true.
+		if (checkFormat && (string.IsNullOrEmpty(email) || email.IndexOf("@") < 0))
 		{
 			return;
 		}
@@ -1144,6 +1144,10 @@ public class PlayerMetaData
 
 		for (int i = 0; i < pmd.activeDeck.Count; ++i)
 		{
+			if (pmd.activeDeck[i] == null)
+			{
+				continue;
+			}
 			retList.Add(pmd.activeDeck[i].cardId);
 		}
 
