@@ -123,13 +123,15 @@ public class PlayerMetaData_old {
     public static bool AddPlayerGold(int val, GlobalConsts.DelegateInt cb)
     {
         CheckCreatePMD();
-        // Only rejects when val is negative and also greater than the current gold; in either
-        // outcome the stored gold is left unchanged.
-        if (val < 0 && val > pd.currGold)
+        // Only rejects when val is negative and exceeds the current gold; otherwise the stored
+        // gold is updated and the new value passed to the callback.
+        if (val < 0 && pd.currGold + val < 0)
         {
             if (cb != null) cb.Invoke(0);
             return false;
         }
+        pd.currGold += val;
+        if (cb != null) cb.Invoke(pd.currGold);
         return true;
     }
 
