@@ -224,6 +224,7 @@ public class PlayerTouchController : MonoBehaviour
         }
 
         // Any release clears the touch state, whichever pointer it came from.
+        int releasedId = currTouchId;
         currTouchId = -1;
         pressedPos = Vector3.zero;
         currScreenPos = Vector2.zero;
@@ -234,11 +235,20 @@ public class PlayerTouchController : MonoBehaviour
         {
             releaseDelegates();
         }
+
+        if (releaseDelegatesInt != null)
+        {
+            releaseDelegatesInt(releasedId);
+        }
     }
 
     protected void OnPan(object sender, System.EventArgs e)
     {
         TransformGesture gesture = sender as TransformGesture;
+        if (gesture.State != Gesture.GestureState.Began && gesture.State != Gesture.GestureState.Changed)
+        {
+            return;
+        }
         worldDeltaPos = gesture.DeltaPosition;
         // pressedPos builds up the world deltas, so during a drag it follows the finger rather
         // than the first press point.
@@ -249,6 +259,11 @@ public class PlayerTouchController : MonoBehaviour
         if (panDelegates != null)
         {
             panDelegates();
+        }
+
+        if (panDelegatesInt != null)
+        {
+            panDelegatesInt(currTouchId);
         }
 
         if (panDelegateVector3 != null)
@@ -274,6 +289,11 @@ public class PlayerTouchController : MonoBehaviour
         if (flickDelegates != null)
         {
             flickDelegates();
+        }
+
+        if (flickDelegatesInt != null)
+        {
+            flickDelegatesInt(currTouchId);
         }
     }
 
