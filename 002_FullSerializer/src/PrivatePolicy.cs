@@ -110,6 +110,7 @@ public class PrivatePolicy : MonoBehaviour {
 		if (showing) return;
 		gameObject.SetActive (true);
 		showing = true;
+		waitingResponse = false;
 		if (onDone != null) onDonePrivatePolicy = onDone;
 		this.doSetBackend = doSetBackend;
 	}
