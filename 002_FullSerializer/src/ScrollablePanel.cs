@@ -24,8 +24,8 @@ public class ScrollablePanel : MonoBehaviour
     TransformGesture g1 = GetComponent<TransformGesture>();
     if (g1 != null)
     {
-      // StateChanged fires on each gesture state change, not on every move.
-      g1.StateChanged += OnPan;
+      // Transformed fires on every move of the gesture.
+      g1.Transformed += OnPan;
     }
   }
 
