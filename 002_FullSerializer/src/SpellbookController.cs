@@ -337,12 +337,13 @@ public class SpellbookController : MonoBehaviour {
         // ascending. Pagination depends on this order, because it splits pages when the element or
         // type changes.
         cardListReal.Sort(delegate(CardBase x, CardBase y) {
-            // Only the case where both are null is handled. A single null entry would throw on the
-            // element access.
+            // Null entries sort after all cards, and two nulls compare equal.
             if(x == null && y == null)
             {
                 return 0;
             }
+            if (x == null) return 1;
+            if (y == null) return -1;
             if (x.element != y.element)
             {
                 return x.element.CompareTo(y.element);
