@@ -524,9 +524,9 @@ public class SpellbookController_new : MonoBehaviour {
                     currCards.Add( cs );
                     cs.posGO = go = new GameObject();
                     go.transform.SetParent( cardFirstPos.transform.parent );
-                    // Rows move by yoffset along up, cards by distXCard along right; the third
+                    // Rows move by yoffset along down, cards by distXCard along right; the third
                     // card of a row sits 2 * 0.67 = 1.34 to the right.
-                    Vector3 pos = cardFirstPos.transform.localPosition + (Vector3.up * yoffset) + (Vector3.right * i2 * distXCard);
+                    Vector3 pos = cardFirstPos.transform.localPosition + (Vector3.down * yoffset) + (Vector3.right * i2 * distXCard);
                     go.transform.localPosition = pos;
                     go.transform.localScale = cardFirstPos.transform.localScale;
                     go.transform.localEulerAngles = cardFirstPos.transform.localEulerAngles;
@@ -589,7 +589,7 @@ public class SpellbookController_new : MonoBehaviour {
                     go.transform.SetParent( cardFirstPos.transform.parent );
                     go.transform.localEulerAngles = cardFirstPos.transform.localEulerAngles;
                     go.transform.localScale = cardFirstPos.transform.localScale;
-                    Vector3 pos = cardFirstPos.transform.localPosition + (Vector3.up * yoffset);
+                    Vector3 pos = cardFirstPos.transform.localPosition + (Vector3.down * yoffset);
                     go.transform.localPosition = pos;
                 }
                 yoffset += distYTitle;
