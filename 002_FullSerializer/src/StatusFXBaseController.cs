@@ -229,11 +229,15 @@ public class StatusFXBaseController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Disabling mid-life or mid-despawn still starts a despawn so the effect is not left active.
+    /// Disabling mid-life or mid-despawn returns the effect to the pool at once so it is not left active.
     /// </summary>
     void OnDisable() {
         if(destroyTimer > 0f || isActive) {
-            DestroyMe();
+            currCB = null;
+            currToken = null;
+            isActive = false;
+            Reset();
+            ObjectPooling.S_ReturnObjToPool(this.gameObject, false, true);
             destroyTimer = 0f;
         }
     }
