@@ -108,7 +108,9 @@ public class TargetFollower : MonoBehaviour {
             rot.z = Mathf.LerpAngle(rot.z, 0, Time.deltaTime * lerpSpeed);
             transform.localEulerAngles = rot;
 
-            if (stopOnReach && (Vector3.SqrMagnitude(Vector3.zero-transform.localEulerAngles) > 0.001f)) {
+            Vector3 rotNow = transform.localEulerAngles;
+            Vector3 rotDelta = new Vector3(Mathf.DeltaAngle(0f, rotNow.x), Mathf.DeltaAngle(0f, rotNow.y), Mathf.DeltaAngle(0f, rotNow.z));
+            if (stopOnReach && (Vector3.SqrMagnitude(rotDelta) > 0.001f)) {
                 doneLerp = false;
             }
         }

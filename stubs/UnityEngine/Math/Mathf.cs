@@ -42,6 +42,13 @@ namespace UnityEngine
             return a + delta * Clamp01(t);
         }
 
+        // The shortest signed difference between two angles, in -180..180.
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
+        }
+
         public static float MoveTowards(float current, float target, float maxDelta)
             => Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
 
