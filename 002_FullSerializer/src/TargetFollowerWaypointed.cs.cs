@@ -157,7 +157,7 @@ public class TargetFollowerWaypointed : TargetFollower {
             if (waypoints[0].type == Waypoint.TYPE.TRANSFORM) {
                 finalTargetPos = waypoints[0].targetTrans.position;
             } else if(waypoints[0].type  == Waypoint.TYPE.LOCALPOS) {
-                finalTargetPos = transform.TransformPoint(waypoints[0].targetPos);
+                finalTargetPos = transform.parent != null ? transform.parent.TransformPoint(waypoints[0].targetPos) : waypoints[0].targetPos;
             } else {
                 finalTargetPos = waypoints[0].targetPos;
             }
