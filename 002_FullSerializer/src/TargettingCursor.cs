@@ -286,15 +286,15 @@ public class TargettingCursor : MonoBehaviour
         // Non-prophecy and non-counter spells, equipment and minions use the alternate arrow, box
         // and ball.
         int useAlt = 0;
-        if (cb.GetCardType() == CardBase.CARDTYPE.SPELL &&
+        if (cb != null && cb.GetCardType() == CardBase.CARDTYPE.SPELL &&
             cb.GetSubType() != (int)CardBase.CARDSUBTYPE.PROPH &&
             cb.GetSubType() != (int)CardBase.CARDSUBTYPE.COUNTER)
         {
             useAlt = 1;
         }
-        if (cb.GetCardType() == CardBase.CARDTYPE.EQUIPMENT)
+        if (cb != null && cb.GetCardType() == CardBase.CARDTYPE.EQUIPMENT)
             useAlt = 1;
-        if (cb.GetCardType() == CardBase.CARDTYPE.MINION)
+        if (cb != null && cb.GetCardType() == CardBase.CARDTYPE.MINION)
             useAlt = 1;
 
         if (useAlt == 0)
