@@ -36,6 +36,10 @@ public class ThresholdChanger : MonoBehaviour {
         bool foundThresh = false;
         Threshold foundT = null;
         currVal = val;
+        if(!modeLessThan) {
+            nextLow = float.PositiveInfinity;
+            nextHigh = float.NegativeInfinity;
+        }
         // Picks the first threshold with value <= threshold; if none matches, foundT stays on the
         // last entry, so values above every threshold use the highest band.
         for(int i = 0; i < thresholds.Length; i++) {
