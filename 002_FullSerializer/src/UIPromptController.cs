@@ -26,15 +26,17 @@ public class UIPromptController : MonoBehaviour {
 	}
 
 	public void OnTapDone() {
-		if (onTapOk != null) {
-			onTapOk();
-		}
+		GlobalConsts.DelegateVoid ok = onTapOk;
 
 		onTapOk = null;
 		onTapCancel = null;
 
 		// ClosePrompt clears the callbacks again and does nothing if no prompt is showing.
 		ClosePrompt();
+
+		if (ok != null) {
+			ok();
+		}
 	}
 
 	public void OnTapCancel() {
