@@ -59,6 +59,24 @@ namespace Tests
 			Assert.Equal(stage.Data.CardStringIdsOf(u.Id).OrderBy(c => c), PlayerMetaData.GetInventoryCardData().Select(c => c.cardId).OrderBy(c => c));
 		}
 
+		// A shop with no chest opening panel: the bought chest still goes to the player, and the menu
+		// takes input again afterwards.
+		[Fact]
+		public void BuyingWithNoOpeningPanelFreesTheMenu()
+		{
+			using var stage = new Stage();
+			User u = stage.Login("nopanel");
+			LoadSeason();
+			var menu = MainMenuScene.Build();
+			Assert.Equal(0, Stage.Call(cb => DataLogging.S_GoldAdd(5000, cb)));
+			menu.Shop.openChestFlow = null;
+			Player.Frame();
+
+			menu.Shop.OnTapBuyLeft();
+			Assert.False(LevelSelectController.CanInput());
+			Stage.Wait(() => stage.Data.CardStringIdsOf(u.Id).Count > 8 && LevelSelectController.CanInput());
+		}
+
 		// A player of the season as another device made them: account and deck, the tribe, joining the
 		// season and some duels won (each win's medals also go to the tribe's score).
 		static User Contender(Stage stage, string name, int tribe, int wins)
