@@ -227,6 +227,26 @@ namespace Tests {
         }
 
         [Fact]
+        public void MercyKeepsAMinionAliveThroughAllThreeGrenadeHits() {
+            LoadPausedDuel(0.7f);
+            CardMinion imp = (CardMinion)CardDeck.GetCard("nm_flameimp");
+            Assert.True(Play(main, imp, Stack(main)));
+            CardEqGrenade grenades = (CardEqGrenade)CardDeck.GetCard("fw_grenades");
+            Assert.True(Play(ai, grenades, Avatar(ai)));
+            Player.RunFrames(90);
+            CardBase peacemaker = CardDeck.GetCard("js_peacemaker");
+            Assert.True(Play(main, peacemaker, Avatar(ai)));
+            Player.RunFrames(30);
+            Activate(peacemaker, Avatar(ai));
+            Assert.True(ai.HasStatus(CardBase.EffectsData.EFFECT.MERCY));
+
+            // All three 1-damage grenade hits land on the player's 2-defence imp: together they leave it 1 defence.
+            CotSAction.SubActions[] hits = grenades.DoAtkAction(new[] { CotSTargetable.GetTargetable(imp.GetCardGO()) });
+            Assert.Equal(3, hits.Length);
+            Assert.Equal(1f, hits.Sum(h => h.value));
+        }
+
+        [Fact]
         public void ArmourAbsorbsAHit() {
             LoadPausedDuel(0.7f);
             Assert.True(Play(main, CardDeck.GetCard("na_rockhelm"), Avatar(main)));
