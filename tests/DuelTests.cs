@@ -265,6 +265,22 @@ namespace Tests {
         }
 
         [Fact]
+        public void DissipateRemovesThePlayersEffectsButNotItsArmour() {
+            LoadPausedDuel(0.7f);
+            Assert.True(Play(main, CardDeck.GetCard("na_rockhelm"), Avatar(main)));
+            Player.RunFrames(90);
+            Assert.True(main.playerCard.HasEQInSlot(1));
+
+            // The AI's Dissipate removes every effect from the player, but the helm and its 3 defence stay.
+            CardBase dissipate = CardDeck.GetCard("ns_dissipate");
+            Assert.True(Play(ai, dissipate, Avatar(main)));
+            Player.RunFrames(30);
+            Activate(dissipate, Avatar(main));
+            Assert.True(main.playerCard.HasEQInSlot(1));
+            Assert.Equal(23, main.health);
+        }
+
+        [Fact]
         public void DeckRefillsItsEmptyDrawPileFromTheDiscards() {
             CardDeck deck = CardDeck.GenerateDeck(new[] { "ns_fireball", "nm_frostling" }, false);
             CardBase[] drawn = Enumerable.Range(0, deck.GetCardNum()).Select(i => deck.DrawCard()).ToArray();
