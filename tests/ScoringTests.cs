@@ -134,6 +134,21 @@ namespace Tests {
             Assert.Equal(got, batch.outputList);
         }
 
+        // Batch runs take seconds and analyse milliseconds, so the first interval seeds the swing as
+        // 800 ms: the fall seen at 0.9 s has the amplitude 1000 - 800 over 1801 ms (runningTotal from 1).
+        [Fact]
+        public void BatchRunsSeedTheFirstSwingInMilliseconds() {
+            Player.Reset();
+            double[] seconds = { 0.8, 1.0, 0.9 };
+            var alg = new HRAlgorithm();
+            alg.RunAlgorithm(seconds);
+            var old = new OldHRAlgorithm();
+            old.RunAlgorithm(seconds);
+            double want = Math.Log(3.602) * 200;
+            Assert.Equal(want, Private<List<double>>(alg, "results")[2], 9);
+            Assert.Equal(want, Private<List<double>>(old, "results")[2], 9);
+        }
+
         class Tol : IEqualityComparer<double> {
             public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-9;
             public int GetHashCode(double d) => 0;
