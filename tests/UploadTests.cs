@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -108,6 +109,23 @@ namespace Tests
 			Uploaders();
 			Player.RunUntil(() => false, 8f);
 			Assert.Equal((7, 1), (b.Data.BeatsOf(session.Id).Count, b.Data.EventsOf(session.Id).Count));
+		}
+
+		// Under a locale with a decimal comma the beats and trial events still go up as JSON the server reads.
+		[Fact]
+		public void UploadsUnderADecimalCommaLocaleReachTheServer()
+		{
+			CultureInfo was = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				using var b = new Backend();
+				Session session = Open(b);
+				TrialManagerAnalyticsInterface.DuelEnter();
+				Beats(Enumerable.Repeat(900, 8));
+				Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7 && b.Data.EventsOf(session.Id).Count == 1, 12f));
+			}
+			finally { CultureInfo.CurrentCulture = was; }
 		}
 
 		[Fact]
