@@ -293,6 +293,27 @@ namespace Tests
 			Assert.Equal(result == 0, menu.loginButton.interactable);
 		}
 
+		// After the old password login the menu goes on through the inventory and leaderboard, whose requests fail, to launch.
+		[Fact]
+		public void OldPasswordLoginThroughLoginMenuGoesOnToLaunch()
+		{
+			using var b = new Backend();
+			var go = new GameObject("LoginMenu");
+			go.SetActive(false);
+			var menu = go.AddComponent<LoginMenu>();
+			menu.loginManager = go.AddComponent<LogInManager>();
+			menu.waitDoAutoLoginTimer = -1f;
+			Player.FillPlaceholders(menu, 1);
+			menu.autoLoginner = null;
+			go.SetActive(true);
+			Player.Frame();
+			menu.username.text = "demo_user";
+			menu.password.text = "demo_password";
+			menu.OnLoginBtn();
+			Assert.True(Player.RunUntil(() => menu.status.text.StartsWith("Leaderboard loaded"), 10f));
+			Assert.False(menu.showMenu);   // LaunchGame hid the menu
+		}
+
 		// Issue 21: the test screen's Log-In button waits on its requests in a loop that holds the frame.
 		[Fact]
 		public void TestScreensLogInWaitsForTheServersVerdict()
