@@ -249,6 +249,16 @@ namespace Tests
 			Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "StartScene", 3f));
 		}
 
+		// A new name with letters beyond ASCII is kept on the server as typed.
+		[Fact]
+		public void RenameKeepsLettersBeyondAsciiOnTheServer()
+		{
+			using var b = new Backend();
+			User u = b.SignedIn();
+			Assert.Equal(0, Backend.Call(cb => DataLogging.S_SetUsername("Zo\u00eb \u00c5sa", cb)));
+			Assert.Equal("Zo\u00eb \u00c5sa", u.Name);
+		}
+
 		[Fact]
 		public void LogoutEndsTheSessionOnTheServerAndGoesBackToTheStartScene()
 		{
