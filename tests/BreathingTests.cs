@@ -176,21 +176,7 @@ namespace Tests {
         public void TappedChallengeCompletesItsObjectivesAndFinishes() {
             Scene(30f, 2);
             var reader = new GameObject("HRVReader").AddComponent<HRVReader>();
-            var touch = new GameObject("touch");
-            touch.SetActive(false);
-            touch.AddComponent<PressGesture>();
-            touch.AddComponent<TouchScript.Gestures.TransformGestures.TransformGesture>();
-            touch.AddComponent<ReleaseGesture>();
-            touch.AddComponent<PlayerTouchController>();
-            touch.SetActive(true);
-            var cc = Make<MSPGCastingController>("caster", c => c.gameObject.AddComponent<HRVWrapper>(), fill: false);
-            var tracker = Make<MSPGObjectiveTracker>("tracker", t => {
-                t.advancedCastingController = cc;
-                t.descriptions = new[] { new GameObject("d0").AddComponent<Text>(), new GameObject("d1").AddComponent<Text>() };
-                t.boxGOs = new[] { new GameObject("b0"), new GameObject("b1") };
-                t.clearGOs = new[] { new GameObject("c0"), new GameObject("c1") };
-                t.dialogBub = new GameObject("bubble").AddComponent<DialogBubbleController>();
-            }, fill: false);
+            var tracker = Tracker(new GameObject("bubble").AddComponent<DialogBubbleController>(), out _, out _);
             var challenge = Make<MSPGObjectivesGroup>("Calm Mind", g => { // the template the entry lists
                 g.gameObject.AddComponent<HRVWrapper>();
                 var mp = g.gameObject.AddComponent<MSPGObjMagicPower>();
@@ -228,6 +214,61 @@ namespace Tests {
             Assert.True(tracker.clearGOs.All(g => g.activeSelf));
             Assert.False(challenge.objectives[0].IsComplete()); // the template is untouched
             Assert.False(GlobalConsts.gamePause);
+        }
+
+        // The third MSPG tutorial: its opening lines read through by taps, then each finished objective opens
+        // its own segment's lines, the first of them shown once the completion display ends.
+        [Fact]
+        public void TutorialChallengeShowsEachObjectivesDialog() {
+            Scene(30f, 2);
+            var bubble = Make<DialogBubbleController>("bubble", b => { // its text comes in as the bubble's clip ends
+                b.text = new GameObject("line").AddComponent<Text>();
+                b.hasAnimEvent = true;
+                var clip = new GameObject("clip");
+                clip.AddComponent<Animator>();
+                b.animBubble = clip.AddComponent<AnimEventController>();
+                clip.AddComponent<AnimClipEnd>().length = 0.1f;
+            }, fill: false);
+            var tracker = Tracker(bubble, out PressGesture press, out ReleaseGesture release);
+            var challenge = Make<MSPGObjGroupTutorial3>("Tutorial 3", g => {
+                var first = g.gameObject.AddComponent<MSPGObjWaitTime>();
+                first.waitTime = 1f;
+                var second = g.gameObject.AddComponent<MSPGObjWaitTime>();
+                second.waitTime = 30f;
+                g.objectives = new MSPGObjectivesBase[] { first, second };
+                g.timer = 60f;
+            }, fill: false);
+            Player.Frame();
+            tracker.InitChallenge(challenge);
+            for (int i = 0; i < 7; i++) { // a tap a line through the eight opening lines
+                Player.RunUntil(() => false, 0.3f);
+                press.Press();
+                release.Release();
+            }
+            Player.RunUntil(() => false, 0.3f);
+            Assert.Equal("Try to let go of the tension in your body.", bubble.text.text);
+            press.Press(); // the last tap starts the challenge
+            release.Release();
+            Assert.True(Player.RunUntil(() => bubble.text.text == "Good work! Now we need to rally your focus", 10f));
+        }
+
+        // An objective tracker for two objectives, with its casting controller and the player's touch.
+        static MSPGObjectiveTracker Tracker(DialogBubbleController bubble, out PressGesture press, out ReleaseGesture release) {
+            var touch = new GameObject("touch");
+            touch.SetActive(false);
+            press = touch.AddComponent<PressGesture>();
+            touch.AddComponent<TouchScript.Gestures.TransformGestures.TransformGesture>();
+            release = touch.AddComponent<ReleaseGesture>();
+            touch.AddComponent<PlayerTouchController>().positionMapCamera = new GameObject("camera").AddComponent<Camera>();
+            touch.SetActive(true);
+            var cc = Make<MSPGCastingController>("caster", c => c.gameObject.AddComponent<HRVWrapper>(), fill: false);
+            return Make<MSPGObjectiveTracker>("tracker", t => {
+                t.advancedCastingController = cc;
+                t.descriptions = new[] { new GameObject("d0").AddComponent<Text>(), new GameObject("d1").AddComponent<Text>() };
+                t.boxGOs = new[] { new GameObject("b0"), new GameObject("b1") };
+                t.clearGOs = new[] { new GameObject("c0"), new GameObject("c1") };
+                t.dialogBub = bubble;
+            }, fill: false);
         }
 
         static (BPMChooser, FlickGesture) Chooser() {
