@@ -295,6 +295,32 @@ namespace Tests
 			Assert.Equal(-1, ai.tutorialCastPower);
 		}
 
+		// A mulligan kept before the hand's 10 s are up: the lesson then waits for the breathing's move-in, which
+		// alone moves it on, and no left-over timer reads on without it.
+		[Fact]
+		public void WiseMasterWaitsForTheBreathingAfterAnEarlyKeep()
+		{
+			SignIn("quick");
+			MSTCWiseMaster wm = WiseMasterScene();
+			MSTutorialPlayerController pc = wm.tutPlayerController;
+			Assert.True(Until(() => Said(wm.oppBubble) == "Empty your mind, let it flow like water", 40f));
+			Until(() => false, 4f);
+			Tap(wm.introOkTSB);
+			Assert.True(Until(() => pc.onStartChooseCast != null, 6f));
+			pc.onStartChooseCast();
+			pc.onEndChooseCast();
+			pc.onStartChooseCast();
+			pc.onEndChooseCast();
+			pc.AddCardsToHand(new[] { "ns_fireball", "ns_blazingshot", "ns_smother" });
+			pc.onDrawPhase();
+			Assert.True(Until(() => pc.onMullTryKeep != null, 10f));
+			pc.onMullTryKeep();
+			Until(() => false, 12f);
+			Assert.NotEqual("Casting spells takes Power", Said(wm.advisorBubble));
+			wm.castingSequence.StartCast();
+			Assert.True(Until(() => Said(wm.advisorBubble) == "Casting spells takes Power", 5f));
+		}
+
 		// Skipping a line: a tap reads on only in a line that offers it, only once the half-second guard is over,
 		// and one line a tap.
 		[Fact]
