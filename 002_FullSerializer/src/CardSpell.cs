@@ -229,7 +229,7 @@ public class CardSpell : CardBase {
             CardBase teammate, ene = CotSGameState.S_GetPlayerCard(owner);
             for(int i = 0; targetCards != null && i < targetCards.Length; i++) {
                 teammate = targetCards[i];
-                if(teammate != null && teammate.type == CardBase.CARDTYPE.MINION) {
+                if(teammate != null && teammate.type == CardBase.CARDTYPE.MINION && ((CardMinion)teammate).effectTriggers != null) {
                     vis = appliedDmg >= teammate.GetStat(CardBase.STAT.DEFTOTAL);
                     foreach(EffectTriggers et in ((CardMinion)teammate).effectTriggers) {
                         if(et.trigger == EffectTriggers.TRIGGERS.ONDAMAGED || (vis && et.trigger == EffectTriggers.TRIGGERS.ONDEATH))
