@@ -771,8 +771,7 @@ public class MSBoardManager : MonoBehaviour
         }
 
         // Copy of the candidates, so removal from choices while this array is walked is safe.
-        // Guard detection also reads this copy, so a SPELLPROOF guard still counts as a guard even
-        // after it has been removed by the immunity check.
+        // A SPELLPROOF guard removed by the immunity check does not count as a guard.
         CardGOController[] minions = choices.ToArray();
         bool hasFriendlyGuard = false;
         bool hasOpGuard = false;
@@ -782,6 +781,7 @@ public class MSBoardManager : MonoBehaviour
             if (checkImmune && minions[i].HasStatus(CardBase.EffectsData.EFFECT.SPELLPROOF))
             {
                 choices.Remove(minions[i]);
+                continue;
             }
 
             if (!hasFriendlyGuard && minions[i].owner == from && minions[i].HasStatus(CardBase.EffectsData.EFFECT.GUARD))
