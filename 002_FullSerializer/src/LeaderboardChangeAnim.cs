@@ -87,6 +87,7 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		}
 		
 		currPhase = PHASE.MEDALS;
+		medalCountAnim.TriggerStart();
 	}
 	
 	void OnDestroy()
