@@ -1790,7 +1790,7 @@ public class CardGOController : MonoBehaviour
                 }
                 break;
             case CardBase.CARDTYPE.MINION:
-                if( card.GetMinionSize() <= 1 ) {
+                if( card.GetMinionSize() <= 1 || toShowPort == cdPortCrea ) {
                     if( cdPortCrea != null ) {
                         cdPortCrea.material.mainTexture = card.imageTexture;
                     }
@@ -2222,8 +2222,7 @@ public class CardGOController : MonoBehaviour
 
         foreach (GameObject go in glows)
         {
-            // Every entry must be non-null, since no null check is made here.
-            if (go.activeSelf)
+            if (go != null && go.activeSelf)
             {
                 go.SetActive(false);
             }
