@@ -632,7 +632,7 @@ public class CachedDataLogging : MonoBehaviour
         // and T+1612, because the cast truncates.
         currRRTimeMSAdd += (long)hrv;
         var escRaw = GenerateGamedataString("\\\"", (float)rawMetric);
-        var dataStr = "{" + string.Format("\"session_id\":{0},\"rr\":{1:F3},\"timestamp\":{2},\"time_in_game\":{3:0.##},\"event\":\"{{}}\",\"data\":\"{4}\",\"metric\":{5:F3},\"build_number\":\"{6}\",\"device\":\"{7}\"", sessionId, (float)hrv, currRRTimeMSAdd.ToString(), Time.time, escRaw, algoscore, UnityEngine.Application.version, UnityEngine.SystemInfo.deviceModel) + "}";
+        var dataStr = "{" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "\"session_id\":{0},\"rr\":{1:F3},\"timestamp\":{2},\"time_in_game\":{3:0.##},\"event\":\"{{}}\",\"data\":\"{4}\",\"metric\":{5:F3},\"build_number\":\"{6}\",\"device\":\"{7}\"", sessionId, (float)hrv, currRRTimeMSAdd.ToString(), Time.time, escRaw, algoscore, UnityEngine.Application.version, UnityEngine.SystemInfo.deviceModel) + "}";
 
         // The session changed since this batch began, so the old batch is flushed at once under
         // its own hash, before the new reading is added. Readings from two sessions therefore
