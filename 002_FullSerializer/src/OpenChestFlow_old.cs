@@ -60,7 +60,7 @@ public class OpenChestFlow_old : MonoBehaviour
 
    /// <summary>
    /// onEndCB is added to onEndFlow rather than replacing it, and EndChestFlow clears all of them
-   /// after firing once.
+   /// and then fires them once.
    /// </summary>
    public void StartChestFlow(CotSChestData chest, GlobalConsts.DelegateVoid onEndCB = null, int sourcePos = 0)
   {
@@ -88,7 +88,7 @@ public class OpenChestFlow_old : MonoBehaviour
     {
       placeholderText.text = chest.chestDispName + "\n";
       placeholderText.text += "Gold : " + chest.rolledGold + "\n";
-      placeholderText.text += "Cards : " + string.Join(", ", chest.rolledCards);
+      placeholderText.text += "Cards : " + string.Join(", ", chest.rolledCards ?? new string[0]);
       // With no animator, the text stays up for 10 seconds and Update then ends the flow by
       // itself.
       timer = 10;
@@ -125,8 +125,7 @@ public class OpenChestFlow_old : MonoBehaviour
     {
       mainAnim.BoolPlayFalse(string.Empty);
     }
-    if (onEndFlow != null)
-      onEndFlow();
+    GlobalConsts.DelegateVoid endCB = onEndFlow;
     onEndFlow = null;
 
     if (hitbox != null)
@@ -144,6 +143,9 @@ public class OpenChestFlow_old : MonoBehaviour
       }
       chestItems.Clear();
     }
+
+    if (endCB != null)
+      endCB();
   }
 
   protected void OnTap(object sender, System.EventArgs e)
