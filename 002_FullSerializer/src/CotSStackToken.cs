@@ -63,10 +63,9 @@ public class CotSStackToken : MonoBehaviour {
         Vector3 newTarget = targetable.transform.position;
         newTarget.y = mainPivot.position.y;
 
-        // Vector3.Angle is unsigned (0 to 180), so targets to the left and right of forward get
-        // the same tilt. The counter pivot spins the opposite way so the content under it stays
-        // upright.
-        Vector3 rotVec = new Vector3(0, 0, -Vector3.Angle(newTarget - mainPivot.position, Vector3.forward));
+        // The signed angle about up tells targets to the left and right of forward apart. The
+        // counter pivot spins the opposite way so the content under it stays upright.
+        Vector3 rotVec = new Vector3(0, 0, Vector3.SignedAngle(newTarget - mainPivot.position, Vector3.forward, Vector3.up));
         mainPivot.localEulerAngles = rotVec;
         counterPivot.localEulerAngles = mainPivot.localEulerAngles * -1;
     }
