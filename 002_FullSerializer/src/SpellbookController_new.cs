@@ -397,6 +397,12 @@ public class SpellbookController_new : MonoBehaviour {
             if (x == null && y == null) {
                 return 0;
             }
+            if (x == null) {
+                return 1;
+            }
+            if (y == null) {
+                return -1;
+            }
             if (x.element != y.element) {
                 return x.element.CompareTo( y.element );
             }
