@@ -850,9 +850,9 @@ public class CardBase : ScriptableObject {
 			// A saved original of 0 or below counts as unset and falls back to the current cost,
 			// since -1 marks not yet captured.
 			if(oriCost <= 0){
-				return (int)cost;
+				return cost;
 			}else{
-				return (int)oriCost;
+				return oriCost;
 			}
 		case STAT.ORIGEM:
 			// WHITE is 0, so an original WHITE gem cannot be told apart from unset and the current
