@@ -69,7 +69,7 @@ public class BreathingScreenController : MMMeterBase {
 
         foreach(AnimController tanim in anim0to1hrv) {
             if(tanim != null)
-                tanim.SetTarget((float)currHRV);
+                tanim.SetTarget(currHRV);
         }
         foreach(AnimTrigThreshold at in animTrigThresholds) {
             // Starts an animation when HRV enters [low, high] and ends it on leaving; isPlaying
