@@ -121,8 +121,7 @@ public class MSPlayerAnimManager : MonoBehaviour
 
         if (chosen >= 0 && chosen < xtraHandFollowers.Count && xtraHandFollowers[chosen] != null)
         {
-            int idx = chosen;
-            var tfw = xtraHandFollowers[idx];
+            var tfw = xtraHandFollowers[chosen];
             if (tfw != null)
             {
                 tfw.target = cardViewPos.gameObject;
@@ -139,8 +138,7 @@ public class MSPlayerAnimManager : MonoBehaviour
         int chosen = chosenId;
         if (chosen >= 0 && chosen < xtraHandFollowers.Count && xtraHandFollowers[chosen] != null)
         {
-            int idx = chosen;
-            var tfw = xtraHandFollowers[idx];
+            var tfw = xtraHandFollowers[chosen];
             if (tfw != null)
             {
                 tfw.target = castPositionTrans.gameObject;
@@ -157,8 +155,7 @@ public class MSPlayerAnimManager : MonoBehaviour
         int chosen = chosenId;
         if (chosen >= 0 && chosen < xtraHandFollowers.Count && xtraHandFollowers[chosen] != null)
         {
-            int idx = chosen;
-            var tfw = xtraHandFollowers[idx];
+            var tfw = xtraHandFollowers[chosen];
             if (tfw != null)
             {
                 tfw.target = castPositionTrans.gameObject;
