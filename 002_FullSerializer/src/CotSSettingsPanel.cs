@@ -16,8 +16,7 @@ public class CotSSettingsPanel : LevelSelectPanel
 		base.ScrolledIn();
 		if (canvasGroups != null)
 		{
-			CanvasGroup[] array = canvasGroups;
-			foreach (CanvasGroup canvasGroup in array)
+			foreach (CanvasGroup canvasGroup in canvasGroups)
 			{
 				canvasGroup.interactable = true;
 			}
@@ -30,8 +29,7 @@ public class CotSSettingsPanel : LevelSelectPanel
 		base.ScrolledOut();
 		if (canvasGroups != null)
 		{
-			CanvasGroup[] array = canvasGroups;
-			foreach (CanvasGroup canvasGroup in array)
+			foreach (CanvasGroup canvasGroup in canvasGroups)
 			{
 				canvasGroup.interactable = false;
 			}
@@ -54,8 +52,7 @@ public class CotSSettingsPanel : LevelSelectPanel
 			currCanInput = LevelSelectController.CanInput();
 			if (canvasGroups != null)
 			{
-				CanvasGroup[] array = canvasGroups;
-				foreach (CanvasGroup canvasGroup in array)
+				foreach (CanvasGroup canvasGroup in canvasGroups)
 				{
 					canvasGroup.interactable = currCanInput;
 				}
