@@ -393,18 +393,18 @@ public class CotSGameController : Photon.MonoBehaviour {
         // Single-player swings rating by ±10 and multiplayer by ±25.
         if (ConnectionSettings.GameMode == GAMEMODE.SINGLEPLAYER) {
             if (win) {
-                PlayerMetaData.AddPlayerMMR(10);
+                PlayerMetaData.AddPlayerMMR(ConnectionSettings.MMRGainSingleplayer);
             }
             else {
-                PlayerMetaData.AddPlayerMMR(-10);
+                PlayerMetaData.AddPlayerMMR(-ConnectionSettings.MMRGainSingleplayer);
             }
         }
         else {
             if (win) {
-                PlayerMetaData.AddPlayerMMR(25);
+                PlayerMetaData.AddPlayerMMR(ConnectionSettings.MMRGainMultiplayer);
             }
             else {
-                PlayerMetaData.AddPlayerMMR(-25);
+                PlayerMetaData.AddPlayerMMR(-ConnectionSettings.MMRGainMultiplayer);
             }
         }
 
