@@ -299,7 +299,7 @@ public class ChallengeDuelController : Singleton<ChallengeDuelController>
   {
     // After 10 seconds both sides are cleared and a decline is raised locally. No event is sent,
     // because each client runs its own timer.
-    yield return new WaitForSeconds(10f);
+    yield return new WaitForSeconds(ConnectionSettings.ChallengeDuelTimeout);
     this.challengeSender = null;
     this.challengeRecipient = null;
     OnChallengeDeclined.Invoke();
