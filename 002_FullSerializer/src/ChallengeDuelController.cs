@@ -364,7 +364,7 @@ public class ChallengeDuelController : Singleton<ChallengeDuelController>
     // Two players at most: the requester and the accepter.
     RoomOptions roomOptions = new RoomOptions()
     {
-      MaxPlayers = 2,
+      MaxPlayers = ConnectionSettings.MaxPlayers,
       CustomRoomProperties = challengeRoomProps,
       CustomRoomPropertiesForLobby = challengeRoomPropKeys
     };
