@@ -135,8 +135,7 @@ public class RankedDuelPanel : Photon.MonoBehaviour
 
     private IEnumerator CreateRoomTimeoutCoroutine()
     {
-        // Same length as ConnectionSettings.FindDuelTimeout but written as a literal.
-        yield return new WaitForSeconds(10f);
+        yield return new WaitForSeconds(ConnectionSettings.FindDuelTimeout);
 
         // * If game is not ready to start after 10 seconds, it should mean that there are no rooms
         // to join to. In other words, client should create a room and wait for an opponent
