@@ -58,7 +58,7 @@ public class PlayerMetaData_old {
         pd = this;
         activeDeck = new List<string>();
         // Six deck slots; SetDeckData rejects ids outside 0 to 5 to match this size.
-        deckList = new DeckData[6];
+        deckList = new DeckData[GlobalConsts.maxDecks];
     }
 
     public static string[] GetDefaultDeck()
@@ -158,7 +158,7 @@ public class PlayerMetaData_old {
         if (cardList == null || cardList.Length < 8)
             return false;
 
-        if (deckId < 0 || deckId >= 6) return false;
+        if (deckId < 0 || deckId >= GlobalConsts.maxDecks) return false;
 
         string[] tempList = new string[cardList.Length];
         for (int i = 0; i < cardList.Length; ++i)
