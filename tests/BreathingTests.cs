@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 namespace Tests {
-    // Job 10: breathing screens, Magic School casting rounds, MSPG challenges and the BPM setting.
+    // Breathing screens, Magic School casting rounds, MSPG challenges and the BPM setting.
     public class BreathingTests : IDisposable {
         // The game keeps these in statics; later tests get the defaults back.
         public void Dispose() {

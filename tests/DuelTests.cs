@@ -9,8 +9,8 @@ using UnityEngine;
 using Xunit;
 
 namespace Tests {
-    // Issue 10: the card duel against the AI in the duel scene that host/DuelScene builds, and the rules it rests
-    // on; issue 3: a minion attack and a damage spell through CotSActionsResolver with CotSAction, and an
+    // The card duel against the AI in the duel scene that host/DuelScene builds, and the rules it rests
+    // on; a minion attack and a damage spell through CotSActionsResolver with CotSAction, and an
     // ONDAMAGED trigger through EffectTriggers.
     public class DuelTests : IDisposable {
         CotSPlayerController main, ai;

@@ -2,7 +2,7 @@ using System;
 using Xunit;
 
 namespace Tests {
-    // Issue 5: the game's data through FullSerializerInterface on the FullSerializer stand-in.
+    // The game's data through FullSerializerInterface on the FullSerializer stand-in.
     public class FullSerializerTests {
         public class Counts { public int? n; public int? m; }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Tests {
-    // Issue 8: the heart-rate sensor stand-in, streamed through HRVReader on the engine stand-in.
+    // The heart-rate sensor stand-in, streamed through HRVReader on the engine stand-in.
     public class HeartRateTests {
         static string WriteRRFile(int[] rr) {
             string file = Path.Combine(Path.GetTempPath(), "hrm-rr-" + Guid.NewGuid().ToString("N") + ".txt");

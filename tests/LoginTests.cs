@@ -99,7 +99,7 @@ namespace Tests
 		}
 	}
 
-	// Issue 9: logging in and keeping the account, through CotSLoginInit and the account popups, on the server stand-in.
+	// Logging in and keeping the account, through CotSLoginInit and the account popups, on the server stand-in.
 	public class LoginTests
 	{
 		[Fact]
@@ -324,7 +324,7 @@ namespace Tests
 			Assert.False(menu.showMenu);   // LaunchGame hid the menu
 		}
 
-		// Issue 21: the test screen's Log-In button waits on its requests in a loop that holds the frame.
+		// The test screen's Log-In button waits on its requests in a loop that holds the frame.
 		[Fact]
 		public void TestScreensLogInWaitsForTheServersVerdict()
 		{

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests {
-    // Issue 7: online duel and challenge through the game's own classes on the in-process Photon stand-in.
+    // Online duel and challenge through the game's own classes on the in-process Photon stand-in.
     public class PhotonTests {
         const string DuelScene = GlobalConsts.vsAIScene;
 

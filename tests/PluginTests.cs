@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Tests {
-    // Issue 6: the game's code on the plug-in stand-ins (TouchScript input, the FFT behind LR32).
+    // The game's code on the plug-in stand-ins (TouchScript input, the FFT behind LR32).
     public class PluginTests {
         [Fact]
         public void TapOnATouchscriptButtonRunsItsHandlersOnce() {

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 namespace Tests {
-    // Job 1: scoring heartbeat intervals (HRAlgorithm live and batch, HRVSettings tuning, JoHRAlgorithm,
+    // Scoring heartbeat intervals (HRAlgorithm live and batch, HRVSettings tuning, JoHRAlgorithm,
     // OldHRAlgorithm). ShiftMetric01/LR32 are in PluginTests, HRVReader's live path in HeartRateTests.
     public class ScoringTests {
         // 800 1000 900 700 800 790 ms: a rise-turn on the first beat (freq 500, amplitude 0), a fall

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 namespace Tests {
-    // Job 11: sound by id and the breath sounds (SoundManager), and the heartbeat graph's points
+    // Sound by id and the breath sounds (SoundManager), and the heartbeat graph's points
     // (HeartbeatGraph). SceneLoader is in EngineTests.
     public class SoundGraphTests {
         static SoundObject Sound(string id, float volume) {

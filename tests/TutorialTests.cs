@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Job 9: the tutorials, the card-duel tutorial games (CotSTutorial*) and the Magic School ones (MSTC*).
+	// The tutorials, the card-duel tutorial games (CotSTutorial*) and the Magic School ones (MSTC*).
 	public class TutorialTests
 	{
 		// A fresh device (PlayerPrefs in a new folder) with the player signed in as name, the tutorial data read
@@ -161,7 +161,7 @@ namespace Tests
 			}
 		}
 
-		// Job: the first card-duel tutorial played through its lines to the win, from the saved mission 0 (the
+		// The first card-duel tutorial played through its lines to the win, from the saved mission 0 (the
 		// intro done), against the server stand-in that keeps the reward's gold.
 		[Fact]
 		public void FirstDuelTutorialIsPlayedToItsWin()
@@ -223,7 +223,7 @@ namespace Tests
 			Assert.True(Until(() => server.Data.FindUser("ext-novice").Gold == 10, 1f));
 		}
 
-		// Job: the Wise Master's tutorial stepped from its intro to the win that marks it done. The Magic School
+		// The Wise Master's tutorial stepped from its intro to the win that marks it done. The Magic School
 		// board that fires the tutorial player's hooks (choose-cast start and end, mulligan keep, draw phase,
 		// breathing start, the win) is not among the sources (MSTutorialGameController holds fields only), so
 		// the test fires each hook where that board would; the taps, the OK button, the card picks and the

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Issue 9: heart-rate sessions and trial events uploaded by CachedDataLogging and DataLoggingEvents.
+	// Heart-rate sessions and trial events uploaded by CachedDataLogging and DataLoggingEvents.
 	public class UploadTests
 	{
 		// The game's uploaders, on the object that holds them.
