@@ -226,7 +226,7 @@ public class CotSSeasonsController : LevelSelectPanel
 	}
 
 	/// <summary>
-	/// Asks for page 1 of the three seasons before currSeason, one slot per callback. The call is
+	/// Asks for the top entry of the three seasons before currSeason, one slot per callback. The call is
 	/// ignored while an earlier batch is still pending.
 	/// </summary>
 	public static void S_GetPastWinners(int currSeason)
@@ -236,17 +236,11 @@ public class CotSSeasonsController : LevelSelectPanel
 			s_gettingPastWinners = 3;
 			s_pastWinners = new DataLogging.GetSpecificLeaderboardData[3];
 			int season_id = currSeason - 1;
-			int page = 1;
-			int tribe_code = 0;
-			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id, page, tribe_code, S_GetPastWinnerCB0);
+			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id, num: 1, startPos: 0, S_GetPastWinnerCB0);
 			int season_id2 = currSeason - 2;
-			int page2 = 1;
-			int tribe_code2 = 0;
-			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id2, page2, tribe_code2, S_GetPastWinnerCB1);
+			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id2, num: 1, startPos: 0, S_GetPastWinnerCB1);
 			int season_id3 = currSeason - 3;
-			int page3 = 1;
-			int tribe_code3 = 0;
-			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id3, page3, tribe_code3, S_GetPastWinnerCB2);
+			DataLogging.S_GetSeasonGetSpecificLeaderboard(season_id3, num: 1, startPos: 0, S_GetPastWinnerCB2);
 		}
 	}
 
