@@ -39,8 +39,7 @@ public class TimerPointsUI : MonoBehaviour {
 		magicSchoolWins++;
 		return magicSchoolWins;
 	}
-	public static int SetMSWins(int val) {
-		// Despite the name, this adds val to the wins rather than setting them.
+	public static int AddMSWins(int val) {
 		magicSchoolWins += val;
 
 		return magicSchoolWins;
