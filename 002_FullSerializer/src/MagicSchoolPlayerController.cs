@@ -187,9 +187,9 @@ public class MagicSchoolPlayerController : Photon.MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns true only when no player has flagged its deck as initialised, despite the name.
+    /// Returns true only when no player has flagged its deck as initialised.
     /// </summary>
-    public static bool PlayersDeckHasInit() {
+    public static bool NoPlayerDeckHasInit() {
         if (playerList == null) {
             return false;
         }
