@@ -1949,9 +1949,8 @@ public class CardGOController : MonoBehaviour
             UpdateCardTxt();
             if (powerSet)
             {
-                // This holds ADDPOWER despite its name. Any remaining power turns the charge glow
-                // fully on, and none turns it off.
-                float costLeft = myCard.GetStat(CardBase.STAT.ADDPOWER);
+                // Any added power turns the charge glow fully on, and none turns it off.
+                float addPower = myCard.GetStat(CardBase.STAT.ADDPOWER);
                 if (myCard.GetStatToAdd() == CardBase.STAT.ATK)
                 {
                     TriggerAtkDefBounce(true);
@@ -1963,7 +1962,7 @@ public class CardGOController : MonoBehaviour
 
                 if( !isOnBoard &&
                     chargeGlowAnim != null ) {
-                    if( costLeft > 0 )
+                    if( addPower > 0 )
                     {
                         chargeGlowAnim.SetTarget( 1f );
                     }
