@@ -428,7 +428,7 @@ public class CotSActionsResolver : MonoBehaviour
 
         // Deaths are checked only after all damage is applied, so every hit lands before anything
         // dies.
-        gs.CheckMinionDeaths();
+        gs.CheckPlayerDeaths();
 
         DoneResolve();
 

@@ -32,10 +32,10 @@ public class CotSGameState : MonoBehaviour {
     protected Dictionary<CardMinion, MinionAtkTiming> minionAtks;
 
     #region Statics 
-    public static void S_CheckMinionDeaths() {
+    public static void S_CheckPlayerDeaths() {
         if (s_gameState == null) return;
 
-        s_gameState.CheckMinionDeaths();
+        s_gameState.CheckPlayerDeaths();
     }
 
     public static void S_AddCardDict(CardBase card) {
@@ -380,10 +380,10 @@ public class CotSGameState : MonoBehaviour {
     }
 
     /// <summary>
-    /// Despite the name, this only checks avatar owners' health. On any death the handlers run and
+    /// Checks only the avatar owners' health. On any death the handlers run and
     /// the pending action queue is cleared.
     /// </summary>
-    public void CheckMinionDeaths() {
+    public void CheckPlayerDeaths() {
         bool anyDead = false;
         if (p1Ava != null && p1Ava.GetOwner().health <= 0) {
             anyDead = true;

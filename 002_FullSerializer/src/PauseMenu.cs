@@ -76,7 +76,7 @@ public class PauseMenu : MonoBehaviour
         MagicSchoolPlayerController player = MagicSchoolPlayerController.GetPlayer(0, false);
         player.health = 0;
       }
-      CotSGameState.S_CheckMinionDeaths();
+      CotSGameState.S_CheckPlayerDeaths();
       ShowMenu(false);
       // The pause is cleared again after ShowMenu(false) in case it was already false and made no
       // change.
