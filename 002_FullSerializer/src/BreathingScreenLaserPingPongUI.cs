@@ -34,49 +34,49 @@ public class BreathingScreenLaserPingPongUI : BreathingScreenLaserUI
 
     protected override void UpdateGaugesAccumulated()
     {
-        float foo = castingSequence.GetMagicPowerFrac();
+        float playerCurPow = castingSequence.GetMagicPowerFrac();
         // The opponent's power ramps up linearly as the timer counts down.
-        float bar = MagicSchoolPlayerController.GetPlayer(1).GetCastPower() * (maxDuration - timer) / maxDuration;
+        float oppCurPow = MagicSchoolPlayerController.GetPlayer(1).GetCastPower() * (maxDuration - timer) / maxDuration;
 
         float frac = 0;
 
-        float fooRem = foo%1;
-        float barRem = bar%1;
+        float playerRem = playerCurPow%1;
+        float oppRem = oppCurPow%1;
 
         // The value set here is always overwritten by the next if/else.
-        if (fooRem < 0.5f && barRem < 0.5f)
-        { frac = fooRem / (fooRem + barRem); }
+        if (playerRem < 0.5f && oppRem < 0.5f)
+        { frac = playerRem / (playerRem + oppRem); }
 
-        // The bigger fractional remainder takes the gauge, for example foo 2.7 and bar 1.4 give
-        // frac 0.7.
-        if (fooRem >= barRem)
-            frac = fooRem;
+        // The bigger fractional remainder takes the gauge, for example playerCurPow 2.7 and
+        // oppCurPow 1.4 give frac 0.7.
+        if (playerRem >= oppRem)
+            frac = playerRem;
         else
-        { frac = 1 - barRem; }
+        { frac = 1 - oppRem; }
 
         if (laser1 != null)
         {
             laser1.SetFrac(frac);
-            laser1.SetPow(Mathf.FloorToInt(foo), fooRem);
+            laser1.SetPow(Mathf.FloorToInt(playerCurPow), playerRem);
         }
 
         if (laser2 != null)
         {
             laser2.SetFrac(1 - frac);
-            laser2.SetPow(Mathf.FloorToInt(bar), barRem);
+            laser2.SetPow(Mathf.FloorToInt(oppCurPow), oppRem);
         }
 
         if (addPowParticles != null)
         {
             // A particle burst fires each time a power crosses a whole number.
-            if (foo-prevPow1 >= 1)
+            if (playerCurPow-prevPow1 >= 1)
             {
                 addPowParticles.Emit(100, outtroParticle.transform.position,
                     new Vector3(-3, 0.4f, -3), new Vector3(3, 0.5f, 3),
                     Color.white);
             }
 
-            if (bar-prevPow2 >= 1)
+            if (oppCurPow-prevPow2 >= 1)
             {
                 addPowParticles.Emit(100, outtroParticle.transform.position,
                     new Vector3(-3, 0.4f, -3), new Vector3(3, 0.5f, 3),
@@ -84,7 +84,7 @@ public class BreathingScreenLaserPingPongUI : BreathingScreenLaserUI
             }
         }
 
-        prevPow1 = Mathf.FloorToInt(foo);
-        prevPow2 = Mathf.FloorToInt(bar);
+        prevPow1 = Mathf.FloorToInt(playerCurPow);
+        prevPow2 = Mathf.FloorToInt(oppCurPow);
     }
 }
