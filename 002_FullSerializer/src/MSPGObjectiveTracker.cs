@@ -278,7 +278,7 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 				clearGOs[ii].SetActive(false);
 			}
 		}
-		int qq = 0;
+		int objectiveNum = 0;
 		foreach (MSPGObjectivesBase objective in objectives) {
 			objective.AddOnSucceedCB(OnSucceedCallback);
 			objective.AddOnChangeDesc(OnChangeDesc);
@@ -287,9 +287,9 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 			// objective appears twice in descLump.
 			str += objective.GetDisplayStr() + "\n";
 
-			qq++;
+			objectiveNum++;
 			// Event keys are numbered from 1: Objective1, Objective2 and so on.
-			CachedDataLogging.SetEventDict("Objective" + qq, objective.GetDisplayStr());
+			CachedDataLogging.SetEventDict("Objective" + objectiveNum, objective.GetDisplayStr());
 		}
 		if (descLump != null) descLump.text = str;
 		if (countdownText != null) countdownText.text = "00:00";
