@@ -8,10 +8,10 @@ public class RRGraphWidthTime : MonoBehaviour
 
 	public void OnInput( string val )
 	{
-		float xx = 0;
+		float widthTime = 0;
 		// Unparseable text leaves the current width unchanged.
-		if( !float.TryParse( val, out xx ) ) return;
-		CotSHeartbeatGraph.s_widthTime = xx;
+		if( !float.TryParse( val, out widthTime ) ) return;
+		CotSHeartbeatGraph.s_widthTime = widthTime;
 	}
 
 	// Use this for initialization
