@@ -288,9 +288,9 @@ public class CachedDataLogging : MonoBehaviour
     /// </summary>
     public static string GetRandomString(int length)
     {
-        var cinr = Enumerable.Repeat(chars, length);
-        var cinr2 = cinr.Select(s => s[UnityEngine.Random.Range(0, s.Length)]);
-        string escRS = new string(cinr2.ToArray());
+        var charSets = Enumerable.Repeat(chars, length);
+        var pickedChars = charSets.Select(s => s[UnityEngine.Random.Range(0, s.Length)]);
+        string escRS = new string(pickedChars.ToArray());
         return escRS;
     }
 
