@@ -290,8 +290,7 @@ public class CachedDataLogging : MonoBehaviour
     {
         var charSets = Enumerable.Repeat(chars, length);
         var pickedChars = charSets.Select(s => s[UnityEngine.Random.Range(0, s.Length)]);
-        string escRS = new string(pickedChars.ToArray());
-        return escRS;
+        return new string(pickedChars.ToArray());
     }
 
     /// <summary>
