@@ -395,7 +395,6 @@ public class HRVReader_old : MonoBehaviour {
 	static protected string LookupBTDeviceAliasAddress(String uuid)
 	{
 		var groupname = "Ear clip ";
-		var erg = uuid;
 		if(uuid == null)
 		{
 		}
@@ -441,7 +440,7 @@ public class HRVReader_old : MonoBehaviour {
 		}
 		
 		
-		return erg;
+		return uuid;
 	}
 
 	/// <summary>
@@ -451,7 +450,6 @@ public class HRVReader_old : MonoBehaviour {
 	static protected string LookupBTDeviceAlias(String name)
 	{
 		var groupname = "Chest strap ";
-		var erg = name;
 		if(name == null)
 		{
 		}
@@ -533,7 +531,7 @@ public class HRVReader_old : MonoBehaviour {
 			}
 		}
 		
-		return erg;
+		return name;
 	}
 
 	protected void MenuConnect(BleDevice kv)
