@@ -168,16 +168,16 @@ public class CotSSeasonsController : LevelSelectPanel
 		{
 			return false;
 		}
-		string text = PlayerPrefs.GetString(c_ppSeasonData, string.Empty);
+		string seasonJson = PlayerPrefs.GetString(c_ppSeasonData, string.Empty);
 		Leaderboard.SeasonData seasonData = null;
-		string text2 = string.Empty;
-		if (text != string.Empty)
+		string savedSeasonName = string.Empty;
+		if (seasonJson != string.Empty)
 		{
-			seasonData = (FullSerializerInterface.Deserialize(typeof(Leaderboard.SeasonData), text) as Leaderboard.SeasonData);
+			seasonData = (FullSerializerInterface.Deserialize(typeof(Leaderboard.SeasonData), seasonJson) as Leaderboard.SeasonData);
 		}
 		if (seasonData != null)
 		{
-			text2 = seasonData.name;
+			savedSeasonName = seasonData.name;
 			if (seasonData.id == sd.id)
 			{
 				// Within the same season, the time-left check runs once per session. sd is saved
@@ -191,18 +191,18 @@ public class CotSSeasonsController : LevelSelectPanel
 					{
 						SeasonBarksController.AddBark(SeasonBarksController.SeasonBark.TYPE.SEASONALMOST, sd.name, Mathf.FloorToInt((float)sd.seconds_remaining / 60f / 60f));
 					}
-					text = FullSerializerInterface.Serialize(sd);
-					PlayerPrefs.SetString(c_ppSeasonData, text);
+					seasonJson = FullSerializerInterface.Serialize(sd);
+					PlayerPrefs.SetString(c_ppSeasonData, seasonJson);
 				}
 				return false;
 			}
-			if (doBarks && text2 != string.Empty)
+			if (doBarks && savedSeasonName != string.Empty)
 			{
-				SeasonBarksController.AddBark(SeasonBarksController.SeasonBark.TYPE.SEASONFINISHED, text2, 0);
+				SeasonBarksController.AddBark(SeasonBarksController.SeasonBark.TYPE.SEASONFINISHED, savedSeasonName, 0);
 			}
 		}
-		text = FullSerializerInterface.Serialize(sd);
-		PlayerPrefs.SetString(c_ppSeasonData, text);
+		seasonJson = FullSerializerInterface.Serialize(sd);
+		PlayerPrefs.SetString(c_ppSeasonData, seasonJson);
 		return true;
 	}
 
