@@ -309,26 +309,26 @@ public class CotSSeasonsController : LevelSelectPanel
 		{
 			return;
 		}
-		int num = -1;
+		int slot = -1;
 		for (int i = 0; i < s_pastWinners.Length; i++)
 		{
 			if (s_pastWinners[i] != null && s_pastWinners[i].season_id == sd.id)
 			{
-				num = i;
+				slot = i;
 				s_pastWinners[i].season_name = sd.name;
 				break;
 			}
 		}
-		if (s_cotSSeasonsController != null && s_cotSSeasonsController.pastWinners != null && num < s_cotSSeasonsController.pastWinners.Length && !(s_cotSSeasonsController.pastWinners[num] == null))
+		if (s_cotSSeasonsController != null && s_cotSSeasonsController.pastWinners != null && slot < s_cotSSeasonsController.pastWinners.Length && !(s_cotSSeasonsController.pastWinners[slot] == null))
 		{
-			if (s_pastWinners[num] != null)
+			if (s_pastWinners[slot] != null)
 			{
-				s_cotSSeasonsController.pastWinners[num].gameObject.SetActive(true);
-				s_cotSSeasonsController.pastWinners[num].Init(s_pastWinners[num], sd.name);
+				s_cotSSeasonsController.pastWinners[slot].gameObject.SetActive(true);
+				s_cotSSeasonsController.pastWinners[slot].Init(s_pastWinners[slot], sd.name);
 			}
 			else
 			{
-				s_cotSSeasonsController.pastWinners[num].gameObject.SetActive(false);
+				s_cotSSeasonsController.pastWinners[slot].gameObject.SetActive(false);
 			}
 		}
 		S_ConsolidatePastWinners();
