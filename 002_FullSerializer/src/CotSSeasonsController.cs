@@ -630,21 +630,21 @@ public class CotSSeasonsController : LevelSelectPanel
 
 	public void UpdatePlayerCurrSeasonData(Leaderboard.LeaderBoardData leaderboardData)
 	{
-		string text = leaderboardData.rank.ToString();
-		string text2 = string.Empty;
+		string rankStr = leaderboardData.rank.ToString();
+		string rankSuffix = string.Empty;
 		switch (leaderboardData.rank)
 		{
 		case 1:
-			text2 = "st";
+			rankSuffix = "st";
 			break;
 		case 2:
-			text2 = "nd";
+			rankSuffix = "nd";
 			break;
 		case 3:
-			text2 = "rd";
+			rankSuffix = "rd";
 			break;
 		default:
-			text2 = "th";
+			rankSuffix = "th";
 			break;
 		}
 		TextBouncer[] array = playerPos;
@@ -657,7 +657,7 @@ public class CotSSeasonsController : LevelSelectPanel
 			}
 			else
 			{
-				textBouncer.text = text + "<size=80%>" + text2;
+				textBouncer.text = rankStr + "<size=80%>" + rankSuffix;
 			}
 		}
 		TextBouncer[] array2 = playerName;
