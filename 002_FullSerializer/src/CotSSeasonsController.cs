@@ -692,49 +692,49 @@ public class CotSSeasonsController : LevelSelectPanel
 
 	public void UpdateCurrSeasonData(Leaderboard.SeasonData seasonData)
 	{
-		string text = seasonData.name;
+		string seasonName = seasonData.name;
 		TextBouncer[] array = seasonNames;
 		foreach (TextBouncer textBouncer in array)
 		{
-			textBouncer.text = text;
+			textBouncer.text = seasonName;
 		}
 		long seconds_remaining = seasonData.seconds_remaining;
 		// Whole hours left. 24 hours or more is shown as rounded-up days: 50 h gives 50/24 = 2.08,
 		// shown as "3 Days" and "3d". Less than 24 hours is shown as hours, for example "23 Hours"
 		// and "23h".
-		int num = Mathf.FloorToInt((float)seconds_remaining / 60f / 60f);
-		string empty = string.Empty;
-		string empty2 = string.Empty;
-		bool flag = true;
+		int hoursLeft = Mathf.FloorToInt((float)seconds_remaining / 60f / 60f);
+		string timeLeftLong = string.Empty;
+		string timeLeftShort = string.Empty;
+		bool inDays = true;
 		if (daysLeft != null)
 		{
-			if (num >= 24)
+			if (hoursLeft >= 24)
 			{
-				empty2 = Mathf.CeilToInt((float)num / 24f).ToString();
-				empty = empty2 + " Days";
+				timeLeftShort = Mathf.CeilToInt((float)hoursLeft / 24f).ToString();
+				timeLeftLong = timeLeftShort + " Days";
 			}
 			else
 			{
-				empty = num + " Hours";
-				empty2 = num.ToString();
-				flag = false;
+				timeLeftLong = hoursLeft + " Hours";
+				timeLeftShort = hoursLeft.ToString();
+				inDays = false;
 			}
 		}
 		TextBouncer[] array2 = daysLeft;
 		foreach (TextBouncer textBouncer2 in array2)
 		{
-			textBouncer2.text = empty + " left";
+			textBouncer2.text = timeLeftLong + " left";
 		}
 		TextBouncer[] array3 = daysLeftShort;
 		foreach (TextBouncer textBouncer3 in array3)
 		{
-			if (flag)
+			if (inDays)
 			{
-				textBouncer3.text = empty2 + "<size=80%>d";
+				textBouncer3.text = timeLeftShort + "<size=80%>d";
 			}
 			else
 			{
-				textBouncer3.text = empty2 + "<size=80%>h";
+				textBouncer3.text = timeLeftShort + "<size=80%>h";
 			}
 		}
 	}
