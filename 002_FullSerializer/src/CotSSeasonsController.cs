@@ -883,12 +883,12 @@ public class CotSSeasonsController : LevelSelectPanel
 		if (ret != null && ret.Length != 0)
 		{
 			tribeScores = ret;
-			int num = 0;
+			int shownScoreTotal = 0;
 			// Only the entries shown are summed, so the fill bars are shares of the displayed
 			// total. For example, scores of 300 and 100 give bars of 0.75 and 0.25.
 			for (int i = 0; i < topTribeMedals.Length && tribeScores.Length > i; i++)
 			{
-				num += ret[i].score;
+				shownScoreTotal += ret[i].score;
 				topTribeMedals[i].text = tribeScores[i].score.ToString();
 			}
 			for (int j = 0; j < topTribeFillbars.Length; j++)
@@ -897,7 +897,7 @@ public class CotSSeasonsController : LevelSelectPanel
 				{
 					break;
 				}
-				topTribeFillbars[j].SetFillBarFrac((float)tribeScores[j].score / (float)num, false);
+				topTribeFillbars[j].SetFillBarFrac((float)tribeScores[j].score / (float)shownScoreTotal, false);
 			}
 		}
 	}
