@@ -423,13 +423,11 @@ public class CotSSeasonsController : LevelSelectPanel
 			DataLogging.S_DoGetPlayerLeaderboardData(ussd.rival_id, OnGetRivalLBD);
 		}
 		Leaderboard.UpdatePlayerLeaderboardData(ussd);
-		TextBouncer[] array = playerWins;
-		foreach (TextBouncer textBouncer in array)
+		foreach (TextBouncer textBouncer in playerWins)
 		{
 			textBouncer.text = ussd.wins.ToString();
 		}
-		TextBouncer[] array2 = playerLosses;
-		foreach (TextBouncer textBouncer2 in array2)
+		foreach (TextBouncer textBouncer2 in playerLosses)
 		{
 			textBouncer2.text = ussd.losses.ToString();
 		}
@@ -647,8 +645,7 @@ public class CotSSeasonsController : LevelSelectPanel
 			rankSuffix = "th";
 			break;
 		}
-		TextBouncer[] array = playerPos;
-		foreach (TextBouncer textBouncer in array)
+		foreach (TextBouncer textBouncer in playerPos)
 		{
 			// Rank 0 means not ranked and is shown as "-".
 			if (leaderboardData.rank == 0)
@@ -660,26 +657,22 @@ public class CotSSeasonsController : LevelSelectPanel
 				textBouncer.text = rankStr + "<size=80%>" + rankSuffix;
 			}
 		}
-		TextBouncer[] array2 = playerName;
-		foreach (TextBouncer textBouncer2 in array2)
+		foreach (TextBouncer textBouncer2 in playerName)
 		{
 			textBouncer2.text = PlayerMetaData.GetUsername();
 		}
 		int medals = leaderboardData.medals;
-		TextBouncer[] array3 = playerMedals;
-		foreach (TextBouncer textBouncer3 in array3)
+		foreach (TextBouncer textBouncer3 in playerMedals)
 		{
 			textBouncer3.text = medals.ToString();
 		}
 		int wins = leaderboardData.wins;
 		int losses = leaderboardData.losses;
-		TextBouncer[] array4 = playerWins;
-		foreach (TextBouncer textBouncer4 in array4)
+		foreach (TextBouncer textBouncer4 in playerWins)
 		{
 			textBouncer4.text = wins.ToString();
 		}
-		TextBouncer[] array5 = playerLosses;
-		foreach (TextBouncer textBouncer5 in array5)
+		foreach (TextBouncer textBouncer5 in playerLosses)
 		{
 			textBouncer5.text = losses.ToString();
 		}
@@ -693,8 +686,7 @@ public class CotSSeasonsController : LevelSelectPanel
 	public void UpdateCurrSeasonData(Leaderboard.SeasonData seasonData)
 	{
 		string seasonName = seasonData.name;
-		TextBouncer[] array = seasonNames;
-		foreach (TextBouncer textBouncer in array)
+		foreach (TextBouncer textBouncer in seasonNames)
 		{
 			textBouncer.text = seasonName;
 		}
@@ -720,13 +712,11 @@ public class CotSSeasonsController : LevelSelectPanel
 				inDays = false;
 			}
 		}
-		TextBouncer[] array2 = daysLeft;
-		foreach (TextBouncer textBouncer2 in array2)
+		foreach (TextBouncer textBouncer2 in daysLeft)
 		{
 			textBouncer2.text = timeLeftLong + " left";
 		}
-		TextBouncer[] array3 = daysLeftShort;
-		foreach (TextBouncer textBouncer3 in array3)
+		foreach (TextBouncer textBouncer3 in daysLeftShort)
 		{
 			if (inDays)
 			{
@@ -838,13 +828,11 @@ public class CotSSeasonsController : LevelSelectPanel
 		}
 		int wins = playerLeaderboardData.wins;
 		int losses = playerLeaderboardData.losses;
-		TextBouncer[] array = playerWins;
-		foreach (TextBouncer textBouncer in array)
+		foreach (TextBouncer textBouncer in playerWins)
 		{
 			textBouncer.text = wins.ToString();
 		}
-		TextBouncer[] array2 = playerLosses;
-		foreach (TextBouncer textBouncer2 in array2)
+		foreach (TextBouncer textBouncer2 in playerLosses)
 		{
 			textBouncer2.text = losses.ToString();
 		}
