@@ -752,7 +752,7 @@ public class MagicSchoolPlayerController : Photon.MonoBehaviour {
         }
         handExtra.Add(cgoc);
         // Hand holds at most 8; the oldest card is destroyed to make room.
-        if (handExtra.Count > 8) {
+        if (handExtra.Count > GlobalConsts.xtraHandMax) {
             handExtra[0].DestroyMe(false, true);
             handExtra.RemoveAt(0);
         }
@@ -832,7 +832,7 @@ public class MagicSchoolPlayerController : Photon.MonoBehaviour {
             }
         }
         // Same 8-card cap as AddCardToHand, after first dropping destroyed entries.
-        while (handExtra.Count > 8) {
+        while (handExtra.Count > GlobalConsts.xtraHandMax) {
             handExtra[0].DestroyMe(false, true);
             handExtra.RemoveAt(0);
         }
