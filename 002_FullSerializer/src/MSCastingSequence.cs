@@ -719,11 +719,11 @@ public class MSCastingSequence : MMMeterBase
         {
             bool recheck = false;
             // Target state is 1, 2 or 3 by HRV, with bounds at 0.3 and 0.6.
-            int num = 1;
+            int nextThresholdNum = 1;
             if (currHRV > 0.6f)
-                num = 3;
+                nextThresholdNum = 3;
             else if (currHRV > 0.3f)
-                num = 2;
+                nextThresholdNum = 2;
 
             // State 0 means no state has been set yet; it is taken as 1 and marked for a recheck
             // so the first state gets sent.
@@ -735,28 +735,28 @@ public class MSCastingSequence : MMMeterBase
 
             // The state moves only one step per update. Example: going from 1 to an HRV of 0.7
             // passes through 2 before 3.
-            if (currThresholdNum < num)
+            if (currThresholdNum < nextThresholdNum)
             {
-                num = currThresholdNum + 1;
+                nextThresholdNum = currThresholdNum + 1;
             }
-            else if (currThresholdNum > num)
+            else if (currThresholdNum > nextThresholdNum)
             {
-                num = currThresholdNum - 1;
+                nextThresholdNum = currThresholdNum - 1;
             }
 
 
             // Moving down is applied at once. Moving up, or the first set, waits until the effect
             // timer runs out, so rises land on the breath rhythm.
-            if (num < currThresholdNum ||
-                (recheck || num > currThresholdNum) && animFXTimer <= 0)
+            if (nextThresholdNum < currThresholdNum ||
+                (recheck || nextThresholdNum > currThresholdNum) && animFXTimer <= 0)
             {
                 string str = "State";
                 foreach (AnimatorTriggerer anim in animThreshStates)
                 {
-                    anim.SetIntParam(str, num);
+                    anim.SetIntParam(str, nextThresholdNum);
                 }
 
-                if (num < currThresholdNum && threshDownAnim != null)
+                if (nextThresholdNum < currThresholdNum && threshDownAnim != null)
                 {
                     foreach (AnimatorTriggerer anim in threshDownAnim)
                     {
@@ -765,7 +765,7 @@ public class MSCastingSequence : MMMeterBase
                     }
                 }
 
-                currThresholdNum = num;
+                currThresholdNum = nextThresholdNum;
             }
             else if (recheck)
             {
