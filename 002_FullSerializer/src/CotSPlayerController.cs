@@ -568,17 +568,17 @@ public class CotSPlayerController : MagicSchoolPlayerController
 						if (current.GetCard() != null)
 						{
 							current.SetGemGlow(CardBase.CheckValidGemColor(current.GetCard().GetGemColor(), HRVReader.GetHRVScore()));
-							// Glow 1 marks a card that can be cast now and glow 2 one that cannot;
-							// exactly one of the two is on.
+							// The HERE glow marks a card that can be cast now and the CANT glow one that
+							// cannot; exactly one of the two is on.
 							if (CardBase.CheckCanCast(current.GetCard(), currMana, this.GetHrvScore()))
 							{
-								current.SetGlow(true, 1);
-								current.SetGlow(false, 2);
+								current.SetGlow(true, CardGOController.GLOW.HERE);
+								current.SetGlow(false, CardGOController.GLOW.CANT);
 							}
 							else
 							{
-								current.SetGlow(false, 1);
-								current.SetGlow(true, 2);
+								current.SetGlow(false, CardGOController.GLOW.HERE);
+								current.SetGlow(true, CardGOController.GLOW.CANT);
 							}
 						}
 					}
