@@ -113,5 +113,3 @@
 
         public double[] MatLab1uxx1 { get; private set; }
     }
-
-namespace HR { }
