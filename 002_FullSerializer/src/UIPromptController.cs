@@ -40,14 +40,16 @@ public class UIPromptController : MonoBehaviour {
 	}
 
 	public void OnTapCancel() {
-		if (onTapCancel != null) {
-			onTapCancel();
-		}
+		GlobalConsts.DelegateVoid cancel = onTapCancel;
 
 		onTapCancel = null;
 		onTapOk = null;
 
 		ClosePrompt();
+
+		if (cancel != null) {
+			cancel();
+		}
 	}
 
 	/// <summary>
