@@ -98,7 +98,7 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 		if (updateDelegate == UpdateShowObjectives) {
 			ShowObjectives(true, showObjCompleteTime);
 		} else {
-			dialogBub.FadeOut(0.2f);
+			if (dialogBub != null) dialogBub.FadeOut(0.2f);
 			NextQuip();
 		}
 	}
