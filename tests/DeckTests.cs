@@ -68,7 +68,7 @@ namespace Tests
 		{
 			PlayerMetaData.ResetPMD();
 			Assert.Equal(0, Call(cb => DataLogging.S_CreateUser(name + "-ext", "android", name, null, cb)));
-			Call(cb => DataLogging.S_AddCardToInventory(PlayerMetaData.GetDefaultDeck(), cb));
+			Assert.Equal(0, Call(cb => DataLogging.S_AddCardToInventory(PlayerMetaData.GetDefaultDeck(), cb)));
 			int[] deck = PlayerMetaData.GetInventoryCardData(8).Select(c => c.userCardId).ToArray();
 			Assert.Equal(0, Call(cb => DataLogging.S_CreateDeck(deck, cb)));
 			Assert.Equal(0, Call(DataLogging.S_GetDecks));
