@@ -280,6 +280,16 @@ namespace Tests {
             Assert.Equal(23, main.health);
         }
 
+        // With the draw pile and discards drawn dry, the timed draw finds no card and the duel goes on.
+        [Fact]
+        public void ATimedDrawFromAnEmptyDeckLetsTheDuelGoOn() {
+            LoadPausedDuel(0.7f);
+            var deck = (CardDeck)typeof(MagicSchoolPlayerController).GetField("deck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
+            while (deck.DrawCard(false, -1, 0, true) != null) { }
+            GlobalConsts.gamePause = false;
+            Assert.True(System.Threading.Tasks.Task.Run(() => Player.RunUntil(() => false, CotSPlayerController.s_drawCardMaxTime + 1f)).Wait(TimeSpan.FromSeconds(20)), "the draw never ended");
+        }
+
         [Fact]
         public void DeckRefillsItsEmptyDrawPileFromTheDiscards() {
             CardDeck deck = CardDeck.GenerateDeck(new[] { "ns_fireball", "nm_frostling" }, false);
