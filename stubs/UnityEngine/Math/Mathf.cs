@@ -35,12 +35,7 @@ namespace UnityEngine
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
         // Interpolates the short way round the circle.
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
+        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
 
         // The shortest signed difference between two angles, in -180..180.
         public static float DeltaAngle(float current, float target)
