@@ -380,7 +380,6 @@ public class LeaderboardChangeAnim : CotSMedalcountAnim
 		//And then add the first batch of leaderboard panels
 		float currY = -entryPlayer.GetComponent<CotSLeaderboardEntry>().intervalSize;
 		//We put the containers inside of containers to make scrolling easier
-		int entryCount = endEntryIdx - startEntryIdx;
 		Vector3 currPos = Vector3.zero;
 		// i runs from startEntryIdx, so the rows built are the window around the player.
 		for(int i = startEntryIdx; i < endEntryIdx; ++i)
