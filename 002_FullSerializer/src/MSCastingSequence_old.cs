@@ -93,11 +93,15 @@ public class MSCastingSequence_old : MMMeterBase
     {
         ++breathCountFB;
 
+        // Running bonus share so far, rounded to one decimal, set before any hit reads it. For
+        // example, score 50 after 2 of 5 breaths gives 20.0.
+        float val = (score * breathCountFB) / (float)breathNum * 10f;
+        val = Mathf.RoundToInt(val) / 10f;
+        prevFireballScore = val;
+
         // With no projectile the hit is applied at once, so the bonus still counts.
         if (projectilePrefab == null)
         {
-            float val = (score * breathCountFB) / (float)breathNum * 10f;
-            prevFireballScore = Mathf.RoundToInt(val) / 10f;
             OnFireballHit();
             return;
         }
@@ -138,12 +142,6 @@ public class MSCastingSequence_old : MMMeterBase
             fireballTxtFollower.target = ball;
             fireballTxtFollower.gameObject.SetActive(true);
         }
-
-        // Running bonus share so far, rounded to one decimal. For example, score 50 after 2 of 5
-        // breaths gives 20.0.
-        float val = (score * breathCountFB) / (float)breathNum * 10f;
-        val = Mathf.RoundToInt(val) / 10f;
-        prevFireballScore = val;
     }
 
     protected void UpdateBIText()
