@@ -284,7 +284,7 @@ namespace Tests {
         [Fact]
         public void ATimedDrawFromAnEmptyDeckLetsTheDuelGoOn() {
             LoadPausedDuel(0.7f);
-            var deck = (CardDeck)typeof(MagicSchoolPlayerController).GetField("deck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
+            var deck = ScoringTests.Private<CardDeck>(main, "deck");
             while (deck.DrawCard(false, -1, 0, true) != null) { }
             GlobalConsts.gamePause = false;
             Assert.True(System.Threading.Tasks.Task.Run(() => Player.RunUntil(() => false, CotSPlayerController.s_drawCardMaxTime + 1f)).Wait(TimeSpan.FromSeconds(20)), "the draw never ended");

@@ -154,7 +154,7 @@ namespace Tests {
             public int GetHashCode(double d) => 0;
         }
 
-        static T Private<T>(object o, string field) =>
+        internal static T Private<T>(object o, string field) =>
             (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
     }
 }
