@@ -371,7 +371,7 @@ public class CachedDataLogging : MonoBehaviour
             return;
         }
         intervalTimer = intervalLength;
-        AddShiftDataToCache(sessionId, GenerateBatchPingMessage(batchData));
+        AddShiftDataToCache(batchData.hash, GenerateBatchPingMessage(batchData));
         batchData.hash = sessionId;
         batchData.data.Clear();
     }
@@ -509,6 +509,12 @@ public class CachedDataLogging : MonoBehaviour
         }
         UpdateShiftIntervalPing();
         UpdateSaveOngoingData();
+        // Offline, the retry queue is not drained, but its failed sends are still written to
+        // PlayerPrefs, so they outlive a quit.
+        if (!hasConnection)
+        {
+            UpdateSaveToPlayerPref();
+        }
 	}
 
     /// <summary>
@@ -692,7 +698,7 @@ public class CachedDataLogging : MonoBehaviour
             {
                 UnityEngine.Debug.Log("FAIL" + w.text);
             }
-            AddShiftDataToCache(sessionId, msg);
+            AddShiftDataToCache(hash, msg);
             // A failed send marks the connection lost, and Update then schedules a retest after 5
             // s.
             hasConnection = false;
