@@ -97,7 +97,7 @@ public class CardEqGrenade : CardEquipment {
     public static CotSGameAnimManager.AnimClass S_DoGrenadeAnim(CardBase eftSource, CardBase target, int targetPos = -1, bool first = true, CotSGameAnimManager.AnimClass castAC = null, string str = "", int valInt = 0, float flags = 0) {
         CotSGameAnimManager.AnimClass anim = null;
         if(eftSource == null)
-            eftSource = CotSGameState.S_GetPlayerCard(eftSource.GetOwner());
+            eftSource = CotSGameState.S_GetOppCard(target.GetOwner());
         anim = CotSGameAnimManager.S_CardEffectAnim(eftSource, target, fireballPrefab, CotSGameAnimManager.AnimClass.ANIMTYPE.PROJECTILEDAMAGE, str, valInt, null, string.Empty, flags);
 
         if(castAC != null) CotSGameAnimManager.AddNextAnimClass(castAC, anim);
