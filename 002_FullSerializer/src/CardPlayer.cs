@@ -60,14 +60,13 @@ public class CardPlayer : CardMinion
 	public override void DoBuff(int atk, int def, bool affectDef = false)
 	{
 		base.DoBuff(atk, def, affectDef);
-		// The owner's defence buff and health track the card buff; attack is added a second time
-		// here on top of the base DoBuff.
+		// The owner's defence buff and health track the card buff; the base DoBuff has already
+		// added the attack.
 		owner.AddDefBuff(def);
 		if (def > 0 || affectDef)
 		{
 			owner.Heal(def);
 		}
-		currAtk += atk;
 	}
 
 
