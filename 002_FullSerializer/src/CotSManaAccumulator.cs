@@ -24,7 +24,8 @@ public class CotSManaAccumulator : MonoBehaviour
 	protected	GlobalConsts.DelegateVoid	updateDelegate;
 	protected	float		currMana				= 0.0f;
 	protected	float		hrvThresholdLo			= 0.0f;
-	protected	float		hrvThresholdHi			= 1.0f;
+	// The band starts empty, so the first reading sets it and fires the glow event.
+	protected	float		hrvThresholdHi			= 0.0f;
 	protected	int			nextMana				= 1;
 	protected	float		manaScale				= 1.0f;
 
