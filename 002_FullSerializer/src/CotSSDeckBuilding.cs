@@ -1054,7 +1054,7 @@ public class CotSSDeckBuilding : CotSSpellbookController
 
             if (cardUsed)
             {
-                if (activeDeck[i] != null && activeDeck[i].cardId == card.GetCard().cardId)
+                if (i < activeDeck.Count && activeDeck[i] != null && activeDeck[i].cardId == card.GetCard().cardId)
                 {
                     currGlow.SetGlow((int)GlowController.GLOW_TYPE.YELLOW);
                 }
