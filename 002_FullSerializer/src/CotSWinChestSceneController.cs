@@ -11,6 +11,7 @@ public class CotSWinChestSceneController : MonoBehaviour {
 
 	public static bool s_sendingResult;
 	protected static int s_sendingResultsNum;
+	public const int maxSendResults = 3; // Re-sends of the reward claim before the scene goes on without it
 
 	public bool debugMode;
 
@@ -45,14 +46,14 @@ public class CotSWinChestSceneController : MonoBehaviour {
 
 	/// <summary>
 	/// Keeps re-sending the reward claim, each time with this method as callback, until the server
-	/// reports no score pending; s_sendingResultsNum counts attempts and has no upper limit here.
+	/// reports no score pending or s_sendingResultsNum reaches maxSendResults.
 	/// </summary>
 	public static void OnDoneSendResult( int scorePending )
 	{
 		if( Debug.isDebugBuild )
 			Debug.Log ("OnDoneSendResult "+scorePending+" "+s_unlockedChest);
 
-		if( scorePending == 0 ){
+		if( scorePending == 0 || s_sendingResultsNum >= maxSendResults ){
 			s_sendingResult = false;
 			// This also resets the attempt counter.
 			SetSendingResultFlag( false );
