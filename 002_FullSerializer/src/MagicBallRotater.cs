@@ -129,9 +129,6 @@ public class MagicBallRotater : MonoBehaviour {
   }
 
 	void Start () {
-    // Angular gap in degrees that matches one ball's size on the orbit circle. Size 1 at distance
-    // 4 gives about 14.3 degrees.
-    ballSpacing = 360.0f * ballSize / (2.0f * Mathf.PI * orbitDist);
     if (center == null) center = transform;
     if (guide != null) {
       Vector3 vect = center.position - guide.position;
@@ -140,6 +137,9 @@ public class MagicBallRotater : MonoBehaviour {
       vect.y = 0;
       orbitDist = vect.magnitude;
     }
+    // Angular gap in degrees that matches one ball's size on the orbit circle. Size 1 at distance
+    // 4 gives about 14.3 degrees.
+    ballSpacing = 360.0f * ballSize / (2.0f * Mathf.PI * orbitDist);
 	}
 
 	void Update () {
