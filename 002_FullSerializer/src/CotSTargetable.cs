@@ -188,12 +188,14 @@ public class CotSTargetable : MonoBehaviour
 			retList.AddRange( GetStackTargetables() );
 
 		// The loop runs only when immunity or tags filter something, and then it also drops every
-		// entry without a card object, stacks and nulls included.
+		// entry without a card object, nulls included. Only a stack-targeting card keeps the stacks,
+		// which carry no card object, as S_CheckIsValidTarget accepts them for it.
 		if( !canTargetImmune || ( tags != null && tags.Length > 0 ) ){
 			// Walks backwards so RemoveAt does not shift entries still to be checked.
 			for( int i=retList.Count-1; i>=0; i--){
 				if( retList[i] == null || retList[i].cgo == null ){
-					retList.RemoveAt(i);
+					if( retList[i] == null || targetType != CardBase.TARGET.STACK )
+						retList.RemoveAt(i);
 					continue;
 				}
 				if( !canTargetImmune
