@@ -147,6 +147,10 @@ public class MagicBall : ProjectileController {
   }
 
   protected override void UpdateMovement() {
+    // The fuse burns from Init, as in the base UpdateMovement.
+    if (fuseTime > 0f) {
+      fuseTime -= Time.deltaTime;
+    }
     switch (currPhase) {
       case PHASE.SPAWNING:
         UpdateSpawning ();

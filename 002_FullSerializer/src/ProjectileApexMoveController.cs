@@ -50,6 +50,11 @@ public class ProjectileApexMoveController : ProjectileController {
     {
         if (movementDel != null)
         {
+            // The fuse burns on both legs, as in the base UpdateMovement.
+            if (fuseTime > 0f)
+            {
+                fuseTime -= Time.deltaTime;
+            }
             movementDel();
         }
         else

@@ -98,6 +98,10 @@ public class ProjectileOrbiter : ProjectileController
 		if(target != null)
 			center = target.position + orbitOffset;
 		
+		// The fuse burns on every leg, as in the base UpdateMovement.
+		if(fuseTime > 0f)
+			fuseTime -= Time.deltaTime;
+		
 		switch(currPhase)
 		{
 		case PHASE.ORBITING:
