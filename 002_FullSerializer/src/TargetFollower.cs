@@ -95,10 +95,15 @@ public class TargetFollower : MonoBehaviour {
             }
         } else {
             Vector3 pos = transform.position;
-            // In this mode only x follows; y and z stay where they are and stopOnReach never stops
-            // position.
+            // In this mode only x follows; y and z stay where they are, and stopOnReach waits for
+            // x alone.
             pos.x = Mathf.Lerp(pos.x, target.transform.position.x + offset.x, Time.deltaTime * lerpSpeed);
             transform.position = pos;
+
+            float dx = target.transform.position.x + offset.x - pos.x;
+            if (stopOnReach && (dx * dx > 0.001f)) {
+                doneLerp = false;
+            }
         }
         if (followRot) {
             Vector3 rot = transform.localEulerAngles;
