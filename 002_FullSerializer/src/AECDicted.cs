@@ -57,7 +57,8 @@ public class AECDicted : AnimEventController {
 	}
 
 	// Use this for initialization
-	void Start () {
+	protected override void Start () {
+		base.Start();
 	}
 	
 	/// <summary>

@@ -14,7 +14,7 @@ public class AnimatorTriggerer : MonoBehaviour {
         anim = GetComponent<Animator>();
     }
 
-    void Start() {
+    protected virtual void Start() {
         // startPB is a normalized time, so 0.5 starts the layer 0 state halfway through. At 0 the
         // call is skipped and the Animator plays from its own start.
         if (anim != null && startPB != 0f) anim.Play(0, 0, startPB);
