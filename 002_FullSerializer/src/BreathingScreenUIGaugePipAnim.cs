@@ -60,8 +60,8 @@ public class BreathingScreenUIGaugePipAnim : BreathingScreenUIGaugePip
 				if (mpp != null)
 				{
 					mpp.TriggerEnd();
+					mpp.SetPlaying(false);
 				}
-				mpp.SetPlaying(false);
 			}
 		}
 		// Zeroing prevFrac lets the bounce check fire again from the first tenth on the next run.
