@@ -2515,8 +2515,11 @@ public class CardGOController : MonoBehaviour
         GameObject newExp;
         if (doTimedRemoval)
         {
-            newExp = ObjectPooling.S_GetObjFromPool(explosionPrefab);
-            newExp.transform.position = fxPos.position;
+            if (explosionPrefab != null)
+            {
+                newExp = ObjectPooling.S_GetObjFromPool(explosionPrefab);
+                newExp.transform.position = fxPos.position;
+            }
             CameraShake.DoShake( CameraShake.SHAKE.CARDDIE );
         }
 
