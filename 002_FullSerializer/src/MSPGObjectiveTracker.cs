@@ -252,8 +252,8 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 			currObjective = objectives[0];
 			descriptions[0].text = currObjective.GetDisplayStr();
 		}
-		// Each descriptions slot needs matching boxGOs and clearGOs entries; a shorter array
-		// throws here.
+		// Each descriptions slot needs a matching boxGOs entry; a shorter array throws here.
+		// clearGOs may be shorter.
 		for (int ii = 0; ii < descriptions.Length; ii++) {
 			if (!singleObjectiveMode) {
 				if (objectives != null && objectives.Length > ii) {
@@ -274,7 +274,7 @@ public class MSPGObjectiveTracker : MonoBehaviour {
 					descriptions[ii].text = string.Empty;
 				}
 			}
-			if (clearGOs != null && clearGOs[ii] != null) {
+			if (clearGOs != null && clearGOs.Length > ii && clearGOs[ii] != null) {
 				clearGOs[ii].SetActive(false);
 			}
 		}
