@@ -131,8 +131,10 @@ public class CotSTargetable : MonoBehaviour
 
 	public static CotSTargetable[] S_GetValidTargets( CardBase.TARGET targetType, MagicSchoolPlayerController sourceOwner, bool canTargetImmune = false, bool targetStack = false, bool addPlayersforStack = false, CardBase.CARDTAG[] tags = null, CardBase exclude = null )
 	{
-		// Fills the shared tempList; the first overload clears it, so calling this overload
-		// directly appends to whatever a previous call left there.
+		// Fills the shared tempList, cleared first, so a direct call of this overload does not
+		// return what a previous call left there.
+		if( tempList == null ) tempList = new List<CotSTargetable>();
+		tempList.Clear();
 		List<CotSTargetable> retList = tempList;
 		switch( targetType ){
 		case CardBase.TARGET.MINIONS:
