@@ -191,6 +191,30 @@ namespace Tests
 			Assert.Equal(deck, db.deckCardPos.Select(p => p.GetComponentInChildren<CotSUICard>().GetCard().cardId));
 		}
 
+		// A deck the server holds with only seven cards opens in the builder, and a card whose every copy
+		// is in it still drags as invalid: its slot glows yellow and a hovered slot doesn't light up.
+		[Fact]
+		public void AFullyUsedCardDragsAsInvalidInAShortDeck()
+		{
+			using var stage = new Stage();
+			stage.Login("short");
+			int[] seven = PlayerMetaData.GetActiveDeckUCID().Take(7).ToArray();
+			Assert.Equal(0, Stage.Call(cb => DataLogging.S_UpdateDeck(PlayerMetaData.GetDeckInfo().deckId, seven, cb)));
+			Assert.Equal(0, Stage.Call(DataLogging.S_GetDecks));
+			var db = MainMenuScene.DeckPage(null, out var hitboxes, out var sensor);
+			CotSUICard card = SpellbookCard(PlayerMetaData.GetActiveDeck()[0]);
+			Stage.Wait(() => db.deckCardPos[6].GetComponentInChildren<CotSUICard>() != null);
+
+			Hold(card, db);
+			card.GetComponent<ReleaseGesture>().Release(); // let go over no slot: it goes back, every glow off
+			Hold(card, db);
+			Assert.True(db.deckGlows[0].glows[(int)GlowController.GLOW_TYPE.YELLOW].activeSelf);
+			Player.SendTo(hitboxes[3], "OnTriggerEnter", sensor);
+			Assert.False(db.deckGlows[3].glows[(int)GlowController.GLOW_TYPE.CYAN].activeSelf);
+			card.GetComponent<ReleaseGesture>().Release();
+			Assert.Equal(CotSSDeckBuilding.STATE.READY, db.currState);
+		}
+
 		// Selling spares from the spellbook: one copy of each card and every copy in the deck are
 		// kept; the rest leave the inventory on the server and their price (2 each) comes as gold.
 		[Fact]
