@@ -216,6 +216,28 @@ namespace Tests {
             Assert.False(GlobalConsts.gamePause);
         }
 
+        // A tracker that shows one objective at a time, with one clear mark for its two description
+        // slots, starts its challenge: the objective completes, its mark shows and the challenge finishes.
+        [Fact]
+        public void SingleObjectiveTrackerWithOneClearMarkFinishes() {
+            Scene(30f, 2);
+            var tracker = Tracker(new GameObject("bubble").AddComponent<DialogBubbleController>(), out _, out _);
+            tracker.singleObjectiveMode = true;
+            tracker.clearGOs = new[] { new GameObject("c0") };
+            var challenge = Make<MSPGObjectivesGroup>("Wait", g => {
+                var wait = g.gameObject.AddComponent<MSPGObjWaitTime>();
+                wait.waitTime = 1f;
+                g.objectives = new MSPGObjectivesBase[] { wait };
+                g.timer = 60f;
+            }, fill: false);
+            bool finished = false;
+            tracker.AddOnFinishCallback(() => finished = true);
+            Player.Frame();
+            tracker.InitChallenge(challenge);
+            Assert.True(Player.RunUntil(() => finished, 15f));
+            Assert.True(tracker.clearGOs[0].activeSelf);
+        }
+
         // The third MSPG tutorial: its opening lines read through by taps, then each finished objective opens
         // its own segment's lines, the first of them shown once the completion display ends.
         [Fact]
