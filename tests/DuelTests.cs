@@ -265,6 +265,14 @@ namespace Tests {
         }
 
         [Fact]
+        public void AWeaponGivesThePlayerItsAttackOnce() {
+            LoadPausedDuel(0.7f);
+            Assert.True(Play(main, CardDeck.GetCard("nw_monkeykingsstaff"), Avatar(main)));
+            Player.RunFrames(90);
+            Assert.Equal(2, main.playerCard.GetStat(CardBase.STAT.ATKTOTAL));
+        }
+
+        [Fact]
         public void DissipateRemovesThePlayersEffectsButNotItsArmour() {
             LoadPausedDuel(0.7f);
             Assert.True(Play(main, CardDeck.GetCard("na_rockhelm"), Avatar(main)));
