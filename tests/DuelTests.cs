@@ -156,8 +156,11 @@ namespace Tests {
             Assert.Contains(blue.GetCardGO(), main.GetCardsInHand());
             Assert.Equal(10f, main.GetCurrMana());
 
+            // As the HRV moves into the blue band, the card in hand shows it can be cast (glow 1) rather than not (glow 2).
+            GameObject[] glows = blue.GetCardGO().glows = new[] { null, new GameObject("Castable"), new GameObject("NotCastable") };
             reader.fakeHRV = 0.25f;
             Player.Frame();
+            Assert.True(glows[1].activeSelf && !glows[2].activeSelf);
             main.SelectCard(blue.GetCardGO());
             Assert.True(main.TargetReleaseOnTargetable(Stack(main)));
             Assert.Equal(10f - blue.cost, main.GetCurrMana());
