@@ -168,6 +168,17 @@ namespace Tests {
             Assert.NotNull(CotSStack.GetToken(blue));
         }
 
+        // A spell aimed at the stack (one that can't pass immunity) finds both players' stacks, which it may be cast on.
+        [Fact]
+        public void ASpellAimedAtTheStackFindsBothStacks() {
+            LoadPausedDuel(0.7f);
+            CardBase heal = CardDeck.GetCard("ns_pollinate");
+            heal.targetType = CardBase.TARGET.STACK;
+            CotSTargetable[] targets = CotSTargetable.S_GetValidTargets(heal);
+            Assert.Equal(new[] { Stack(main), Stack(ai) }, targets);
+            Assert.All(targets, t => Assert.True(CotSTargetable.S_CheckIsValidTarget(heal, t)));
+        }
+
         [Fact]
         public void MercyCapsASpellsDamageSoThatTheMinionSurvives() {
             LoadPausedDuel(0.7f);
