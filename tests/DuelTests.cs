@@ -263,10 +263,13 @@ namespace Tests {
         [Fact]
         public void ArmourAbsorbsAHit() {
             LoadPausedDuel(0.7f);
-            Assert.True(Play(main, CardDeck.GetCard("na_rockhelm"), Avatar(main)));
+            CardBase helm = CardDeck.GetCard("na_rockhelm");
+            Assert.True(Play(main, helm, Avatar(main)));
             Player.RunFrames(90);
             Assert.True(main.playerCard.HasEQInSlot(1));
             Assert.Equal(23, main.health);
+            CardGOController helmGO = helm.GetCardGO();
+            helmGO.explosionPrefab = null; // a card with no explosion effect
 
             // 4 damage on the player: the 3-point helm takes 3 and breaks, 1 comes off the player's 20.
             CardBase fireball = CardDeck.GetCard("ns_fireball");
@@ -276,6 +279,7 @@ namespace Tests {
             Assert.Equal(19, main.health);
             Assert.Equal(20, main.GetMaxHealth());
             Assert.False(main.playerCard.HasEQInSlot(1));
+            Assert.False(helmGO.gameObject.activeSelf); // the broken helm's card, removed after its delay, is back in the pool
         }
 
         [Fact]
