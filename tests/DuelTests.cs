@@ -137,6 +137,18 @@ namespace Tests {
             Assert.True(Player.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 2f));
         }
 
+        // With the game server down, the reward claim fails each time: after a few re-sends the game stops waiting for it.
+        [Fact]
+        public void ARewardClaimThatKeepsFailingIsGivenUp() {
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:5191"); // nothing listens there
+            Player.Reset();
+            PlayerMetaData.ResetPMD();
+            LoadDuel(0.7f, () => UnityEngine.Object.DontDestroyOnLoad(new GameObject("DataLogging", typeof(DataLogging))));
+            UnityEngine.Object.FindObjectOfType<CotSGameController>().Disconnect(); // the connection drops: a loss
+            Assert.True(CotSWinChestSceneController.s_sendingResult);
+            Assert.True(Player.RunUntil(() => !CotSWinChestSceneController.s_sendingResult, 10f));
+        }
+
         [Fact]
         public void CardThatTheHrvDoesNotUnlockCannotBeCast() {
             CardBase blue = CardDeck.GetCard("nm_blackshuck"), red = CardDeck.GetCard("rm_dreadapostle"),
