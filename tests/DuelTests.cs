@@ -140,7 +140,10 @@ namespace Tests {
         // With the game server down, the reward claim fails each time: after a few re-sends the game stops waiting for it.
         [Fact]
         public void ARewardClaimThatKeepsFailingIsGivenUp() {
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:5191"); // nothing listens there
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port); // nothing listens there
+            l.Stop();
             Player.Reset();
             PlayerMetaData.ResetPMD();
             LoadDuel(0.7f, () => UnityEngine.Object.DontDestroyOnLoad(new GameObject("DataLogging", typeof(DataLogging))));
@@ -189,6 +192,9 @@ namespace Tests {
             CotSTargetable[] targets = CotSTargetable.S_GetValidTargets(heal);
             Assert.Equal(new[] { Stack(main), Stack(ai) }, targets);
             Assert.All(targets, t => Assert.True(CotSTargetable.S_CheckIsValidTarget(heal, t)));
+            // A grenade's or a panic's own target search holds nothing the search before it found.
+            Assert.Equal(new[] { Avatar(main) }, CotSTargetable.S_GetValidTargets(CardBase.TARGET.OWN_PLAYER, main));
+            Assert.Equal(new[] { Avatar(ai) }, CotSTargetable.S_GetValidTargets(CardBase.TARGET.OPP_PLAYER, main));
         }
 
         [Fact]
