@@ -71,17 +71,22 @@ namespace Tests
 			Assert.Equal(rr.Length - 1, b.Data.BeatsOf(session.Id).Count);
 		}
 
+		// The server can't be reached: requests go to a port nobody listens on.
+		static void Down()
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/");
+			l.Stop();
+		}
+
 		[Fact]
 		public void BatchThatFailsToSendIsKeptAndResentOnceTheConnectionIsBack()
 		{
 			using var b = new Backend();
 			Session session = Open(b);
 			Beats(Enumerable.Repeat(900, 8));
-			var l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			string down = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
-			l.Stop();
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", down);   // the server can't be reached
+			Down();
 			Player.RunUntil(() => CachedDataLogging.shiftCachedData.Count == 1, 12f);
 			Assert.Equal(1, CachedDataLogging.shiftCachedData.Count);
 			Assert.False(CachedDataLogging.GetHasConnection());
@@ -91,6 +96,21 @@ namespace Tests
 			Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7, 10f));
 			Assert.Empty(CachedDataLogging.shiftCachedData);
 			Assert.All(b.Data.BeatsOf(session.Id), x => Assert.Equal(900, x.Rr));
+		}
+
+		// The batch left when the session ends goes at its interval; if that send fails, it is kept under its own
+		// session and resent, not dropped as belonging to no session.
+		[Fact]
+		public void BatchLeftAtTheSessionsEndThatFailsToSendIsResent()
+		{
+			using var b = new Backend();
+			Session session = Open(b);
+			Beats(Enumerable.Repeat(900, 8));
+			Assert.Equal(0, Backend.Call(CachedDataLogging.TryEndSession));
+			Down();
+			Player.RunUntil(() => CachedDataLogging.shiftCachedData.Count == 1, 12f);
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", b.Server.Url);
+			Assert.True(Player.RunUntil(() => b.Data.BeatsOf(session.Id).Count == 7, 10f));
 		}
 
 		// A batch the server took is no longer kept as in flight: the next start sends none of it again, beats or
