@@ -80,6 +80,7 @@ namespace Tests
 			l.Stop();
 		}
 
+		// The failed batch is also stored, so a quit while still offline keeps it for the next start.
 		[Fact]
 		public void BatchThatFailsToSendIsKeptAndResentOnceTheConnectionIsBack()
 		{
@@ -90,6 +91,12 @@ namespace Tests
 			Player.RunUntil(() => CachedDataLogging.shiftCachedData.Count == 1, 12f);
 			Assert.Equal(1, CachedDataLogging.shiftCachedData.Count);
 			Assert.False(CachedDataLogging.GetHasConnection());
+			Player.RunUntil(() => false, 8f);   // offline, past the in-flight snapshot that still held the batch
+
+			Backend.NewProcess();
+			Uploaders();
+			Assert.Single(CachedDataLogging.shiftCachedData);   // read back from PlayerPrefs
+			Player.RunFrames(60);   // still offline: it fails to send again
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", b.Server.Url);
 			Player.RunFrames(60);
 			Assert.Empty(b.Data.BeatsOf(session.Id));   // the connection is tested again only after 5 s
