@@ -140,10 +140,7 @@ namespace Tests {
         // With the game server down, the reward claim fails each time: after a few re-sends the game stops waiting for it.
         [Fact]
         public void ARewardClaimThatKeepsFailingIsGivenUp() {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port); // nothing listens there
-            l.Stop();
+            UploadTests.Down();
             Player.Reset();
             PlayerMetaData.ResetPMD();
             LoadDuel(0.7f, () => UnityEngine.Object.DontDestroyOnLoad(new GameObject("DataLogging", typeof(DataLogging))));

@@ -72,7 +72,7 @@ namespace Tests
 		}
 
 		// The server can't be reached: requests go to a port nobody listens on.
-		static void Down()
+		internal static void Down()
 		{
 			var l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
